@@ -1,0 +1,13 @@
+using PrineTec.Auth.UserInterface.Style;
+
+namespace PrineTec.Auth.Abstractions;
+
+public interface IAuthDialogTheme
+{
+    void Apply(Form form);
+    /// <summary>
+    /// primary picks the emphasised button style.
+    /// </summary>
+    void Apply(Button button, bool primary);
+    AuthPanelColors GetPanelColors();
+}

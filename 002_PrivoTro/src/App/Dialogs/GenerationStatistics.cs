@@ -1,0 +1,31 @@
+namespace App.Dialogs;
+
+/// <summary>
+/// A read-only snapshot of a single run. Values are set only through the initializer.
+/// </summary>
+internal sealed class GenerationStatistics
+{
+    public double ElapsedMs { get; init; }
+
+    public int SourceMessageCount { get; init; }
+
+    public int SourceSignalCount { get; init; }
+
+    public int SourceEcuCount { get; init; }
+
+    public int SelectedMessageCount { get; init; }
+
+    public int GeneratedFileCount { get; init; }
+
+    public long GeneratedBytes { get; init; }
+
+    /// <summary>
+    /// ElapsedMs is in milliseconds, unlike the unit named here, so any conversion happens wherever
+    /// this value is computed.
+    /// </summary>
+    public double ThroughputKbps { get; init; }
+
+    public int TraceableMessageCount { get; init; }
+
+    public int TraceabilityGapCount { get; init; }
+}

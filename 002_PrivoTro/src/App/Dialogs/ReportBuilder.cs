@@ -1,0 +1,93 @@
+using System.Diagnostics;
+using Configuration;
+using PrivoTro.Database;
+using PrivoTro.Generation;
+using PrivoTro.Models;
+using PrivoTro.Verification;
+
+namespace App.Dialogs;
+
+/// <summary>
+/// Turns a finished generation result into a report copy that adds metrics, the output verification
+/// verdict and engineer-facing insights, leaving the input result untouched.
+/// </summary>
+internal static class ReportBuilder
+{
+    public static GenerationResult2 BuildReport(
+        GenerationResult2 result,
+        NetworkContext state,
+        GenerationPlan request,
+        TimeSpan elapsed)
+    {
+        ArgumentNullException.ThrowIfNull(result);
+        ArgumentNullException.ThrowIfNull(state);
+        ArgumentNullException.ThrowIfNull(request);
+
+        // Metrics are built before the summary because the insights read file counts, throughput
+        // and traceability gaps from them.
+        GenerationStatistics metrics = BuildQualityMetrics(state, request, result, elapsed);
+        // Validate runs here and again inside BuildQualityMetrics, so the two reports must agree
+        // for the insights and traceability figures to match.
+        CodeValidator.ValidationReport qualityGate = CodeValidator.Validate(state, request, result);
+        List<string> insights = VerificationSummary.Summarize(state, request, result, metrics, qualityGate).ToList();
+
+        return new GenerationResult2
+        {
+            Success = result.Success,
+            Status = result.Status,
+            Files = result.Files,
+            Messages = result.Messages,
+            OutputDirectory = result.OutputDirectory,
+            WarningCount = result.WarningCount,
+            ErrorCount = result.ErrorCount,
+            Metrics = metrics,
+            OutputVerified = qualityGate.Verified,
+            EngineeringInsights = insights,
+            CalculationMethodology = ReportContent.SummaryMetricMethodology,
+            VerificationIssues = qualityGate.Issues
+        };
+    }
+
+    public static GenerationResult2 BuildReport(
+        GenerationResult2 result,
+        NetworkContext state,
+        GenerationPlan request,
+        Stopwatch stopwatch)
+    {
+        // Reads Elapsed at call time, so a running stopwatch yields a snapshot rather than a final
+        // duration.
+        return BuildReport(result, state, request, stopwatch.Elapsed);
+    }
+
+    private static GenerationStatistics BuildQualityMetrics(
+        NetworkContext state,
+        GenerationPlan request,
+        GenerationResult2 result,
+        TimeSpan elapsed)
+    {
+        // Clamped to 0.001 ms so a zero or negative elapsed time cannot divide by zero or flip the
+        // throughput sign.
+        double elapsedMs = Math.Max(0.001, elapsed.TotalMilliseconds);
+        // Counts UTF-8 bytes rather than characters, so non-ASCII content in generated files
+        // counts at its encoded size.
+        int totalBytes = result.Files.Sum(file => System.Text.Encoding.UTF8.GetByteCount(file.Content));
+        // Selected messages come from the filtered database, while the source counts below come
+        // from the full database.
+        int selectedMessages = state.FilteredDatabase.Messages.Count(message => message.IncludeInGeneration);
+        CodeValidator.ValidationReport outputGate = CodeValidator.Validate(state, request, result);
+
+        return new GenerationStatistics
+        {
+            ElapsedMs = elapsedMs,
+            SourceMessageCount = state.Database.Messages.Count,
+            SourceSignalCount = state.Database.Signals.Count,
+            SourceEcuCount = state.Database.Ecus.Count,
+            SelectedMessageCount = selectedMessages,
+            GeneratedFileCount = result.Files.Count,
+            GeneratedBytes = totalBytes,
+            ThroughputKbps = totalBytes / elapsedMs * 1000.0 / 1024.0,
+            TraceableMessageCount = outputGate.TraceableMessageCount,
+            TraceabilityGapCount = outputGate.TraceabilityGapCount
+        };
+    }
+}

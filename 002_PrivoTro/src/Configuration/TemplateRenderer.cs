@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace Configuration;
+
+/// <summary>
+/// {{variable}} ve {{#if cond}}...{{/if}} şablonlarını işleyerek
+/// metni dinamik olarak üretir.
+/// </summary>
+internal sealed partial class TemplateRenderer
+{
+    public string Render(
+        string script,
+        IReadOnlyDictionary<string, string> variables,
+        IReadOnlyDictionary<string, bool> conditions)
+    {
+        ArgumentNullException.ThrowIfNull(script);
+        ArgumentNullException.ThrowIfNull(variables);
+        ArgumentNullException.ThrowIfNull(conditions);
+
+        // Blocks are resolved before substitution, so a value containing "{{#if" stays literal
+        // text. Collapsing runs last to tidy the blank lines that dropped blocks leave.
+        var result = ProcessIfBlocks(script, conditions);
+        result      = SubstituteVariables(result, variables);
+        result      = CollapseBlankLines(result);
+        return result;
+    }
+
+    // ── Private helpers ──────────────────────────────────────────────────────
+
+    private static string ProcessIfBlocks(string text, IReadOnlyDictionary<string, bool> conditions)
+    {
+        var rx = IfBlockRx();
+        // Each match is an innermost block, because its body may not contain another "{{#if", so
+        // nested blocks resolve from the inside out over several passes. After 1000 passes any
+        // remaining blocks are left in the text.
+        for (int pass = 0; pass < 1_000; pass++)
+        {
+            var m = rx.Match(text);
+            if (!m.Success) break;
+
+            bool negated  = m.Groups[1].Value == "!";
+            string key    = m.Groups[2].Value;
+            string body   = m.Groups[3].Value;
+
+            // A key missing from conditions reads as false, so "{{#if !x}}" is kept when x is
+            // absent.
+            conditions.TryGetValue(key, out bool rawVal);
+            bool include  = negated ? !rawVal : rawVal;
+
+            string replacement = include ? body : string.Empty;
+            text = string.Concat(
+                text.AsSpan(0, m.Index),
+                replacement,
+                text.AsSpan(m.Index + m.Length));
+        }
+        return text;
+    }
+
+    private static string SubstituteVariables(string text, IReadOnlyDictionary<string, string> variables)
+        => VarRx().Replace(text, m =>
+               variables.TryGetValue(m.Groups[1].Value, out var val) ? val : m.Value);
+
+    private static string CollapseBlankLines(string text)
+        => BlankLinesRx().Replace(text, "\n\n");
+
+    // ── Source-generated Regex (.NET 8+) ──────────────────────────────────────
+
+    [GeneratedRegex(@"\{\{#if\s+(!?)\s*(\w+)\s*\}\}((?:(?!\{\{#if).)*?)\{\{/if\}\}", RegexOptions.Singleline)]
+    private static partial Regex IfBlockRx();
+
+    [GeneratedRegex(@"\{\{(\w+)\}\}")]
+    private static partial Regex VarRx();
+
+    /// <summary>
+    /// Matches only "\n", so four newlines become two, but "\r\n" runs are not collapsed.
+    /// </summary>
+    [GeneratedRegex(@"\n{3,}")]
+    private static partial Regex BlankLinesRx();
+}

@@ -1,0 +1,153 @@
+using App.Dbc;
+using App.Localization;
+using Configuration;
+using PrivoTro.Models;
+
+namespace Generation
+{
+    /// <summary>
+    /// Code-gen backend that stages a normalised DBC fixture and delegates to an
+    /// external Python entry script via <see cref="ProcessRunner"/>.
+    /// </summary>
+    internal sealed class CodeGenerator : ICodeGenerator
+    {
+        private readonly IDatabaseExporter fixtureWriter;
+        private readonly ProcessRunner pythonGenerator;
+        private readonly PythonLocator pythonProbe;
+        private readonly IConversionReporter conversionReporter;
+
+        public CodeGenerator(
+            IDatabaseExporter fixtureWriter,
+            ProcessRunner pythonGenerator,
+            PythonLocator pythonProbe,
+            IConversionReporter conversionReporter)
+        {
+            this.fixtureWriter = fixtureWriter;
+            this.pythonGenerator = pythonGenerator;
+            this.pythonProbe = pythonProbe;
+            this.conversionReporter = conversionReporter;
+        }
+
+        public string BackendKind => StringTable.PythonCommand();
+
+        public bool IsSupported(GenerationRequest template) =>
+            template.BackendKind.Equals(BackendKind, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Returns false on any failure after logging it. Demo mode with an empty database returns
+        /// true without running the script. Cancellation is checked only once, at entry.
+        /// </summary>
+        public bool Generate(
+            ConversionJob workspace,
+            CodeGenerationOptions options,
+            GenerationRequest template,
+            string outputDirectory,
+            IGenerationLog log,
+            CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // Locating Python runs first so a missing interpreter is reported before any database
+            // checks or file staging.
+            string? pythonExecutablePath = this.pythonProbe.LocatePython();
+            if (pythonExecutablePath is null)
+            {
+                log.Error(
+                    "Python executable was not found. Bundle python.exe under runtimes/win-x64/python/python.exe, " +
+                    "or install a compatible python.exe on PATH.");
+                return false;
+            }
+
+            // An empty database is not an error in demo mode, but the DBC-aware backend cannot run
+            // without messages.
+            if (workspace.Database.Messages.Count == 0)
+            {
+                if (options.Mode == CodeGenerationMode.Demo)
+                {
+                    log.Info($"{workspace.Category}: no DBC messages imported - generating demo placeholder files for category '{workspace.Category.ToLowerInvariant()}' node '{workspace.EcuNodeName}'.");
+                    return true;
+                }
+
+                log.Error($"{workspace.Category}: no DBC messages imported - skipping DBC-aware backend for category '{workspace.Category.ToLowerInvariant()}' node '{workspace.EcuNodeName}'.");
+                return false;
+            }
+
+            ConversionReport importResult = this.conversionReporter.BuildImportResult(workspace.Database);
+            if (importResult.HasErrors)
+            {
+                // Only the first five errors are logged so a badly broken database does not flood
+                // the log, while the summary still gives the full count.
+                foreach (ConversionMessage message in importResult.Findings.Where(static message => message.Level == ConversionMessageLevel.Error).Take(5))
+                {
+                    log.Error($"{workspace.Category}: {message.Text}");
+                }
+
+                log.Error($"Generation stopped for DBC category '{workspace.Category}' because the selected DBC '{workspace.DatabaseName}' still has {importResult.ErrorCount} validation error(s).");
+                return false;
+            }
+
+            string fixturePath = Path.Combine(workspace.WorkDirectory, workspace.Category, "fixtures", "normalized_database.json");
+            string requestPath = Path.Combine(workspace.WorkDirectory, workspace.Category, StringTable.RequestFileName());
+            // Any exporter exception is turned into a logged failure instead of propagating to the
+            // caller.
+            try
+            {
+                this.fixtureWriter.WriteNormalizedFixture(workspace.Database, fixturePath);
+            }
+            catch (Exception ex)
+            {
+                log.Error($"Fixture staging failed for DBC category '{workspace.Category}': {ex.Message}");
+                return false;
+            }
+
+            // A writer that returns without throwing may still leave no file, and the script needs
+            // the fixture to exist.
+            if (!File.Exists(fixturePath))
+            {
+                log.Error($"Fixture file was not created for DBC category '{workspace.Category}'.");
+                return false;
+            }
+
+            ToolParameters pythonRequest = DatabaseFilters.Build(
+                options,
+                fixturePath,
+                workspace.OutputDirectory,
+                workspace.DatabaseName,
+                workspace.DbcLabel,
+                workspace.EcuNodeName);
+
+            // The script is resolved under outputDirectory, while the request JSON is written
+            // under the work directory's category folder.
+            ProcessResult pythonResult = this.pythonGenerator.Execute(
+                pythonExecutablePath,
+                outputDirectory,
+                template.EntryScript,
+                requestPath,
+                pythonRequest);
+
+            // Every script line is logged, and any line containing "warning" in any casing is
+            // raised to warning level.
+            foreach (string outputLine in pythonResult.OutputLines)
+            {
+                if (outputLine.Contains("warning", StringComparison.OrdinalIgnoreCase))
+                {
+                    log.Warning(outputLine);
+                }
+                else
+                {
+                    log.Info(outputLine);
+                }
+            }
+
+            // The summary is built from the same lines already logged, so the full output stays
+            // visible above the error.
+            if (!pythonResult.Success)
+            {
+                log.Error(ErrorSummarizer.SummarizeErrors(pythonResult.OutputLines, pythonResult.ExitCode));
+                return false;
+            }
+
+            return true;
+        }
+    }
+}

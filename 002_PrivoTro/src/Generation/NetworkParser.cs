@@ -1,0 +1,29 @@
+using App.Dbc;
+using App.Localization;
+using Configuration;
+using PrivoTro.Models;
+
+namespace Generation;
+
+internal sealed class NetworkParser : DatabaseSerializer
+{
+    /// <summary>
+    /// Any extension other than the DBC one, compared case-insensitively, is read as XML text.
+    /// </summary>
+    public NetworkDatabase Parse(string path)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(path, StringTable.dxj());
+
+        if (!Path.GetExtension(path).Equals(StringTable.frl(), StringComparison.OrdinalIgnoreCase))
+        {
+            return DatabaseLoader.LoadXmlDatabase(path, File.ReadAllText(path));
+        }
+
+        return DatabaseLoader.LoadDbcFile(path, DatabaseReader.ccq(path));
+    }
+
+    public string Serialize(NetworkDatabase database, bool indent = true)
+    {
+        return DatabaseLoader.SerializeDatabase(database, indent);
+    }
+}
