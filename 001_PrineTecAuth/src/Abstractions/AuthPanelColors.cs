@@ -35,8 +35,8 @@ namespace PrineTec.Auth.Abstractions
         public override string ToString()
         {
             var builder = new System.Text.StringBuilder();
-builder.Append(Strings.StringTable.CachedText305());
-builder.Append(Strings.StringTable.CachedText306());
+builder.Append(App.Localization.StringTable.CachedText305());
+builder.Append(App.Localization.StringTable.CachedText306());
 // PrintMembers always returns true, so a space always precedes the closing brace.
 if (PrintMembers(builder))
 {
@@ -50,9 +50,9 @@ return builder.ToString();
 
         private bool PrintMembers(System.Text.StringBuilder builder)
         {
-            builder.Append(Strings.StringTable.CachedText307());
+            builder.Append(App.Localization.StringTable.CachedText307());
 builder.Append(Background.ToString());
-builder.Append(Strings.StringTable.CachedText308());
+builder.Append(App.Localization.StringTable.CachedText308());
 builder.Append(Foreground.ToString());
 return true;
         }

@@ -4,7 +4,7 @@ namespace PrineTec.Auth.Abstractions;
 
 public interface IAuthConfigurationStore
 {
-    ToolIdentity.ToolIdentity GetIdentity();
+    ToolIdentity GetIdentity();
     AuthSettings GetSettings();
     string GetConfigurationDirectoryPath();
     string GetSettingsFilePath();

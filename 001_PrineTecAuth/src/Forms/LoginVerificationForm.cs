@@ -561,7 +561,6 @@ public class LoginVerificationForm : Form
         {
             Dock = DockStyle.Fill,
             Margin = UiSpacing.Px(0, 3, 0, 3),
-            PlaceholderText = placeholderText,
         };
 
         row.Controls.Add(label, 0, 0);

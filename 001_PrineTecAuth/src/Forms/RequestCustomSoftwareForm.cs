@@ -8,6 +8,7 @@ using PrineTec.Auth.CustomSoftwareRequest;
 using PrineTec.Auth.Feedback;
 using PrineTec.Auth.Services;
 using PrineTec.Auth.Utilities;
+using Timer = System.Windows.Forms.Timer;
 
 namespace PrineTec.Auth.Forms
 {

@@ -90,7 +90,7 @@ namespace Configuration
         {
             // Replaces the comment terminator so the value cannot close the header comment early.
             // A null value becomes empty.
-            return (value ?? string.Empty).Replace(StringTable.CommentTerminator(), StringTable.EscapedCommentTerminator(), StringComparison.Ordinal);
+            return (value ?? string.Empty).Replace(StringTable.CommentTerminator(), StringTable.EscapedCommentTerminator());
         }
     }
 }

@@ -185,7 +185,7 @@ internal sealed class IntegratedSampleGenerator
         string source = File.ReadAllText(Path.Combine(templateRoot, templateName.Replace('/', Path.DirectorySeparatorChar) + ".template"));
         // The tokens are copied so that the per-file IFX_BSP_TARGET_HEADER value never leaks into
         // the shared dictionary that other renders reuse.
-        Dictionary<string, string> tokens = new(existingTokens, StringComparer.Ordinal)
+        Dictionary<string, string> tokens = new(existingTokens.ToDictionary(pair => pair.Key, pair => pair.Value), StringComparer.Ordinal)
         {
             ["IFX_BSP_TARGET_HEADER"] = BuildHeaderComment(Path.GetFileName(relativePath), request)
         };
@@ -221,7 +221,7 @@ internal sealed class IntegratedSampleGenerator
         string source = File.ReadAllText(overrideFile);
         // The output path uses the concrete target enum, not the family.
         string relativePath = $"bsp_override/{request.Target}.h";
-        Dictionary<string, string> tokens = new(existingTokens, StringComparer.Ordinal)
+        Dictionary<string, string> tokens = new(existingTokens.ToDictionary(pair => pair.Key, pair => pair.Value), StringComparer.Ordinal)
         {
             ["IFX_BSP_TARGET_HEADER"] = BuildHeaderComment($"bsp_target_{request.Target}.h", request)
         };

@@ -370,7 +370,7 @@ internal sealed partial class LinDatabaseParser
     {
         // TrimEntries with RemoveEmptyEntries already drops blank items, so " a , , b " yields
         // ["a", "b"].
-        return value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+        return value.Split(',').Select(item => item.Trim()).Where(item => item.Length > 0).ToArray()
             .Where(s => s.Length > 0)
             .ToList();
     }
@@ -387,37 +387,44 @@ internal sealed partial class LinDatabaseParser
         return uint.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var dec) ? dec : 0u;
     }
 
-    [GeneratedRegex(@"/\*.*?\*/", RegexOptions.Singleline)]
-    private static partial Regex BlockCommentRegex();
+    private static readonly Regex BlockCommentRegexInstance = new(@"/\*.*?\*/", RegexOptions.Singleline);
 
-    [GeneratedRegex(@"//[^\r\n]*")]
-    private static partial Regex LineCommentRegex();
+    private static Regex BlockCommentRegex() => BlockCommentRegexInstance;
 
-    [GeneratedRegex(@"LIN_protocol_version\s*=\s*""([^""]*)""")]
-    private static partial Regex ProtocolVersionRegex();
+    private static readonly Regex LineCommentRegexInstance = new(@"//[^\r\n]*");
 
-    [GeneratedRegex(@"LIN_speed\s*=\s*([\d.]+)")]
-    private static partial Regex LinSpeedRegex();
+    private static Regex LineCommentRegex() => LineCommentRegexInstance;
+
+    private static readonly Regex ProtocolVersionRegexInstance = new(@"LIN_protocol_version\s*=\s*""([^""]*)""");
+
+    private static Regex ProtocolVersionRegex() => ProtocolVersionRegexInstance;
+
+    private static readonly Regex LinSpeedRegexInstance = new(@"LIN_speed\s*=\s*([\d.]+)");
+
+    private static Regex LinSpeedRegex() => LinSpeedRegexInstance;
 
     /// <summary>
     /// The propagation time is required and the jitter is optional, both in ms; the second "ms"
     /// group is group 3.
     /// </summary>
-    [GeneratedRegex(@"Master\s*:\s*([A-Za-z_]\w*)\s*,\s*([\d.]+)\s*ms\s*(?:,\s*([\d.]+)\s*ms)?")]
-    private static partial Regex MasterRegex();
+    private static readonly Regex MasterRegexInstance = new(@"Master\s*:\s*([A-Za-z_]\w*)\s*,\s*([\d.]+)\s*ms\s*(?:,\s*([\d.]+)\s*ms)?");
+    private static Regex MasterRegex() => MasterRegexInstance;
 
-    [GeneratedRegex(@"Slaves\s*:\s*([^;]*)")]
-    private static partial Regex SlavesRegex();
+    private static readonly Regex SlavesRegexInstance = new(@"Slaves\s*:\s*([^;]*)");
 
-    [GeneratedRegex(@"([A-Za-z_]\w*)\s*:\s*(0[xX][0-9A-Fa-f]+|\d+)\s*,\s*([A-Za-z_]\w*)\s*,\s*(\d+)\s*\{")]
-    private static partial Regex FrameRegex();
+    private static Regex SlavesRegex() => SlavesRegexInstance;
 
-    [GeneratedRegex(@"([A-Za-z_]\w*)\s*\{")]
-    private static partial Regex ScheduleTableRegex();
+    private static readonly Regex FrameRegexInstance = new(@"([A-Za-z_]\w*)\s*:\s*(0[xX][0-9A-Fa-f]+|\d+)\s*,\s*([A-Za-z_]\w*)\s*,\s*(\d+)\s*\{");
+
+    private static Regex FrameRegex() => FrameRegexInstance;
+
+    private static readonly Regex ScheduleTableRegexInstance = new(@"([A-Za-z_]\w*)\s*\{");
+
+    private static Regex ScheduleTableRegex() => ScheduleTableRegexInstance;
 
     /// <summary>
     /// An entry must begin the statement, because statements are trimmed before matching.
     /// </summary>
-    [GeneratedRegex(@"^([A-Za-z_]\w*)\s+delay\s+([\d.]+)\s*ms", RegexOptions.IgnoreCase)]
-    private static partial Regex EntryRegex();
+    private static readonly Regex EntryRegexInstance = new(@"^([A-Za-z_]\w*)\s+delay\s+([\d.]+)\s*ms", RegexOptions.IgnoreCase);
+    private static Regex EntryRegex() => EntryRegexInstance;
 }

@@ -86,7 +86,8 @@ namespace Configuration
             }
         }
 
-        [GeneratedRegex("Python\\s+(?<major>\\d+)\\.(?<minor>\\d+)", RegexOptions.IgnoreCase)]
-        private static partial Regex VersionRegex();
+        private static readonly Regex VersionRegexInstance = new("Python\\s+(?<major>\\d+)\\.(?<minor>\\d+)", RegexOptions.IgnoreCase);
+
+        private static Regex VersionRegex() => VersionRegexInstance;
     }
 }

@@ -224,6 +224,7 @@ internal static partial class SchemaCatalog
         return DefaultSchemaFileName;
     }
 
-    [GeneratedRegex(@"^AUTOSAR_(\d+)-(\d+)-(\d+)\.xsd$", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase)]
-    private static partial Regex VersionFileNameRegex();
+    private static readonly Regex VersionFileNameRegexInstance = new(@"^AUTOSAR_(\d+)-(\d+)-(\d+)\.xsd$", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+    private static Regex VersionFileNameRegex() => VersionFileNameRegexInstance;
 }

@@ -51,9 +51,9 @@ internal sealed partial class TemplateRenderer
 
             string replacement = include ? body : string.Empty;
             text = string.Concat(
-                text.AsSpan(0, m.Index),
+                text.Substring(0, m.Index),
                 replacement,
-                text.AsSpan(m.Index + m.Length));
+                text.Substring(m.Index + m.Length));
         }
         return text;
     }
@@ -67,15 +67,17 @@ internal sealed partial class TemplateRenderer
 
     // ── Source-generated Regex (.NET 8+) ──────────────────────────────────────
 
-    [GeneratedRegex(@"\{\{#if\s+(!?)\s*(\w+)\s*\}\}((?:(?!\{\{#if).)*?)\{\{/if\}\}", RegexOptions.Singleline)]
-    private static partial Regex IfBlockRx();
+    private static readonly Regex IfBlockRxInstance = new(@"\{\{#if\s+(!?)\s*(\w+)\s*\}\}((?:(?!\{\{#if).)*?)\{\{/if\}\}", RegexOptions.Singleline);
 
-    [GeneratedRegex(@"\{\{(\w+)\}\}")]
-    private static partial Regex VarRx();
+    private static Regex IfBlockRx() => IfBlockRxInstance;
+
+    private static readonly Regex VarRxInstance = new(@"\{\{(\w+)\}\}");
+
+    private static Regex VarRx() => VarRxInstance;
 
     /// <summary>
     /// Matches only "\n", so four newlines become two, but "\r\n" runs are not collapsed.
     /// </summary>
-    [GeneratedRegex(@"\n{3,}")]
-    private static partial Regex BlankLinesRx();
+    private static readonly Regex BlankLinesRxInstance = new(@"\n{3,}");
+    private static Regex BlankLinesRx() => BlankLinesRxInstance;
 }

@@ -59,7 +59,7 @@ internal sealed class EcuNameCollector : IEcuDiscovery
 
         // Receivers may be listed with commas, spaces or both; "A, B" yields "A" and "B" with no
         // empty entries.
-        foreach (string receiver in signal.ReceiverEcu.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        foreach (string receiver in signal.ReceiverEcu.Split(new[] { ',', ' ' }).Select(item => item.Trim()).Where(item => item.Length > 0).ToArray())
         {
             yield return receiver;
         }

@@ -148,7 +148,7 @@ internal sealed class NetworkDatabaseExporter : IDatabaseExporter
         }
 
         var containedRefs = rawContained
-            .Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+            .Split(',').Select(item => item.Trim()).Where(item => item.Length > 0).ToArray();
 
         var contained = new List<object>();
         foreach (var entry in containedRefs)

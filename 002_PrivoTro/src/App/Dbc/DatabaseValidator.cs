@@ -433,7 +433,7 @@ internal static partial class DatabaseValidator
         {
             // Receivers are a comma-separated list. Empty and padded entries are dropped, so "A,
             // ,B" checks A and B only.
-            foreach (var ecu in signal.ReceiverEcu.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            foreach (var ecu in signal.ReceiverEcu.Split(',').Select(item => item.Trim()).Where(item => item.Length > 0).ToArray())
             {
                 if (!string.IsNullOrWhiteSpace(ecu) && !knownEcus.Contains(ecu))
                 {
@@ -463,6 +463,7 @@ internal static partial class DatabaseValidator
 
     private static readonly int[] AllowedCanFdDlcValues = [0, 1, 2, 3, 4, 5, 6, 7, 8, 12, 16, 20, 24, 32, 48, 64];
 
-    [GeneratedRegex(@"^[A-Za-z_][A-Za-z0-9_]*$", RegexOptions.CultureInvariant)]
-    private static partial Regex IdentifierRegex();
+    private static readonly Regex IdentifierRegexInstance = new(@"^[A-Za-z_][A-Za-z0-9_]*$", RegexOptions.CultureInvariant);
+
+    private static Regex IdentifierRegex() => IdentifierRegexInstance;
 }

@@ -458,10 +458,10 @@ namespace App.Dbc
 
             foreach (DbcEnvironmentVariableEntry ev in pres.EnvironmentVariables)
             {
-                sb.AppendLine(FormattableString.Invariant(
+                sb.AppendLine(
                     $"{Announce.EnvVarFormatPrefix}{ev.Name} {ev.EnvType} {FormatTimingNumber(ev.Minimum)} " +
                     $"{FormatTimingNumber(ev.Maximum)} {EscapeDbcString(ev.Unit)} {FormatTimingNumber(ev.InitialValue)} " +
-                    $"{ev.EnvId} {ev.AccessType} {ev.AccessNode}{Announce.EnvVarFormatSuffix}"));
+                    $"{ev.EnvId} {ev.AccessType} {ev.AccessNode}{Announce.EnvVarFormatSuffix}");
                 // An environment variable comment line is written only when its comment is
                 // non-blank.
                 if (!string.IsNullOrWhiteSpace(ev.Comment))

@@ -72,7 +72,7 @@ internal static class DefaultsApplier
         {
             // Receivers are a comma list; empty items and surrounding spaces are dropped before
             // names are matched, ignoring case.
-            var receivers = signal.ReceiverEcu.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var receivers = signal.ReceiverEcu.Split(',').Select(item => item.Trim()).Where(item => item.Length > 0).ToArray();
             for (var index = 0; index < receivers.Length; index++)
             {
                 var ecuName = receivers[index];

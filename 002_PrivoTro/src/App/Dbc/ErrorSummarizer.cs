@@ -143,9 +143,11 @@ internal static partial class ErrorSummarizer
         return match.Success ? match.Groups["name"].Value : "unknown";
     }
 
-    [GeneratedRegex("(?<name>[A-Za-z0-9_]+).*DLC[^0-9]*(?<dlc>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial Regex DlcMessageNameRegex();
+    private static readonly Regex DlcMessageNameRegexInstance = new("(?<name>[A-Za-z0-9_]+).*DLC[^0-9]*(?<dlc>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-    [GeneratedRegex("No module named ['\"](?<name>[^'\"]+)['\"]", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial Regex NoModuleNamedRegex();
+    private static Regex DlcMessageNameRegex() => DlcMessageNameRegexInstance;
+
+    private static readonly Regex NoModuleNamedRegexInstance = new("No module named ['\"](?<name>[^'\"]+)['\"]", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+    private static Regex NoModuleNamedRegex() => NoModuleNamedRegexInstance;
 }

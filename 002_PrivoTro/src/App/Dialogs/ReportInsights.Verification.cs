@@ -145,7 +145,7 @@ internal static class NetworkDatabaseValidator
 
         // Receivers may be separated by commas, spaces or both; empty pieces are dropped, so "A,
         // B" gives two names.
-        foreach (string part in receivers.Split([',', ' '], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        foreach (string part in receivers.Split([',', ' ']).Select(item => item.Trim()).Where(item => item.Length > 0).ToArray())
         {
             yield return part;
         }

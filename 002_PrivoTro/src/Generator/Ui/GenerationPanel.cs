@@ -229,8 +229,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	{
 		using FolderBrowserDialog folderBrowserDialog = new()
 		{
-			Description = StringTable.SelectOutputFolderDescription(),
-			UseDescriptionForTitle = true
+			Description = StringTable.SelectOutputFolderDescription()
 		};
 		// An existing folder that was typed in takes priority. Otherwise the default output folder
 		// is offered, but not while a protected bundle is active.

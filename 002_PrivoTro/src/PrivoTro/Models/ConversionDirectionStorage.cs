@@ -26,7 +26,7 @@ public static class ConversionDirectionStorage {
         // Fallback for values not matching the exact keys: first accepts enum member names in any
         // case, then removes a case-sensitive "ToTool" and lowercases, so "DbcToArxmlToTool" still
         // reads as DbcToArxml. Returning null leaves the choice to the codec.
-        return r.Replace("ToTool", string.Empty, StringComparison.Ordinal).ToLowerInvariant() switch {
+        return r.Replace("ToTool", string.Empty).ToLowerInvariant() switch {
             "dbctoarxml" => ConversionDirection.DbcToArxml,
             "arxmltodbc" => ConversionDirection.ArxmlToDbc,
             _ => null,

@@ -69,7 +69,7 @@ namespace PrivoTro.Models.Bootloader
             }
 
             // Three decimal dot-separated sections.
-            string[] sections = config.BootloaderVersion.Split('.', StringSplitOptions.TrimEntries);
+            string[] sections = config.BootloaderVersion.Split('.').Select(item => item.Trim()).ToArray();
             // A doubled dot such as "1..2" makes an empty section, and that fails to parse. Each
             // section must fit a uint, so "-1" is rejected.
             bool threeIntegers = sections.All(static s => uint.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out _));

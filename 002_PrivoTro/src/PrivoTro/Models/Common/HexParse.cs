@@ -44,7 +44,7 @@ public static class HexParse
         if (string.IsNullOrWhiteSpace(text))
             return result;
 
-        foreach (var part in text.Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        foreach (var part in text.Split(new[] { ' ', ',', '\t' }).Select(item => item.Trim()).Where(item => item.Length > 0).ToArray())
         {
             if (!TryParseHex(part, out var value))
             {
