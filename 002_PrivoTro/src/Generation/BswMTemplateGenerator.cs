@@ -29,7 +29,7 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
 
         var validation = config.Validate();
 
-        return GenerateFromTemplate(
+        return Generate(
             validation,
             BuildClassicPlaceholders(config),
             BuildPresenceFlags(config),

@@ -2,19 +2,14 @@ using System;
 
 namespace App.Dbc
 {
+    /// <summary>
+    /// The File menu's commands; MainForm sends them to the panel behind the selected tab.
+    /// </summary>
     public interface IGenerationCommands
     {
-        void AddChanged(EventHandler handler);
-        void RemoveChanged(EventHandler handler);
-        /// <summary>
-        /// These overloads take no handler, so implementations decide what gets registered or
-        /// removed.
-        /// </summary>
-        void AddChanged();
-        void RemoveChanged();
-        void Start();
-        void Stop();
-        void Reset();
-        void Flush();
+        void NewConfiguration();
+        void OpenLdfFile();
+        void SaveConfiguration();
+        void RunCodeGeneration();
     }
 }

@@ -50,7 +50,7 @@ internal static class ControlLayout
             Text = StringTable.ActionButtonText(),
             AutoSize = true
         };
-        ThemeManager.ApplyAction(button, palette);
+        ThemeManager.StylePrimaryButton(button, palette);
         StyleActionButton(button);
         return button.PreferredSize;
     }
@@ -64,7 +64,7 @@ internal static class ControlLayout
         if (wasBrowseButton)
             ThemeManager.Apply(button, palette);
         else
-            ThemeManager.ApplyAction(button, palette);
+            ThemeManager.StylePrimaryButton(button, palette);
         StyleActionButton(button);
 
         // Only the browse variant keeps the browse tag. Clearing it on the other button keeps a

@@ -1,10 +1,11 @@
 using System;
 using System.Drawing;
 using System.IO;
+using PrineTec.Auth.Abstractions;
 
 namespace App.Dialogs
 {
-    public sealed class FileLogger : IDisposable
+    public sealed class FileLogger : IDisposable, IAuthLogger
     {
         private readonly string _logDirectory;
         private readonly object _gate = new();
@@ -39,6 +40,12 @@ namespace App.Dialogs
 
             Write(LogLevel.Error, text);
         }
+
+        void IAuthLogger.Info(string message) => Log(message);
+
+        void IAuthLogger.Debug(string message) => Log(message);
+
+        void IAuthLogger.Error(string message, Exception? exception) => LogError(message, exception);
 
         public void Write(LogLevel level, string? message)
         {

@@ -15,7 +15,7 @@ internal static class DocumentLoader
 	public static string ReadDocument(string fileName)
 	{
 		// Documents are looked up under a fixed folder path joined with the file name.
-		string path = BundleLocator.ajv(new string[] { StringTable.duu(), StringTable.duv(), fileName });
+		string path = BundleLocator.FindUp(new string[] { StringTable.duu(), StringTable.duv(), fileName });
 		if (!File.Exists(path))
 		{
 			// A missing file returns a readable message with the expected path instead of

@@ -242,7 +242,7 @@ public class MainForm : Form, IAuthApplicationHost
     private void ApplyConfiguration()
     {
         var configuration = this.application.Configuration.Current;
-        this.logoPictureBox.Image = this.application.Logo.GetPrimaryLogo();
+        this.logoPictureBox.Image = this.application.Logo.Load();
         this.productNameLabel.Text = configuration.ToolName;
         this.productVersionLabel.Text = StringTable.CachedText1058() + configuration.Version;
         this.configurationNameLabel.Text = StringTable.CachedText1059() + configuration.ConfigurationName;

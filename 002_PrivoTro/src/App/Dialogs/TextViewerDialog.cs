@@ -45,7 +45,7 @@ namespace App.Dialogs
             // Shown handlers.
             LayoutHelper.Scale(Font);
             base.OnShown(e);
-            ThemeManager.ApplyTheme(this, context.Configuration.Current.Theme);
+            ThemeManager.Apply(this, context.Configuration.Current.Theme);
             ThemeManager.StylePrimaryButton(closeButton, ThemeManager.CurrentPalette);
         }
 

@@ -70,12 +70,12 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	public void ApplyTheme()
 	{
 		ColorPalette current = ThemeManager.CurrentPalette;
-		ThemeManager.ApplyPalette(this, current);
-		ThemeManager.ApplyPalette(generateButton, current);
-		ThemeManager.ApplyPalette(resetButton, current);
-		ThemeManager.ApplySecondaryPalette(reloadButton, current);
-		ThemeManager.ApplySecondaryPalette(browseSourceButton, current);
-		ThemeManager.ApplySecondaryPalette(browseOutputButton, current);
+		ThemeManager.Apply(this, current);
+		ThemeManager.StylePrimaryButton(generateButton, current);
+		ThemeManager.StylePrimaryButton(resetButton, current);
+		ThemeManager.Apply(reloadButton, current);
+		ThemeManager.Apply(browseSourceButton, current);
+		ThemeManager.Apply(browseOutputButton, current);
 		databasePanel.ApplyTheme();
 		codeGenerationPanel.ApplyTheme();
 		ApplyLayout();
@@ -330,13 +330,13 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 			CodeGenerationStatus.Failed => $"{StringTable.GenerationFailedPrefix()}{lastResult.ErrorCount}{StringTable.GenerationFailedSuffix()}",
 			CodeGenerationStatus.GeneratedWithWarnings => $"{StringTable.GeneratedWithWarningsPrefix()}{lastResult.WarningCount}{StringTable.GeneratedWithWarningsMiddle()}{count}{StringTable.GeneratedFilesSuffix()}",
 			CodeGenerationStatus.Generated or CodeGenerationStatus.Exported => $"{StringTable.GeneratedPrefix()}{count}{StringTable.GeneratedFilesSuffix()}",
-			_ => CodeGenerationStatusDisplay.GetText(lastResult.Status),
+			_ => lastResult.Status.ToStatusText(),
 		};
 	}
 
 	private void UpdateNetworkStatus()
 	{
-		statusLabel.Text = NetworkLoadStatusDisplay.GetText(Network.Status);
+		statusLabel.Text = Network.Status.ToStatusText();
 		statusLabel.ForeColor = Network.Status switch
 		{
 			NetworkLoadStatus.Failed => Color.DarkRed,
@@ -369,7 +369,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		Network.OutputFolderPath = outputTextBox.Text.Trim();
 	}
 
-	private void SaveConfiguration()
+	public void SaveConfiguration()
 	{
 		projectContext.Configuration.Update(StorePaths);
 	}
@@ -381,22 +381,17 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		StatusChanged?.Invoke(this, EventArgs.Empty);
 	}
 
-	void IGenerationCommands.Reload()
+	void IGenerationCommands.RunCodeGeneration()
 	{
-		PressReload();
+		PressGenerate();
 	}
 
-	void IGenerationCommands.BrowseSource()
+	void IGenerationCommands.OpenLdfFile()
 	{
 		PressBrowseSource();
 	}
 
-	void IGenerationCommands.BrowseOutput()
-	{
-		PressBrowseOutput();
-	}
-
-	void IGenerationCommands.Reset()
+	void IGenerationCommands.NewConfiguration()
 	{
 		PressReset();
 	}

@@ -17,13 +17,13 @@ public sealed class BswMConfigPanel : ConfigPanelBase
     private TextBox _boxInitial = null!;
 
     /// <summary>
-    /// BuildTables runs after _gen is assigned, because the grid builders and callbacks read Config
+    /// BuildUi runs after _gen is assigned, because the grid builders and callbacks read Config
     /// through it.
     /// </summary>
     public BswMConfigPanel(ProjectContext mw) : base(mw, mw.BswMGeneration)
     {
         _gen = mw.BswMGeneration;
-        BuildTables();
+        BuildUi();
     }
 
     /// <summary>
@@ -215,7 +215,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             remove(item!);
     }
 
-    protected override void BindGrids()
+    protected override void LoadControlsFromNetwork()
     {
         // Clearing DataSource first forces the grid to rebind even when the same list instance is
         // assigned again, so rows added or removed in the config since the last bind show up.
@@ -228,7 +228,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         _boxInitial.Text = Config.InitialActionList;
     }
 
-    protected override void SaveInputs()
+    protected override void SaveControlsToNetwork()
     {
         // EndEdit commits any cell still in edit mode so the last typed value reaches the bound
         // object before the config is saved.
@@ -236,7 +236,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         _dgvLists.EndEdit();
         _dgvSources.EndEdit();
         // The text box is copied back only outside a bind pass; otherwise the stale box text could
-        // overwrite InitialActionList while BindGrids is loading new values. The value is stored
+        // overwrite InitialActionList while LoadControlsFromNetwork is loading new values. The value is stored
         // trimmed.
         if (!Binding)
             Config.InitialActionList = _boxInitial.Text.Trim();
@@ -244,7 +244,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
 
     /// <summary>
     /// A fresh default config object replaces the old one; the grids still point at the old lists
-    /// until BindGrids runs again.
+    /// until LoadControlsFromNetwork runs again.
     /// </summary>
     protected override void ResetConfig() => _gen.Config = BswMConfig.CreateDefault();
 

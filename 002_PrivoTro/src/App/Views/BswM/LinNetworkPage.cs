@@ -37,7 +37,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
     {
         m_AppState = appState;
         m_Workspace = appState.LinNetworkDatabase;
-        dmx();
+        BuildUi();
         // The handler is attached after the controls exist, so a change notification never reaches
         // fields that are still null.
         m_Workspace.AddChangedHandler(OnNetworkChanged);
@@ -46,10 +46,10 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     protected override void RefreshTheme()
     {
-        ApplyTheme();
+        ApplyHeaderTheme();
     }
 
-    private void ApplyTheme()
+    private void ApplyHeaderTheme()
     {
         LayoutHelper.adf(Font);
         ControlLayout.LayoutCaptionRow(m_PathLabel, m_PathTextBox, m_BrowseButton, m_ImportButton, ThemeManager.CurrentPalette);
@@ -110,7 +110,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         header.Controls.Add(m_PathTextBox, 1, 0);
         header.Controls.Add(m_BrowseButton, 2, 0);
         header.Controls.Add(m_ImportButton, 3, 0);
-        ApplyTheme();
+        ApplyHeaderTheme();
         return header;
     }
 
@@ -375,7 +375,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         Network.LocalNodeRole = m_LocalRoleComboBox.SelectedIndex == 1 ? LinNodeRole.Slave : LinNodeRole.Master;
     }
 
-    protected override void RefreshDocument()
+    protected override void ResetConfig()
     {
         m_Workspace.Reset();
     }
@@ -461,7 +461,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         // stored path unchanged.
         if (m_Workspace.LoadFile(dialog.FileName))
         {
-            m_AppState.Configuration.age(config => config.LastLdfFile = dialog.FileName);
+            m_AppState.Configuration.Update(config => config.LastLdfFile = dialog.FileName);
             return;
         }
         // Only the first message is shown. If a load fails with no messages, the user sees
@@ -584,12 +584,12 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private void OnNetworkChanged(object? sender, EventArgs e)
     {
-        base.__nabfbd10daf8965c8860b3582(LoadControlsFromNetwork);
+        RunWhileBinding(LoadControlsFromNetwork);
     }
 
     private void HandleFontChanged(object? sender, EventArgs e)
     {
-        ApplyTheme();
+        ApplyHeaderTheme();
     }
 
     private void OnBrowseClick(object? sender, EventArgs e)

@@ -37,7 +37,7 @@ public sealed class NmConfigPage : ConfigPanelBase
     private NmConfig Config => _owner.Config;
 
     /// <inheritdoc />
-    protected override void BuildContent(Panel panel)
+    protected override void BuildLayout(Panel panel)
     {
         _channelsGrid = new DataGridView
         {
@@ -124,7 +124,7 @@ public sealed class NmConfigPage : ConfigPanelBase
         _nodeReady.Items.AddRange(["End immediately", "No behavior", "Delay end NM"]);
         _shutdown = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         _shutdown.Items.AddRange(["Send message", "Don't send message", "Send delayed"]);
-        // The timeout has a minimum of 1 while the other two times allow 0, and LoadFromConfig
+        // The timeout has a minimum of 1 while the other two times allow 0, and LoadControlsFromNetwork
         // clamps to these same bounds.
         _messageTimeout = new NumericUpDown { Minimum = 1, Maximum = 300000, Increment = 100 };
         _repeatMessage = new NumericUpDown { Minimum = 0, Maximum = 300000, Increment = 100 };
@@ -139,7 +139,7 @@ public sealed class NmConfigPage : ConfigPanelBase
     }
 
     /// <inheritdoc />
-    protected override void LoadFromConfig()
+    protected override void LoadControlsFromNetwork()
     {
         // Clearing the source first makes the grid rebind even when Config.Channels is the same
         // list instance, so edits made directly to the list show up.
@@ -158,7 +158,7 @@ public sealed class NmConfigPage : ConfigPanelBase
     }
 
     /// <inheritdoc />
-    protected override void SaveToConfig()
+    protected override void SaveControlsToNetwork()
     {
         _channelsGrid.EndEdit();
         // EndEdit runs before this check so a pending cell edit reaches the bound NmChannel, and
@@ -179,7 +179,7 @@ public sealed class NmConfigPage : ConfigPanelBase
     protected override void ResetConfig()
     {
         // A new object replaces the config, so anything holding the old NmConfig or its Channels
-        // list keeps stale data until LoadFromConfig rebinds the grid.
+        // list keeps stale data until LoadControlsFromNetwork rebinds the grid.
         _owner.Config = NmConfig.CreateDefault();
     }
 

@@ -16,13 +16,13 @@ namespace App.Views.BswM
         private DataGridView _grid = null!;
 
         /// <summary>
-        /// BuildGridUI runs after _gen is set, so layout code that reads Config sees the generation
+        /// BuildUi runs after _gen is set, so layout code that reads Config sees the generation
         /// object.
         /// </summary>
         public NvMBlockGridPanel(ProjectContext parent) : base(parent, parent.NvMGeneration)
         {
             _gen = parent.NvMGeneration;
-            BuildGridUI();
+            BuildUi();
         }
 
         private NvMConfig Config => _gen.Config;
@@ -161,7 +161,7 @@ namespace App.Views.BswM
             content.Controls.Add(table);
         }
 
-        protected override void RefreshBindings()
+        protected override void LoadControlsFromNetwork()
         {
             // Clearing the source first forces the grid to rebind even when Config.Blocks is the
             // same list reference, so a replaced or reset config shows its new rows and columns.
@@ -173,7 +173,7 @@ namespace App.Views.BswM
         /// Pushes a pending cell edit into the bound block before the config is read or saved;
         /// EditOnEnter leaves cells in edit mode otherwise.
         /// </summary>
-        protected override void CommitEdits() => _grid.EndEdit();
+        protected override void SaveControlsToNetwork() => _grid.EndEdit();
 
         /// <summary>
         /// This replaces the whole config object rather than clearing the list, so any grid still
