@@ -6,7 +6,7 @@ namespace Configuration;
 
 internal sealed partial class LinDatabaseParser
 {
-    public LinParseResult ParseFile(string path)
+    public NetworkReadResult ParseFile(string path)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(path);
 
@@ -18,7 +18,7 @@ internal sealed partial class LinDatabaseParser
         return Parse(File.ReadAllText(path));
     }
 
-    public LinParseResult Parse(string text)
+    public NetworkReadResult Parse(string text)
     {
         ArgumentNullException.ThrowIfNull(text);
 
@@ -52,7 +52,7 @@ internal sealed partial class LinDatabaseParser
         // The imported network always treats the local node as master, regardless of the declared
         // nodes.
         network.LocalNodeRole = LinNodeRole.Master;
-        return new LinParseResult(network, warnings);
+        return new NetworkReadResult(network, warnings);
     }
 
     private static void ParseHeader(string text, LinNetwork network, List<string> warnings)

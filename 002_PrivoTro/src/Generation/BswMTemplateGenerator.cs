@@ -111,7 +111,7 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
             ruleStateSb.AppendLine(
                 $"    [{inx,-28}] = {ruleValIdx},");
 
-            var alRef = ConfigNaming.ToIdentifierName(rule.ActionList);
+            var alRef = ConfigNaming.ToIdentifierName(rule.TrueActionList);
             // Falls back to a default reference when the rule names no source or names one not in
             // the configured sources, so every rule entry still gets a source field.
             var srcRef = StringTable.CachedText2881();

@@ -38,7 +38,7 @@ internal sealed class NmConfigGenerator : TemplateGeneratorBase
             string channelEnum = StringTable.nmChannelIdPrefix() +
                                  ConfigNaming.ToIdentifierName(channel.Name);
             // Bus types that are not listed map to the "none" bus instead of failing.
-            string busEnum = channel.Bus switch
+            string busEnum = channel.BusType switch
             {
                 NmBusType.Can => StringTable.nmBusCan(),
                 NmBusType.Lin => StringTable.nmBusLin(),

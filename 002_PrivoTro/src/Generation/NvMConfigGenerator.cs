@@ -81,7 +81,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
             string accessMode = block.BlockType == NvMBlockType.Native
                 ? StringTable.nvNativeMode()
                 : StringTable.nvMirrorMode();
-            string primaryMode = block.Management == NvMBlockManagement.Redundant
+            string primaryMode = block.BlockManagement == NvMBlockManagement.Redundant
                 ? StringTable.nvRedundantMode()
                 : StringTable.nvDatasetMode();
             // Priority, retries and device index are clamped to 0..255 so each fits in one byte.
@@ -106,7 +106,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
             // block's start offset. Example: with lengths 4 and 8, where the second block is
             // redundant, ROM offsets are 0x0 and 0x4, and the RAM size is 4 + 16 = 20.
             romOffset += length;
-            ramOffset += length * (block.Management == NvMBlockManagement.Redundant ? 2 : 1);
+            ramOffset += length * (block.BlockManagement == NvMBlockManagement.Redundant ? 2 : 1);
             blockIndex++;
         }
 
@@ -127,7 +127,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
     private static Dictionary<string, bool> BuildConditions(NvMConfig config)
     {
         bool crc = config.Blocks.Any(block => block.CrcEnabled);
-        bool redundant = config.Blocks.Any(block => block.Management == NvMBlockManagement.Redundant);
+        bool redundant = config.Blocks.Any(block => block.BlockManagement == NvMBlockManagement.Redundant);
         // This uses the same non-empty test as BuildPlaceholders, so the switch and the default
         // table always agree.
         bool defaults = config.Blocks.Any(block =>

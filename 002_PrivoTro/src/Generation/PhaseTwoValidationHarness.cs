@@ -159,9 +159,9 @@ namespace Configuration
             {
                 string status = module.IsReady ? "PASS" : "FAIL";
                 Console.WriteLine($"  {module.Module,-6} {status}  {module.Summary}");
-                Console.WriteLine($"    Errors: {module.Validation.apx(ConfigValidationSeverity.Error)} " +
-                                  $"Warnings: {module.Validation.apx(ConfigValidationSeverity.Warning)} " +
-                                  $"Hints: {module.Validation.apx(ConfigValidationSeverity.Hint)}");
+                Console.WriteLine($"    Errors: {module.Validation.CountBySeverity(ConfigValidationSeverity.Error)} " +
+                                  $"Warnings: {module.Validation.CountBySeverity(ConfigValidationSeverity.Warning)} " +
+                                  $"Hints: {module.Validation.CountBySeverity(ConfigValidationSeverity.Hint)}");
 
                 // Pass findings are skipped here but stack integration notes below are always
                 // printed as passes.
@@ -173,8 +173,8 @@ namespace Configuration
 
                 // Totals use the severity counts rather than the printed findings, so Hint
                 // findings are shown but never counted.
-                totalErrors += module.Validation.apx(ConfigValidationSeverity.Error);
-                totalWarnings += module.Validation.apx(ConfigValidationSeverity.Warning);
+                totalErrors += module.Validation.CountBySeverity(ConfigValidationSeverity.Error);
+                totalWarnings += module.Validation.CountBySeverity(ConfigValidationSeverity.Warning);
                 Console.WriteLine();
             }
 

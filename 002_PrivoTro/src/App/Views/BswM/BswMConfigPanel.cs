@@ -144,13 +144,13 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         });
         dgv.Columns.Add(new DataGridViewTextBoxColumn
         {
-            DataPropertyName = nameof(BswMActionList.ActionsCli),
+            DataPropertyName = nameof(BswMActionList.ComMUser),
             HeaderText = StringTable.BswMHdrCli(),
             FillWeight = 70f,
         });
         dgv.Columns.Add(new DataGridViewTextBoxColumn
         {
-            DataPropertyName = nameof(BswMActionList.ActionsCser),
+            DataPropertyName = nameof(BswMActionList.ComMChannel),
             HeaderText = StringTable.BswMHdrCser(),
             FillWeight = 70f,
         });

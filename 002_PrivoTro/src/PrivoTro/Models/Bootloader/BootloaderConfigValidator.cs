@@ -651,7 +651,7 @@ namespace PrivoTro.Models.Bootloader
 
                 // Length is only checked for static sources. Other sources may have any length,
                 // including zero.
-                if (did.Source == BootloaderDataSource.Static && (did.Length == 0 || did.Length > 8))
+                if (did.Source == BootloaderDidSource.Static && (did.Length == 0 || did.Length > 8))
                 {
                     // Static sources hold 1..8 bytes.
                     AddError(

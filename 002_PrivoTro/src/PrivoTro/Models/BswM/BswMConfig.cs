@@ -54,7 +54,10 @@ public sealed class BswMRule
     /// Holds an action list name by string, as in the defaults; renaming an action list does not
     /// update the rules that reference it.
     /// </summary>
-    public string ActionList { get; set; } = string.Empty;
+    public string TrueActionList { get; set; } = string.Empty;
+
+    /// <summary>The action list run when the rule evaluates false, by name; empty for none.</summary>
+    public string FalseActionList { get; set; } = string.Empty;
 
     public string Source { get; set; } = string.Empty;
 
@@ -68,7 +71,8 @@ public sealed class BswMRule
     {
         Name = Name,
         Mode = Mode,
-        ActionList = ActionList,
+        TrueActionList = TrueActionList,
+        FalseActionList = FalseActionList,
         Source = Source,
         ConditionValue = ConditionValue,
         Priority = Priority
@@ -94,7 +98,7 @@ public sealed class BswMConfig
     {
         Sources = { new BswMRequestSource { Name = "RequestSource_EcuM" }, new BswMRequestSource { Name = "RequestSource_Ecu" } },
         ActionLists = { new BswMActionList { Name = "ActionList_Startup", Actions = "ComM_Startup:Conservative" }, new BswMActionList { Name = "ActionList_Shutdown", Actions = "ComM_Shutdown:Conservative" } },
-        Rules = { new BswMRule { Name = "Rule_Startup", Mode = BswMMode.Run, ActionList = "ActionList_Startup" }, new BswMRule { Name = "Rule_Shutdown", Mode = BswMMode.Shutdown, ActionList = "ActionList_Shutdown" } }
+        Rules = { new BswMRule { Name = "Rule_Startup", Mode = BswMMode.Run, TrueActionList = "ActionList_Startup" }, new BswMRule { Name = "Rule_Shutdown", Mode = BswMMode.Shutdown, TrueActionList = "ActionList_Shutdown" } }
     };
 
     /// <summary>

@@ -35,10 +35,10 @@ public sealed class BswMConfigValidator
         {
             // A missing ActionList and an unknown ActionList share one error code, so callers
             // cannot tell the two apart by code alone.
-            if (string.IsNullOrWhiteSpace(rule.ActionList))
+            if (string.IsNullOrWhiteSpace(rule.TrueActionList))
                 builder.AddError("BswM_RuleActionListMissing", $"Rule \"{DisplayName(rule.Name)}\" 未配置 ActionList。");
-            else if (!actionListNameSet.Contains(rule.ActionList.Trim()))
-                builder.AddError("BswM_RuleActionListMissing", $"Rule \"{DisplayName(rule.Name)}\" 引用不存在的 ActionList \"{rule.ActionList.Trim()}\"。");
+            else if (!actionListNameSet.Contains(rule.TrueActionList.Trim()))
+                builder.AddError("BswM_RuleActionListMissing", $"Rule \"{DisplayName(rule.Name)}\" 引用不存在的 ActionList \"{rule.TrueActionList.Trim()}\"。");
             // Source is optional: only a non-blank value must resolve.
             if (!string.IsNullOrWhiteSpace(rule.Source) && !sourceReferenceSet.Contains(rule.Source.Trim()))
                 builder.AddError("BswM_RuleSourceMissing", $"Rule \"{DisplayName(rule.Name)}\" 引用不存在的 Source \"{rule.Source.Trim()}\"。");

@@ -115,7 +115,7 @@ public static class StackIntegrationValidator
                 builder.AddError("DEM_NVM_BLK",
                     "DEM clear-persistence is on but no NvM block containing 'DEM' exists. Add the canonical DEM memory block first.");
             }
-            else if (memDtcBlock.Management != NvMBlockManagement.Redundant)
+            else if (memDtcBlock.BlockManagement != NvMBlockManagement.Redundant)
             {
                 builder.AddWarning("DEM_NVM_BLK",
                     $"DEM clear-persistence is on but its NvM block '{memDtcBlock.Name}' is not Redundant. Re-write of long-lived flags lacks redundant safety.");
@@ -213,7 +213,7 @@ public static class StackIntegrationValidator
         ConfigValidationBuilder builder,
         List<string> notes)
     {
-        var nmCanChannels = nm.Channels.Count(c => c.Bus == Models.Nm.NmBusType.Can);
+        var nmCanChannels = nm.Channels.Count(c => c.BusType == Models.Nm.NmBusType.Can);
         // Null entries in WakeupSources are tolerated and skipped. Only enabled CAN sources count.
         // This is a count comparison and does not match sources to particular channels.
         var canWakeups = ecuM.WakeupSources.Count(w => w is not null && w.Enabled && w.Source == Models.EcuM.EcuMWakeupBus.Can);

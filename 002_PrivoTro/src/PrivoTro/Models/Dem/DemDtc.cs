@@ -1,3 +1,5 @@
+using PrivoTro.Models.Common;
+
 namespace PrivoTro.Models.Dem;
 
 /// <summary>
