@@ -510,6 +510,7 @@ public static class StringTable
     public static string KnownSchemaFileName2() => nameof(KnownSchemaFileName2);
     public static string KnownSchemaFileName3() => nameof(KnownSchemaFileName3);
     public static string LengthTag() => nameof(LengthTag);
+    public static string LinLimitMessageFormat() => nameof(LinLimitMessageFormat);
     public static string LinearCategory() => nameof(LinearCategory);
     public static string MainSchemaTargetNamespace() => nameof(MainSchemaTargetNamespace);
     public static string MajorGroupName() => nameof(MajorGroupName);
@@ -525,6 +526,7 @@ public static class StringTable
     public static string NetworkNameGid() => nameof(NetworkNameGid);
     public static string NetworkOutputSubfolder() => nameof(NetworkOutputSubfolder);
     public static string NetworkRepresentationPropsTag() => nameof(NetworkRepresentationPropsTag);
+    public static string NeuronLimitMessageFormat() => nameof(NeuronLimitMessageFormat);
     public static string NeuronLimitTitle() => nameof(NeuronLimitTitle);
     public static string NodeLimitMessage() => nameof(NodeLimitMessage);
     public static string NodeLimitTitle() => nameof(NodeLimitTitle);

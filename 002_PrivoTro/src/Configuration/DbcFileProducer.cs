@@ -1,4 +1,5 @@
 using App.Localization;
+using PrivoTro.Conversion;
 using PrivoTro.Models;
 
 namespace Configuration;
@@ -52,7 +53,7 @@ internal sealed class DbcFileProducer
 
         // Reached for full-network mode and for any per-unit mode with no unit name; this job is
         // produced even when it has no messages.
-        yield return CreateJob(plan.FilteredDatabase.als(), workRoot, outputRoot, StringTable.hic(), databaseName, databaseName + StringTable.frl(), databaseLabel, null);
+        yield return CreateJob(NetworkDatabaseSnapshot.FromDatabase(plan.FilteredDatabase).ToDatabase(), workRoot, outputRoot, StringTable.hic(), databaseName, databaseName + StringTable.frl(), databaseLabel, null);
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
         ArgumentNullException.ThrowIfNull(options, StringTable.hpb());
         ArgumentNullException.ThrowIfNull(log, StringTable.hom());
 
-        int messageCount = DatabaseStatistics.bxz(database);
+        int messageCount = DatabaseStatistics.CountNeurons(database);
         if (messageCount == 0)
         {
             log.bta(StringTable.hpc());
@@ -30,17 +30,17 @@ internal sealed class GenerationPlanner : IGenerationPlanner
         // ignore them.
         bool applyFreeLimits = GenerationLimits.FreeVersion && !options.IgnoreFreeVersionLimits;
 
-        if (FreeVersionPolicy.alm(messageCount, applyFreeLimits))
+        if (FreeVersionPolicy.ExceedsNeuronLimit(messageCount, applyFreeLimits))
         {
-            log.btc(GenerationLimits.alq(messageCount));
+            log.btc(GenerationLimits.FormatNeuronLimitMessage(messageCount));
             return null;
         }
 
         // Unit names are counted on the unfiltered database, before the free-version unit limit is
         // checked.
-        IReadOnlyList<string> ecuNames = DatabaseStatistics.bxy(database);
+        IReadOnlyList<string> ecuNames = DatabaseStatistics.GetNodes(database);
 
-        if (FreeVersionPolicy.aln(ecuNames.Count, applyFreeLimits))
+        if (FreeVersionPolicy.ExceedsNodeLimit(ecuNames.Count, applyFreeLimits))
         {
             log.btc(StringTable.hpd());
             return null;

@@ -106,7 +106,7 @@ internal static partial class ErrorSummarizer
         // Repeated until none remain, so "/frame/frame/frame" collapses to "/frame".
         while (normalized.Contains("/frame/frame", StringComparison.Ordinal))
         {
-            normalized = normalized.Replace("/frame/frame", "/frame", StringComparison.Ordinal);
+            normalized = normalized.Replace("/frame/frame", "/frame");
         }
 
         // Output is capped at 480 characters plus "..." so the summary stays short.

@@ -78,7 +78,7 @@ namespace App.Dbc
             // collide with the generated package SHORT-NAMEs.
             if (model.ArxmlPreservation != null)
             {
-                packages.AddRange(ArxmlPreservationHelper.CreatePreservedPackages(model.ArxmlPreservation, Ns));
+                packages.AddRange(ArxmlPreservationHelper.ParseExtraPackages(model.ArxmlPreservation, Ns));
             }
 
             var doc = new XDocument(
@@ -198,7 +198,7 @@ namespace App.Dbc
             // The legacy schema takes the speed in kbit/s and no FD rate. For example, 500000
             // becomes 500. Rates below 1000 are clamped to 1, so the value never rounds to 0. The
             // order of children also differs from the newer branch.
-            if (schemaVersion == SchemaCatalog.VersionCheckResult.Legacy)
+            if (schemaVersion == SchemaCatalog.VersionCheckResult.Compatible)
             {
                 var speedKbps = Math.Max(1, baud / 1000);
                 return new XElement(Ns + StringTable.ClusterConditionalTag(),

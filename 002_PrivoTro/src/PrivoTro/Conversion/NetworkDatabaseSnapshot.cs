@@ -36,8 +36,8 @@ internal sealed class NetworkDatabaseSnapshot
         NetworkDatabaseSnapshot target = new()
         {
             SourceFilePath = source.SourceFilePath,
-            DbcPreservation = source.DbcPreservation?.all(),
-            ArxmlPreservation = source.ArxmlPreservation?.alh(),
+            DbcPreservation = source.DbcPreservation?.Clone(),
+            ArxmlPreservation = source.ArxmlPreservation?.Clone(),
             Network = cloneNetwork(source.Network),
             MappingParameters = new Dictionary<string, string>(
                 source.MappingParameters,
@@ -60,8 +60,8 @@ internal sealed class NetworkDatabaseSnapshot
         NetworkDatabase target = new()
         {
             SourceFilePath = SourceFilePath,
-            DbcPreservation = DbcPreservation?.all(),
-            ArxmlPreservation = ArxmlPreservation?.alh(),
+            DbcPreservation = DbcPreservation?.Clone(),
+            ArxmlPreservation = ArxmlPreservation?.Clone(),
             Network = cloneNetwork(Network)
         };
 
