@@ -609,11 +609,11 @@ namespace App.Dbc
         {
             if (string.IsNullOrEmpty(s))
                 return string.Empty;
-            return s.Replace(Announce.Quote, Announce.SpcSemicolonSpc, StringComparison.Ordinal)
+            return s.Replace(Announce.Quote, Announce.SpcSemicolonSpc)
                 .Replace('\n', ' ')
                 .Replace('\r', ' ')
-                .Replace(Announce.Backtick, Announce.LR, StringComparison.Ordinal)
-                .Replace(Announce.StringesC, Announce.VT, StringComparison.Ordinal);
+                .Replace(Announce.Backtick, Announce.LR)
+                .Replace(Announce.StringesC, Announce.VT);
         }
     }
 }

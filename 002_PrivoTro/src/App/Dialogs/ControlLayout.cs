@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using App.Localization;
+using PrineTec.Auth.Utilities;
 
 namespace App.Dialogs;
 
@@ -11,14 +12,14 @@ internal static class ControlLayout
     public const string InlineActionBarKey = "InlineActionBar";
     private const int BrowseButtonInteriorHorizontalOverheadDips = 4;
 
-    public static Padding TopBarPadding => LayoutHelper.Scale(8, 2, 8, 4);
-    public static Padding CaptionLabelMargin => LayoutHelper.Scale(3, 2, 8, 2);
-    public static Padding FieldMargin => LayoutHelper.Scale(0, 2, 3, 2);
-    public static Padding BrowseButtonMargin => LayoutHelper.Scale(3, 2, 3, 2);
-    public static Padding ActionButtonPadding => LayoutHelper.Scale(6, 2, 6, 2);
-    public static Padding ActionButtonMargin => LayoutHelper.Scale(0, 0, 4, 0);
+    public static Padding TopBarPadding => UiSpacing.S(8, 2, 8, 4);
+    public static Padding CaptionLabelMargin => UiSpacing.S(3, 2, 8, 2);
+    public static Padding FieldMargin => UiSpacing.S(0, 2, 3, 2);
+    public static Padding BrowseButtonMargin => UiSpacing.S(3, 2, 3, 2);
+    public static Padding ActionButtonPadding => UiSpacing.S(6, 2, 6, 2);
+    public static Padding ActionButtonMargin => UiSpacing.S(0, 0, 4, 0);
 
-    public static int CompactToolbarHeight => LayoutHelper.Scale(24);
+    public static int CompactToolbarHeight => UiSpacing.S(24);
 
     /// <summary>
     /// Builds a throwaway button styled like a real tagged browse button and returns its auto-sized
@@ -102,13 +103,13 @@ internal static class ControlLayout
         nestedEditor.Height = controlHeight;
         nestedEditor.Margin = FieldMargin;
 
-        StyleToolbarButton(nestedBrowseButton, palette, true, browseSize, LayoutHelper.Scale(3, 2, 4, 2));
-        StyleToolbarButton(nestedActionButton, palette, false, actionSize, LayoutHelper.Scale(0, 2, 3, 2));
+        StyleToolbarButton(nestedBrowseButton, palette, true, browseSize, UiSpacing.S(3, 2, 4, 2));
+        StyleToolbarButton(nestedActionButton, palette, false, actionSize, UiSpacing.S(0, 2, 3, 2));
     }
 
     public static void RefreshControlFont(Control topBar)
     {
-        LayoutHelper.Scale(topBar.Font);
+        UiSpacing.UseScaleFont(topBar.Font);
         RefreshButtonTheme(topBar);
     }
 
@@ -173,8 +174,8 @@ internal static class ControlLayout
         inlineActionBar.Dock = DockStyle.Top;
         inlineActionBar.FlowDirection = FlowDirection.LeftToRight;
         inlineActionBar.WrapContents = false;
-        inlineActionBar.Padding = LayoutHelper.UniformPadding(0);
-        inlineActionBar.Margin = LayoutHelper.Scale(0, 2, 0, 0);
+        inlineActionBar.Padding = UiSpacing.Pad(0);
+        inlineActionBar.Margin = UiSpacing.S(0, 2, 0, 0);
     }
 
     public static void StyleActionButton(Button actionButton)
@@ -210,8 +211,8 @@ internal static class ControlLayout
         topBarCell.Anchor = AnchorStyles.Top | AnchorStyles.Left;
         topBarCell.ColumnCount = 2;
         topBarCell.RowCount = 1;
-        topBarCell.Padding = LayoutHelper.UniformPadding(0);
-        topBarCell.Margin = LayoutHelper.Scale(3, 2, 3, 2);
+        topBarCell.Padding = UiSpacing.Pad(0);
+        topBarCell.Margin = UiSpacing.S(3, 2, 3, 2);
         topBarCell.ColumnStyles.Clear();
         topBarCell.RowStyles.Clear();
         topBarCell.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));

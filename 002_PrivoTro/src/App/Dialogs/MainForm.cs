@@ -8,6 +8,7 @@ using PrineTec.Auth.Abstractions;
 using PrineTec.Auth.Integration;
 using PrivoTro.Models;
 using Generator.Ui;
+using PrineTec.Auth.Utilities;
 
 public class MainForm : Form, IAuthApplicationHost
 {
@@ -65,7 +66,7 @@ public class MainForm : Form, IAuthApplicationHost
         this.InitializeComponent();
         // Scaling is set from the form font before any scaled padding or margins are computed in
         // BuildWorkspaces.
-        LayoutHelper.Scale(this.Font);
+        UiSpacing.UseScaleFont(this.Font);
         WindowHelper.Restore(this);
         this.WindowState = FormWindowState.Maximized;
         this.application.AppIcon.ApplyTo(this);
@@ -177,23 +178,23 @@ public class MainForm : Form, IAuthApplicationHost
             workspace.AddStatusChanged(this.OnWorkflowStateChanged);
         }
 
-        var codeGenerationTab = new TabPage(StringTable.CachedText1049()) { Padding = LayoutHelper.ScalePadding(4) };
+        var codeGenerationTab = new TabPage(StringTable.CachedText1049()) { Padding = UiSpacing.Pad(4) };
         codeGenerationTab.Controls.Add(this.codeGenerationPanel);
-        var generationTab = new TabPage(StringTable.CachedText1050()) { Padding = LayoutHelper.ScalePadding(4) };
+        var generationTab = new TabPage(StringTable.CachedText1050()) { Padding = UiSpacing.Pad(4) };
         generationTab.Controls.Add(this.generationPanel);
-        var linNetworkTab = new TabPage(StringTable.CachedText1051()) { Padding = LayoutHelper.ScalePadding(4) };
+        var linNetworkTab = new TabPage(StringTable.CachedText1051()) { Padding = UiSpacing.Pad(4) };
         linNetworkTab.Controls.Add(this.linNetworkPage);
-        var timingTab = new TabPage(StringTable.CachedText1052()) { Padding = LayoutHelper.ScalePadding(4) };
+        var timingTab = new TabPage(StringTable.CachedText1052()) { Padding = UiSpacing.Pad(4) };
         timingTab.Controls.Add(this.timingModule);
-        var interruptTab = new TabPage(StringTable.CachedText1053()) { Padding = LayoutHelper.ScalePadding(4) };
+        var interruptTab = new TabPage(StringTable.CachedText1053()) { Padding = UiSpacing.Pad(4) };
         interruptTab.Controls.Add(this.interruptModule);
-        var nvmBlockTab = new TabPage(StringTable.CachedText1054()) { Padding = LayoutHelper.ScalePadding(4) };
+        var nvmBlockTab = new TabPage(StringTable.CachedText1054()) { Padding = UiSpacing.Pad(4) };
         nvmBlockTab.Controls.Add(this.nvmBlockGridPanel);
-        var ecuMTab = new TabPage(StringTable.CachedText1055()) { Padding = LayoutHelper.ScalePadding(4) };
+        var ecuMTab = new TabPage(StringTable.CachedText1055()) { Padding = UiSpacing.Pad(4) };
         ecuMTab.Controls.Add(this.ecuMSettingsPage);
-        var bswMTab = new TabPage(StringTable.CachedText1056()) { Padding = LayoutHelper.ScalePadding(4) };
+        var bswMTab = new TabPage(StringTable.CachedText1056()) { Padding = UiSpacing.Pad(4) };
         bswMTab.Controls.Add(this.bswMConfigPanel);
-        var nmTab = new TabPage(StringTable.CachedText1057()) { Padding = LayoutHelper.ScalePadding(4) };
+        var nmTab = new TabPage(StringTable.CachedText1057()) { Padding = UiSpacing.Pad(4) };
         nmTab.Controls.Add(this.nmConfigPage);
 
         // The order of these Add calls sets the tab indices that ActiveWorkspace,
@@ -550,7 +551,7 @@ public class MainForm : Form, IAuthApplicationHost
         this.startupPanel.Controls.Add(this.startupLayout);
         this.startupPanel.Dock = DockStyle.Top;
         this.startupPanel.Name = StringTable.CachedText1099();
-        this.startupPanel.Padding = LayoutHelper.ScalePadding(12);
+        this.startupPanel.Padding = UiSpacing.Pad(12);
         this.startupPanel.TabIndex = 1;
         // 
         // startupLayout
@@ -584,7 +585,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.productNameLabel.AutoSize = false;
         this.productNameLabel.Dock = DockStyle.Fill;
-        this.productNameLabel.Margin = LayoutHelper.Scale(8, 0, 0, 0);
+        this.productNameLabel.Margin = UiSpacing.S(8, 0, 0, 0);
         this.productNameLabel.Name = StringTable.CachedText1101();
         this.productNameLabel.Tag = StringTable.CachedText127();
         this.productNameLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -593,7 +594,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.productVersionLabel.AutoSize = false;
         this.productVersionLabel.Dock = DockStyle.Fill;
-        this.productVersionLabel.Margin = LayoutHelper.Scale(8, 0, 0, 0);
+        this.productVersionLabel.Margin = UiSpacing.S(8, 0, 0, 0);
         this.productVersionLabel.Name = StringTable.CachedText1102();
         this.productVersionLabel.Tag = StringTable.CachedText128();
         this.productVersionLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -602,7 +603,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.configurationNameLabel.AutoSize = false;
         this.configurationNameLabel.Dock = DockStyle.Fill;
-        this.configurationNameLabel.Margin = LayoutHelper.Scale(8, 0, 0, 0);
+        this.configurationNameLabel.Margin = UiSpacing.S(8, 0, 0, 0);
         this.configurationNameLabel.Name = StringTable.CachedText1103();
         this.configurationNameLabel.Tag = StringTable.CachedText128();
         this.configurationNameLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -611,7 +612,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.websiteLinkLabel.AutoSize = false;
         this.websiteLinkLabel.Dock = DockStyle.Fill;
-        this.websiteLinkLabel.Margin = LayoutHelper.Scale(8, 0, 0, 0);
+        this.websiteLinkLabel.Margin = UiSpacing.S(8, 0, 0, 0);
         this.websiteLinkLabel.Name = StringTable.CachedText1104();
         this.websiteLinkLabel.TabStop = true;
         this.websiteLinkLabel.Tag = StringTable.CachedText126();
@@ -621,7 +622,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.contentPanel.Dock = DockStyle.Fill;
         this.contentPanel.Name = StringTable.CachedText1105();
-        this.contentPanel.Padding = LayoutHelper.ScalePadding(12);
+        this.contentPanel.Padding = UiSpacing.Pad(12);
         this.contentPanel.TabIndex = 2;
         // 
         // statusStrip

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using PrineTec.Auth.Utilities;
 
 namespace App.Dialogs;
 
@@ -79,7 +80,7 @@ internal static class PanelRenderer
 		}
 		DrawGloss(graphics, card, radius, graphicsPath);
 		// Accent strip is at least 3 pixels even at low DPI scaling.
-		int num = Math.Max(3, LayoutHelper.adf(4));
+		int num = Math.Max(3, UiSpacing.S(4));
 		// The path is extended by the radius so only its top corners are rounded; clipping to the
 		// card then cuts the rest.
 		using (GraphicsPath graphicsPath2 = CreateRoundedPath(new Rectangle(card.X, card.Y, card.Width, num + radius), radius))
@@ -175,8 +176,8 @@ internal static class PanelRenderer
 		}
 		graphics.Restore(state);
 		Rectangle lower = bounds;
-		lower.Y += Math.Max(2, LayoutHelper.adf(2));
-		lower.Height -= Math.Max(2, LayoutHelper.adf(2));
+		lower.Y += Math.Max(2, UiSpacing.S(2));
+		lower.Height -= Math.Max(2, UiSpacing.S(2));
 		using GraphicsPath graphicsPath2 = CreateRoundedPath(lower, radius);
 		using Pen pen3 = new Pen(Color.FromArgb(70, 0, 0, 0));
 		graphics.DrawPath(pen3, graphicsPath2);

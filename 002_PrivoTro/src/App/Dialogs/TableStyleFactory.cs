@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using PrineTec.Auth.Utilities;
 
 namespace App.Dialogs
 {
@@ -29,12 +30,12 @@ namespace App.Dialogs
         }
         
         /// <summary>
-        /// The pixel size is passed through LayoutHelper.Scale so fixed rows follow the display
+        /// The pixel size is passed through UiSpacing.S so fixed rows follow the display
         /// scaling.
         /// </summary>
         public static System.Windows.Forms.RowStyle RowAbsolute(int r)
         {
-            return new System.Windows.Forms.RowStyle(SizeType.Absolute, LayoutHelper.Scale(r));
+            return new System.Windows.Forms.RowStyle(SizeType.Absolute, UiSpacing.S(r));
         }
 
         /// <summary>
@@ -60,7 +61,7 @@ namespace App.Dialogs
 
         public static System.Windows.Forms.ColumnStyle ColumnAbsolute(int r)
         {
-            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, LayoutHelper.Scale(r));
+            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, UiSpacing.S(r));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using App.Localization;
+using PrineTec.Auth.Utilities;
 
 namespace App.Dialogs
 {
@@ -43,7 +44,7 @@ namespace App.Dialogs
         {
             // Theme and primary-button styling run after base.OnShown, so they apply on top of any
             // Shown handlers.
-            LayoutHelper.Scale(Font);
+            UiSpacing.UseScaleFont(Font);
             base.OnShown(e);
             ThemeManager.Apply(this, context.Configuration.Current.Theme);
             ThemeManager.StylePrimaryButton(closeButton, ThemeManager.CurrentPalette);
@@ -77,13 +78,13 @@ namespace App.Dialogs
             mainLayout.Controls.Add(contentTextBox, 0, 0);
             mainLayout.Controls.Add(buttonLayout, 0, 1);
             mainLayout.Dock = DockStyle.Fill;
-            mainLayout.Padding = LayoutHelper.UniformPadding(12);
+            mainLayout.Padding = UiSpacing.Pad(12);
             mainLayout.RowCount = 2;
             mainLayout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
             mainLayout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             contentTextBox.BorderStyle = BorderStyle.FixedSingle;
             contentTextBox.Dock = DockStyle.Fill;
-            contentTextBox.Margin = LayoutHelper.Scale(0, 0, 0, 10);
+            contentTextBox.Margin = UiSpacing.S(0, 0, 0, 10);
             contentTextBox.Multiline = true;
             contentTextBox.Name = StringTable.TextViewerTextBoxName();
             contentTextBox.ReadOnly = true;

@@ -4,6 +4,7 @@ using App.Dialogs;
 using Configuration;
 using App.Dbc;
 using PrivoTro.Models;
+using PrineTec.Auth.Utilities;
 
 
 
@@ -38,7 +39,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	{
 		projectContext = workspace;
 		InitializeComponent();
-		LayoutHelper.UpdateScale(Font);
+		UiSpacing.UseScaleFont(Font);
 		FontChanged += OnPanelFontChanged;
 		ControlLayout.ConfigureTextButton(browseSourceButton);
 		ControlLayout.ConfigureTextButton(browseOutputButton);
@@ -83,7 +84,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 
 	private void ApplyLayout()
 	{
-		LayoutHelper.UpdateScale(Font);
+		UiSpacing.UseScaleFont(Font);
 		layoutTable.Padding = ControlLayout.TopBarPadding;
 		sourceLabel.Margin = ControlLayout.CaptionLabelMargin;
 		sourceTextBox.Margin = ControlLayout.FieldMargin;

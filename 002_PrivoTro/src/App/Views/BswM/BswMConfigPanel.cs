@@ -5,6 +5,7 @@ using App.Dialogs;
 using App.Localization;
 using PrivoTro.Models.BswM;
 using Generator.Ui;
+using PrineTec.Auth.Utilities;
 
 namespace App.Views.BswM;
 /// <summary>Редактор конфигурации BswM.</summary>
@@ -59,8 +60,8 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             Dock = DockStyle.Top,
             AutoSize = true,
             ColumnCount = 2,
-            Margin = LayoutHelper.Px(0),
-            Padding = LayoutHelper.Ltrb(0, 0, 0, 6),
+            Margin = UiSpacing.Pad(0),
+            Padding = UiSpacing.S(0, 0, 0, 6),
         };
         // Label column sizes to its text; the text box takes the rest of the width.
         initPanel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -70,7 +71,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         {
             Text = StringTable.BswMInitialActionListLabel(),
             AutoSize = true,
-            Padding = LayoutHelper.Ltrb(0, 6, 8, 0),
+            Padding = UiSpacing.S(0, 6, 8, 0),
         }, 0, 0);
         initPanel.Controls.Add(_boxInitial, 1, 0);
 
@@ -81,7 +82,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             Dock = DockStyle.Fill,
             ColumnCount = 1,
             RowCount = 2,
-            Margin = LayoutHelper.Px(0),
+            Margin = UiSpacing.Pad(0),
         };
         split.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         split.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
@@ -183,7 +184,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         {
             Dock = DockStyle.Top,
             AutoSize = true,
-            Margin = LayoutHelper.Px(0),
+            Margin = UiSpacing.Pad(0),
         };
         var btnAdd = new Button { Text = StringTable.FwWorkspaceBtnAdd(), AutoSize = true };
         btnAdd.Click += (_, _) => onAdd();
@@ -195,7 +196,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             Dock = DockStyle.Fill,
             ColumnCount = 1,
             RowCount = 2,
-            Margin = LayoutHelper.Px(0),
+            Margin = UiSpacing.Pad(0),
         };
         inner.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         inner.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));

@@ -3,6 +3,7 @@ using App.Localization;
 using PrivoTro.Models;
 using PrivoTro.Models.Lin;
 using Generator.Ui;
+using PrineTec.Auth.Utilities;
 
 namespace App.Views.BswM;
 
@@ -51,7 +52,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private void ApplyHeaderTheme()
     {
-        LayoutHelper.adf(Font);
+        UiSpacing.UseScaleFont(Font);
         ControlLayout.LayoutCaptionRow(m_PathLabel, m_PathTextBox, m_BrowseButton, m_ImportButton, ThemeManager.CurrentPalette);
     }
 
@@ -68,7 +69,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
             Dock = DockStyle.Fill,
             ColumnCount = 1,
             RowCount = 2,
-            Margin = LayoutHelper.adh(0)
+            Margin = UiSpacing.Pad(0)
         };
         layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
@@ -92,7 +93,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 4,
             RowCount = 1,
-            Margin = LayoutHelper.adf(0, 0, 0, 4),
+            Margin = UiSpacing.S(0, 0, 0, 4),
             Tag = StringTable.dsq()
         };
         header.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -116,13 +117,13 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private TabPage BuildGeneralTab()
     {
-        TabPage page = new(StringTable.hic()) { Padding = LayoutHelper.adh(8) };
+        TabPage page = new(StringTable.hic()) { Padding = UiSpacing.Pad(8) };
         TableLayoutPanel layout = new()
         {
             Dock = DockStyle.Top,
             AutoSize = true,
             ColumnCount = 2,
-            Margin = LayoutHelper.adh(0)
+            Margin = UiSpacing.Pad(0)
         };
         layout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
@@ -163,7 +164,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private TabPage BuildNodesTab()
     {
-        TabPage page = new(StringTable.ehh()) { Padding = LayoutHelper.adh(8) };
+        TabPage page = new(StringTable.ehh()) { Padding = UiSpacing.Pad(8) };
         m_NodesGrid = BuildGrid();
         m_NodesGrid.Columns.Add(CreateTextColumn(StringTable.iaw(), StringTable.ikr(), 140));
         m_NodesGrid.Columns.Add(EnumBinding.CreateEnumColumn<LinNodeRole>(StringTable.iks(), StringTable.iks(), null, 80f));
@@ -177,7 +178,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private TabPage BuildFramesTab()
     {
-        TabPage page = new(StringTable.ehs()) { Padding = LayoutHelper.adh(8) };
+        TabPage page = new(StringTable.ehs()) { Padding = UiSpacing.Pad(8) };
         m_FramesGrid = BuildGrid();
         m_FramesGrid.Columns.Add(CreateTextColumn(StringTable.iaw(), StringTable.iku(), 130));
         DataGridViewTextBoxColumn frameIdColumn = CreateTextColumn(StringTable.ikv(), StringTable.ikw(), 60);
@@ -215,7 +216,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private TabPage BuildSignalsTab()
     {
-        TabPage page = new(StringTable.gjk()) { Padding = LayoutHelper.adh(8) };
+        TabPage page = new(StringTable.gjk()) { Padding = UiSpacing.Pad(8) };
         m_SignalsGrid = BuildGrid();
         m_SignalsGrid.Columns.Add(CreateTextColumn(StringTable.iaw(), StringTable.ilb(), 130));
         m_SignalsGrid.Columns.Add(CreateTextColumn(StringTable.ilc(), StringTable.ild(), 110));
@@ -233,7 +234,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private TabPage BuildScheduleTab()
     {
-        TabPage page = new(StringTable.ilj()) { Padding = LayoutHelper.adh(8) };
+        TabPage page = new(StringTable.ilj()) { Padding = UiSpacing.Pad(8) };
         m_TablesList = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         m_TablesList.SelectedIndexChanged += OnTableSelectionChanged;
         Button addTableButton = new() { Text = StringTable.ilk(), AutoSize = true };
@@ -522,14 +523,14 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private static Control BuildGridToolbar(DataGridView grid, params Button[] buttons)
     {
-        FlowLayoutPanel toolbar = new() { Dock = DockStyle.Top, AutoSize = true, Margin = LayoutHelper.adh(0) };
+        FlowLayoutPanel toolbar = new() { Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0) };
         toolbar.Controls.AddRange([.. buttons.Cast<Control>()]);
         TableLayoutPanel layout = new()
         {
             Dock = DockStyle.Fill,
             ColumnCount = 1,
             RowCount = 2,
-            Margin = LayoutHelper.adh(0)
+            Margin = UiSpacing.Pad(0)
         };
         layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
@@ -566,18 +567,18 @@ public sealed class LinNetworkPage : ConfigPanelBase
         // RowCount++ yields the old count, so the new field goes into the row it just added.
         int row = layout.RowCount++;
         layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        layout.Controls.Add(new Label { Text = labelText, AutoSize = true, Padding = LayoutHelper.adf(0, 6, 12, 0) }, 0, row);
+        layout.Controls.Add(new Label { Text = labelText, AutoSize = true, Padding = UiSpacing.S(0, 6, 12, 0) }, 0, row);
         // Numeric editors are anchored rather than docked, so they keep their natural width
         // instead of stretching across the column.
         if (editor is NumericUpDown)
         {
             editor.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-            editor.Margin = LayoutHelper.adf(0, 3, 0, 3);
+            editor.Margin = UiSpacing.S(0, 3, 0, 3);
         }
         else
         {
             editor.Dock = DockStyle.Fill;
-            editor.Margin = LayoutHelper.adf(0, 3, 0, 3);
+            editor.Margin = UiSpacing.S(0, 3, 0, 3);
         }
         layout.Controls.Add(editor, 1, row);
     }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using App.Dialogs;
 using PrivoTro.Models.Nm;
 using Generator.Ui;
+using PrineTec.Auth.Utilities;
 
 namespace App.Views.BswM;
 
@@ -64,7 +65,7 @@ public sealed class NmConfigPage : ConfigPanelBase
 
         var buttons = new FlowLayoutPanel
         {
-            Dock = DockStyle.Top, AutoSize = true, Margin = LayoutHelper.UniformPadding(0)
+            Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0)
         };
         var addChannel = new Button { Text = "Add Channel", AutoSize = true };
         // The name uses count + 1, so adding after a removal can repeat an existing name; with
@@ -77,7 +78,7 @@ public sealed class NmConfigPage : ConfigPanelBase
         var channelsHeader = new Label
         {
             Text = "Bus channels (one NM instance per channel):", AutoSize = true, Tag = "Bold",
-            Margin = LayoutHelper.Padding(0, 0, 0, 2)
+            Margin = UiSpacing.S(0, 0, 0, 2)
         };
 
         var settings = BuildSettings();
@@ -88,7 +89,7 @@ public sealed class NmConfigPage : ConfigPanelBase
             Dock = DockStyle.Fill,
             ColumnCount = 1,
             RowCount = 4,
-            Margin = LayoutHelper.UniformPadding(0)
+            Margin = UiSpacing.Pad(0)
         };
         // Only the grid row takes a percentage, so it fills whatever height the auto-sized header,
         // buttons and settings leave over.
@@ -112,8 +113,8 @@ public sealed class NmConfigPage : ConfigPanelBase
             AutoSize = true,
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
-            Margin = LayoutHelper.UniformPadding(0),
-            Padding = LayoutHelper.Padding(0, 8, 0, 0)
+            Margin = UiSpacing.Pad(0),
+            Padding = UiSpacing.S(0, 8, 0, 0)
         };
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
@@ -213,19 +214,19 @@ public sealed class NmConfigPage : ConfigPanelBase
         settings.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         settings.Controls.Add(new Label
         {
-            Text = label, AutoSize = true, AutoEllipsis = false, Padding = LayoutHelper.Padding(0, 6, 12, 0)
+            Text = label, AutoSize = true, AutoEllipsis = false, Padding = UiSpacing.S(0, 6, 12, 0)
         }, 0, row);
         // NumericUpDowns are anchored to keep their natural width, while the other controls fill
         // the wide second column.
         if (control is NumericUpDown d)
         {
             d.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-            d.Margin = LayoutHelper.Padding(0, 3, 0, 3);
+            d.Margin = UiSpacing.S(0, 3, 0, 3);
         }
         else
         {
             control.Dock = DockStyle.Fill;
-            control.Margin = LayoutHelper.Padding(0, 3, 0, 3);
+            control.Margin = UiSpacing.S(0, 3, 0, 3);
         }
 
         settings.Controls.Add(control, 1, row);

@@ -6,6 +6,7 @@ namespace App.Views.BswM
     using App.Localization;
     using PrivoTro.Models.NvM;
     using Generator.Ui;
+    using PrineTec.Auth.Utilities;
 
     /// <summary>
     /// config gösterici; ekle/sil/duzenle.
@@ -119,14 +120,14 @@ namespace App.Views.BswM
                 Dock = DockStyle.Top,
                 AutoSize = true,
                 FlowDirection = FlowDirection.LeftToRight,
-                Margin = LayoutHelper.Scaled(0)
+                Margin = UiSpacing.Pad(0)
             };
             var lblTip = new Label
             {
                 Text = StringTable.NvMBlocksColumnTip(),
                 AutoSize = true,
                 Tag = StringTable.StrongTag(),
-                Margin = LayoutHelper.Scaled(0, 0, 0, 2)
+                Margin = UiSpacing.S(0, 0, 0, 2)
             };
             var btnAdd = new Button { Text = StringTable.BtnAdd(), AutoSize = true };
             btnAdd.Click += (_, _) =>
@@ -148,7 +149,7 @@ namespace App.Views.BswM
                 Dock = DockStyle.Fill,
                 ColumnCount = 1,
                 RowCount = 3,
-                Margin = LayoutHelper.Scaled(0)
+                Margin = UiSpacing.Pad(0)
             };
             table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
