@@ -34,10 +34,10 @@ internal enum AuthTextKeys
     FeedbackValidationFieldRequired,
     FeedbackValidationFieldTooLong,
     FeedbackValidationInvalidIssue,
+    FeedbackValidationSenderEmailInvalid,
     FeedbackValidationSenderEmailRequired,
     FeedbackValidationSenderEmailTooLong,
     FeedbackValidationSenderNameTooLong,
-    FeedbackValidationSenderPhoneInvalid,
     FeedbackValidationSenderPhoneRequired,
     FeedbackValidationSenderPhoneTooLong,
 }

@@ -1,5 +1,3 @@
-using PrineTec.App;
-
 namespace PrineTec.Auth
 {
     public sealed class SendCodeResult

@@ -1,5 +1,3 @@
-using PrineTec.Auth.Configuration;
-
 namespace PrineTec.Auth;
 
 public interface IAuthAppConfiguration

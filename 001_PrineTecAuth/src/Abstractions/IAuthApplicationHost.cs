@@ -1,5 +1,3 @@
-using PrineTec.Auth.UserManagement;
-
 namespace PrineTec.Auth.Abstractions;
 
 public interface IAuthApplicationHost
@@ -14,4 +12,8 @@ public interface IAuthApplicationHost
     /// Returns null when no reason is given.
     /// </summary>
     string? PromptForReauthenticationReason(AuthUser user);
+    /// <summary>
+    /// Locks or unlocks the host; user, when given, is the signed-in user that it shows.
+    /// </summary>
+    void ApplyLockState(bool isLocked, AuthUser? user);
 }

@@ -1,5 +1,3 @@
-using PrineTec.Auth.Configuration;
-
 namespace PrineTec.Auth.Abstractions;
 
 public interface IAuthConfigurationStore

@@ -1,5 +1,3 @@
-using PrineTec.Auth.UserInterface.Style;
-
 namespace PrineTec.Auth.Abstractions;
 
 public interface IAuthDialogTheme

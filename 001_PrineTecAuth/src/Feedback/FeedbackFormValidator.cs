@@ -10,7 +10,7 @@ internal static class FeedbackFormValidator
 {
     /// <summary>
     /// Empty or whitespace-only input fails, and so does anything over 120 characters after
-    /// trimming.
+    /// trimming or anything that is not an e-mail address.
     /// </summary>
     public static bool TryValidateSenderEmail(string raw, out string error)
     {
@@ -24,6 +24,16 @@ internal static class FeedbackFormValidator
         if (raw.Length > 120)
         {
             error = AuthText.Get(AuthTextKeys.FeedbackValidationSenderEmailTooLong);
+            return false;
+        }
+
+        try
+        {
+            _ = new MailAddress(raw);
+        }
+        catch (FormatException)
+        {
+            error = AuthText.Get(AuthTextKeys.FeedbackValidationSenderEmailInvalid);
             return false;
         }
 
@@ -43,16 +53,6 @@ internal static class FeedbackFormValidator
         if (raw.Length > 254)
         {
             error = AuthText.Get(AuthTextKeys.FeedbackValidationSenderPhoneTooLong);
-            return false;
-        }
-
-        try
-        {
-            _ = new MailAddress(raw);
-        }
-        catch (FormatException)
-        {
-            error = AuthText.Get(AuthTextKeys.FeedbackValidationSenderPhoneInvalid);
             return false;
         }
 

@@ -76,12 +76,12 @@ public class LoginVerificationForm : Form
     protected override void OnShown(EventArgs e)
     {
         // Runs first so the Px values below use the scale of the form's current font.
-        UiSpacing.Configure(this.Font);
+        UiSpacing.UseScaleFont(this.Font);
         base.OnShown(e);
-        _theme.ApplyTheme(this);
+        _theme.Apply(this);
         // Gives the status area a minimum height at the current scale even when the percentage row
         // is squeezed.
-        pnlStatus.MinimumSize = new Size(0, UiSpacing.Px(120));
+        pnlStatus.MinimumSize = new Size(0, UiSpacing.S(120));
         ApplyTheme();
         StyleActionButton(btnVerify, accent: true);
         StyleActionButton(btnSendCode, accent: false);
@@ -144,10 +144,10 @@ public class LoginVerificationForm : Form
 
     private void StyleActionButton(Button button, bool accent)
     {
-        _theme.StyleActionButton(button, accent);
+        _theme.Apply(button, accent);
         if (!button.Enabled && !accent)
         {
-            var colors = _theme.GetColors();
+            var colors = _theme.GetPanelColors();
             // Disabled secondary buttons get a greyed foreground halfway between the theme colour
             // and 90. For example, a white foreground of 255 gives (255 + 90) / 2 = 172, and a
             // black one of 0 gives 45. The division is integer division.
@@ -208,7 +208,7 @@ public class LoginVerificationForm : Form
 
     private void ApplyTheme()
     {
-        var colors = _theme.GetColors();
+        var colors = _theme.GetPanelColors();
         pnlStatus.BackColor = colors.Background;
         txtStatus.BackColor = colors.Background;
         txtStatus.ForeColor = colors.Foreground;
@@ -228,7 +228,7 @@ public class LoginVerificationForm : Form
         txtStatus.Text = _statusMessage;
         txtStatus.ForeColor = isError
             ? Color.FromArgb(255, 130, 130)
-            : _theme.GetColors().Foreground;
+            : _theme.GetPanelColors().Foreground;
         // Resets the caret and selection so the read-only text does not appear highlighted.
         txtStatus.SelectionStart = 0;
         txtStatus.SelectionLength = 0;
@@ -539,7 +539,7 @@ public class LoginVerificationForm : Form
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Px(0, 0, 0, 10),
+            Margin = UiSpacing.S(0, 0, 0, 10),
             RowCount = 1,
         };
         row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -550,8 +550,8 @@ public class LoginVerificationForm : Form
         {
             AutoSize = true,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Px(0, 6, 10, 6),
-            MinimumSize = new Size(UiSpacing.Px(96), 0),
+            Margin = UiSpacing.S(0, 6, 10, 6),
+            MinimumSize = new Size(UiSpacing.S(96), 0),
             Text = labelText,
             TextAlign = ContentAlignment.MiddleLeft,
             UseCompatibleTextRendering = true,
@@ -560,7 +560,7 @@ public class LoginVerificationForm : Form
         textBox = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Px(0, 3, 0, 3),
+            Margin = UiSpacing.S(0, 3, 0, 3),
         };
 
         row.Controls.Add(label, 0, 0);
@@ -622,7 +622,7 @@ public class LoginVerificationForm : Form
         layoutRoot.Controls.Add(pnlStatus, 0, 5);
         layoutRoot.Controls.Add(buttonLayout, 0, 6);
         layoutRoot.Dock = DockStyle.Fill;
-        layoutRoot.Padding = UiSpacing.PxPadding(20);
+        layoutRoot.Padding = UiSpacing.Pad(20);
         layoutRoot.RowCount = 7;
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -634,7 +634,7 @@ public class LoginVerificationForm : Form
 
         lblTitle.AutoSize = true;
         lblTitle.Dock = DockStyle.Fill;
-        lblTitle.Margin = UiSpacing.Px(0, 0, 0, 12);
+        lblTitle.Margin = UiSpacing.S(0, 0, 0, 12);
         lblTitle.Tag = "PrineTec.Auth.h1";
         lblTitle.Text = PrineTecAuthStrings.AuthFormVerifyAccessTitle;
         lblTitle.TextAlign = ContentAlignment.MiddleLeft;
@@ -643,8 +643,8 @@ public class LoginVerificationForm : Form
         pnlStatus.BorderStyle = BorderStyle.FixedSingle;
         pnlStatus.Controls.Add(txtStatus);
         pnlStatus.Dock = DockStyle.Fill;
-        pnlStatus.Margin = UiSpacing.Px(0, 6, 0, 20);
-        pnlStatus.Padding = UiSpacing.PxPadding(12);
+        pnlStatus.Margin = UiSpacing.S(0, 6, 0, 20);
+        pnlStatus.Padding = UiSpacing.Pad(12);
 
         txtStatus.BorderStyle = BorderStyle.None;
         txtStatus.Dock = DockStyle.Fill;

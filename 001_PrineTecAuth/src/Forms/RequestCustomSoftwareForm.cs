@@ -82,18 +82,18 @@ namespace PrineTec.Auth.Forms
         {
             // Spacing is set up from the form's font before the theme and the header width are
             // applied below, since those use the scaled values.
-            UiSpacing.Initialize(Font);
+            UiSpacing.UseScaleFont(Font);
             base.OnShown(e);
-            _theme.ApplyTo(this);
+            _theme.Apply(this);
             StyleCombo(cboMainCategory);
             StyleCombo(cboSubcategory);
             // A MaximumSize height of 0 leaves the height free, so the header wraps within the
             // width. For example, a 520 px client width gives 520 - 40 = 480 px before scaling,
             // and the width never drops below the scaled 200.
             SyncHeaderWidth();
-            _theme.ApplyTo(btnSubmit, primary: true);
-            _theme.ApplyTo(btnCancel, primary: false);
-            _theme.ApplyTo(btnBrowseAttachments, primary: false);
+            _theme.Apply(btnSubmit, primary: true);
+            _theme.Apply(btnCancel, primary: false);
+            _theme.Apply(btnBrowseAttachments, primary: false);
         }
 
         private static void StyleCombo(ComboBox combo)
@@ -105,12 +105,12 @@ namespace PrineTec.Auth.Forms
         private void SyncHeaderWidth()
         {
             // The 200 floor keeps the header readable when the client area is very narrow.
-            lblHeader.MaximumSize = new Size(System.Math.Max(UiSpacing.Scale(200), ClientSize.Width - UiSpacing.Scale(40)), 0);
+            lblHeader.MaximumSize = new Size(System.Math.Max(UiSpacing.S(200), ClientSize.Width - UiSpacing.S(40)), 0);
         }
 
         private void ConfigureForm()
         {
-            var identity = _configuration.GetToolIdentity();
+            var identity = _configuration.GetIdentity();
             lblToolNameValue.Text = identity.ToolName;
 
             cboMainCategory.Items.Clear();
@@ -140,7 +140,7 @@ namespace PrineTec.Auth.Forms
             }
 
             // The first subcategory is preselected so a valid pair is ready without extra clicks.
-            cboSubcategory.Items.AddRange(CustomSoftwareRequestCategoryCatalog.GetSubcategories(main).Cast<object>().ToArray());
+            cboSubcategory.Items.AddRange(CustomSoftwareRequestCategoryCatalog.GetSubcategoryOptions(main).Cast<object>().ToArray());
             if (cboSubcategory.Items.Count > 0)
             {
                 cboSubcategory.SelectedIndex = 0;
@@ -175,7 +175,7 @@ namespace PrineTec.Auth.Forms
                     var info = new FileInfo(file);
                     // Oversized files are reported one by one and skipped, and the loop moves on
                     // to the next file.
-                    if (!CustomSoftwareAttachmentValidator.IsFileSizeWithinLimit(info.Length, out var sizeMessage))
+                    if (!CustomSoftwareAttachmentValidator.TryValidateAttachmentSizeBytes(info.Length, out var sizeMessage))
                     {
                         MessageBox.Show(this, sizeMessage, "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         continue;
@@ -194,13 +194,13 @@ namespace PrineTec.Auth.Forms
                     _attachments.Add(new CustomSoftwareAttachmentPayload
                     {
                         FileName = info.Name,
-                        ContentType = CustomSoftwareAttachmentMimeTypes.Resolve(info.Name),
+                        ContentType = CustomSoftwareAttachmentMimeTypes.GetContentTypeForFileName(info.Name),
                         ContentBase64 = System.Convert.ToBase64String(bytes)
                     });
                 }
                 catch (System.Exception ex)
                 {
-                    _logger.Write("Custom software attachment read failed for " + file + ".", ex);
+                    _logger.Error("Custom software attachment read failed for " + file + ".", ex);
                     MessageBox.Show(this, "Unable to read attachment: " + Path.GetFileName(file) + ".", "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -222,7 +222,7 @@ namespace PrineTec.Auth.Forms
         {
             // The cooldown is checked again here because the click handler can be reached while
             // the timer is still counting down.
-            if (SubmitCooldownTracker.GetSecondsRemaining(SubmitCooldownScope.CustomSoftwareRequest) > 0)
+            if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.CustomSoftwareRequest) > 0)
             {
                 return;
             }
@@ -234,7 +234,7 @@ namespace PrineTec.Auth.Forms
 
             // The identity is read before the await so the success log entry names the tool that
             // was shown when the request was sent.
-            var identity = _configuration.GetToolIdentity();
+            var identity = _configuration.GetIdentity();
             SetBusyState(true);
             try
             {
@@ -255,7 +255,7 @@ namespace PrineTec.Auth.Forms
                     return;
                 }
 
-                _logger.Write($"Custom software request submitted. ToolId: {identity.ToolId}, ContactEmail: {txtEmail.Text.Trim()}.");
+                _logger.Info($"Custom software request submitted. ToolId: {identity.ToolId}, ContactEmail: {txtEmail.Text.Trim()}.");
                 MessageBox.Show(this, string.IsNullOrWhiteSpace(result.Message) ? "Your request was submitted successfully." : result.Message, "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // This flag makes closing the dialog return OK, so the caller can tell that at
                 // least one request went through.
@@ -273,7 +273,7 @@ namespace PrineTec.Auth.Forms
             }
             catch (System.Exception ex)
             {
-                _logger.Write("Custom software request submit failed.", ex);
+                _logger.Error("Custom software request submit failed.", ex);
                 MessageBox.Show(this, "Custom software request submission failed. Please try again.", "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
@@ -286,7 +286,7 @@ namespace PrineTec.Auth.Forms
         {
             // Submit comes back only when the form is idle and no cooldown remains. The other
             // controls depend only on the busy state.
-            btnSubmit.Enabled = !busy && SubmitCooldownTracker.GetSecondsRemaining(SubmitCooldownScope.CustomSoftwareRequest) <= 0;
+            btnSubmit.Enabled = !busy && SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.CustomSoftwareRequest) <= 0;
             btnCancel.Enabled = !busy;
             btnBrowseAttachments.Enabled = !busy;
             UseWaitCursor = busy;
@@ -297,7 +297,7 @@ namespace PrineTec.Auth.Forms
             ApplySubmitCooldownUi();
             // The tracker is keyed by scope, not by this form, so a dialog opened during a running
             // cooldown starts with Submit disabled and counting down.
-            if (SubmitCooldownTracker.GetSecondsRemaining(SubmitCooldownScope.CustomSoftwareRequest) > 0)
+            if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.CustomSoftwareRequest) > 0)
             {
                 cooldownTimer.Start();
             }
@@ -305,7 +305,7 @@ namespace PrineTec.Auth.Forms
 
         private void ResetSubmitAfterCooldown()
         {
-            SubmitCooldownTracker.RecordSubmit(SubmitCooldownScope.CustomSoftwareRequest);
+            SubmitCooldownTracker.MarkSubmitted(SubmitCooldownScope.CustomSoftwareRequest);
             // Clearing AcceptButton stops Enter from targeting Submit during the cooldown.
             // ApplySubmitCooldownUi restores it when the time is up.
             AcceptButton = null!;
@@ -323,7 +323,7 @@ namespace PrineTec.Auth.Forms
                 return;
             }
 
-            var remaining = SubmitCooldownTracker.GetSecondsRemaining(SubmitCooldownScope.CustomSoftwareRequest);
+            var remaining = SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.CustomSoftwareRequest);
             if (remaining > 0)
             {
                 btnSubmit.Enabled = false;
@@ -344,7 +344,7 @@ namespace PrineTec.Auth.Forms
             ApplySubmitCooldownUi();
             // The timer runs only while a cooldown is active. The last tick has already restored
             // the default button text above.
-            if (SubmitCooldownTracker.GetSecondsRemaining(SubmitCooldownScope.CustomSoftwareRequest) <= 0)
+            if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.CustomSoftwareRequest) <= 0)
             {
                 cooldownTimer.Stop();
             }
@@ -363,21 +363,21 @@ namespace PrineTec.Auth.Forms
             var errors = new List<string>();
             var mainCategory = cboMainCategory.SelectedItem?.ToString();
 
-            if (!FeedbackFormValidator.TryValidateFullName(txtName.Text, out var nameError)) errors.Add(nameError);
-            if (!FeedbackFormValidator.TryValidateEmail(txtEmail.Text, out var emailError)) errors.Add(emailError);
-            if (!FeedbackFormValidator.TryValidateCompany(txtCompany.Text, out var companyError)) errors.Add(companyError);
+            if (!FeedbackFormValidator.TryValidateSenderName(txtName.Text, out var nameError)) errors.Add(nameError);
+            if (!FeedbackFormValidator.TryValidateSenderEmail(txtEmail.Text, out var emailError)) errors.Add(emailError);
+            if (!FeedbackFormValidator.TryValidateSenderName(txtCompany.Text, out var companyError)) errors.Add(companyError);
             if (!CustomSoftwareRequestFormValidator.TryValidateRequiredSelection(mainCategory, out var mainCategoryError)) errors.Add(mainCategoryError);
             // The subcategory check also receives the main category, so a subcategory is judged
             // against its parent selection.
             if (!CustomSoftwareRequestFormValidator.TryValidateRequiredSelection(mainCategory, cboSubcategory.SelectedItem?.ToString(), out var subcategoryError)) errors.Add(subcategoryError);
             // The custom message gives the same 8000 limit as txtDescription.MaxLength, so both
             // must change together.
-            if (!FeedbackFormValidator.TryValidateDetails(txtDescription.Text, out var descriptionError, "Description is required. Please limit it to 8000 characters.")) errors.Add(descriptionError);
+            if (!FeedbackFormValidator.TryValidateDetailedMessage(txtDescription.Text, out var descriptionError, "Description is required. Please limit it to 8000 characters.")) errors.Add(descriptionError);
             if (!CustomSoftwareRequestFormValidator.TryValidateTargetPlatform(txtTargetPlatform.Text, out var targetPlatformError)) errors.Add(targetPlatformError);
             if (!CustomSoftwareRequestFormValidator.TryValidateTimeline(txtTimeline.Text, out var timelineError)) errors.Add(timelineError);
-            // This checks the total size of all attachments, while each single file was already
-            // checked when it was added.
-            if (!CustomSoftwareAttachmentValidator.IsCollectionSizeWithinLimit(_attachments, out var attachmentsError)) errors.Add(attachmentsError);
+            // This checks the number of attachments and each one's decoded size, while each single
+            // file was already checked when it was added.
+            if (!CustomSoftwareAttachmentValidator.TryValidateAttachments(_attachments, out var attachmentsError)) errors.Add(attachmentsError);
 
             // All errors are collected first, so the user sees every problem in one message rather
             // than one at a time.
@@ -439,7 +439,7 @@ namespace PrineTec.Auth.Forms
             layoutRoot.Controls.Add(contentLayout, 0, 0);
             layoutRoot.Controls.Add(rowButtons, 0, 1);
             layoutRoot.Dock = DockStyle.Fill;
-            layoutRoot.Padding = UiSpacing.ScalePadding(20);
+            layoutRoot.Padding = UiSpacing.Pad(20);
             layoutRoot.RowCount = 2;
             layoutRoot.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
             layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -481,12 +481,12 @@ namespace PrineTec.Auth.Forms
             rowToolName.Controls.Add(lblToolNameCaption, 0, 0);
             rowToolName.Controls.Add(lblToolNameValue, 1, 0);
             rowToolName.Dock = DockStyle.Fill;
-            rowToolName.Margin = UiSpacing.Scale(0, 0, 0, 6);
+            rowToolName.Margin = UiSpacing.S(0, 0, 0, 6);
             rowToolName.RowCount = 1;
             rowToolName.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             lblToolNameCaption.AutoSize = true;
-            lblToolNameCaption.Margin = UiSpacing.Scale(0, 0, 6, 0);
+            lblToolNameCaption.Margin = UiSpacing.S(0, 0, 6, 0);
             lblToolNameCaption.Text = "Tool:";
             lblToolNameCaption.TextAlign = ContentAlignment.MiddleLeft;
             lblToolNameCaption.UseCompatibleTextRendering = true;
@@ -497,7 +497,7 @@ namespace PrineTec.Auth.Forms
 
             lblHeader.AutoSize = true;
             lblHeader.Dock = DockStyle.Fill;
-            lblHeader.Margin = UiSpacing.Scale(0, 0, 0, 12);
+            lblHeader.Margin = UiSpacing.S(0, 0, 0, 12);
             lblHeader.Tag = "muted";
             lblHeader.Text = "Describe the custom software you need and we will get back to you.";
             lblHeader.UseCompatibleTextRendering = true;
@@ -518,13 +518,13 @@ namespace PrineTec.Auth.Forms
             rowAttachments.Controls.Add(lblAttachments, 0, 0);
             rowAttachments.Controls.Add(rowAttachmentActions, 1, 0);
             rowAttachments.Dock = DockStyle.Fill;
-            rowAttachments.Margin = UiSpacing.Scale(0, 0, 0, 10);
+            rowAttachments.Margin = UiSpacing.S(0, 0, 0, 10);
             rowAttachments.RowCount = 1;
             rowAttachments.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             lblAttachments.AutoSize = true;
-            lblAttachments.Margin = UiSpacing.Scale(0, 6, 10, 6);
-            lblAttachments.MinimumSize = new Size(UiSpacing.Scale(130), 0);
+            lblAttachments.Margin = UiSpacing.S(0, 6, 10, 6);
+            lblAttachments.MinimumSize = new Size(UiSpacing.S(130), 0);
             lblAttachments.Text = "Attachments";
             lblAttachments.TextAlign = ContentAlignment.MiddleLeft;
             lblAttachments.UseCompatibleTextRendering = true;
@@ -547,7 +547,7 @@ namespace PrineTec.Auth.Forms
             lblAttachmentsSummary.AutoEllipsis = false;
             lblAttachmentsSummary.AutoSize = true;
             lblAttachmentsSummary.Dock = DockStyle.Fill;
-            lblAttachmentsSummary.Margin = UiSpacing.Scale(10, 6, 0, 6);
+            lblAttachmentsSummary.Margin = UiSpacing.S(10, 6, 0, 6);
             lblAttachmentsSummary.Tag = "muted";
             lblAttachmentsSummary.Text = "No attachment selected.";
             lblAttachmentsSummary.TextAlign = ContentAlignment.MiddleLeft;
@@ -561,7 +561,7 @@ namespace PrineTec.Auth.Forms
             rowButtons.Controls.Add(btnSubmit, 0, 0);
             rowButtons.Controls.Add(btnCancel, 1, 0);
             rowButtons.Dock = DockStyle.Top;
-            rowButtons.Margin = UiSpacing.Scale(0, 12, 0, 0);
+            rowButtons.Margin = UiSpacing.S(0, 12, 0, 0);
             rowButtons.RowCount = 1;
             rowButtons.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
@@ -570,7 +570,7 @@ namespace PrineTec.Auth.Forms
             btnSubmit.Click += OnSubmitClick;
 
             btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Margin = UiSpacing.Scale(10, 0, 0, 0);
+            btnCancel.Margin = UiSpacing.S(10, 0, 0, 0);
             btnCancel.Text = "Cancel";
             btnCancel.UseVisualStyleBackColor = true;
             btnCancel.Click += OnCancelClick;
@@ -614,7 +614,7 @@ namespace PrineTec.Auth.Forms
             textBox = new TextBox
             {
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.Scale(0, 3, 0, 3)
+                Margin = UiSpacing.S(0, 3, 0, 3)
             };
 
             row.Controls.Add(textBox, 1, 0);
@@ -628,7 +628,7 @@ namespace PrineTec.Auth.Forms
             {
                 Dock = DockStyle.Fill,
                 DropDownStyle = ComboBoxStyle.DropDownList,
-                Margin = UiSpacing.Scale(0, 3, 0, 3)
+                Margin = UiSpacing.S(0, 3, 0, 3)
             };
 
             row.Controls.Add(comboBox, 1, 0);
@@ -641,15 +641,15 @@ namespace PrineTec.Auth.Forms
             // one 100% row of contentLayout, so the description box takes the spare height.
             var row = CreateRow(out label, text, top: true);
             row.Dock = DockStyle.Fill;
-            row.Margin = UiSpacing.Scale(0, 0, 0, 8);
+            row.Margin = UiSpacing.S(0, 0, 0, 8);
 
             textBox = new TextBox
             {
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.Scale(0, 3, 0, 3),
+                Margin = UiSpacing.S(0, 3, 0, 3),
                 Multiline = true,
                 ScrollBars = ScrollBars.Vertical,
-                MinimumSize = new Size(0, UiSpacing.Scale(88))
+                MinimumSize = new Size(0, UiSpacing.S(88))
             };
 
             row.Controls.Add(textBox, 1, 0);
@@ -668,7 +668,7 @@ namespace PrineTec.Auth.Forms
                 AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 ColumnCount = 2,
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.Scale(0, 0, 0, 8),
+                Margin = UiSpacing.S(0, 0, 0, 8),
                 RowCount = 1
             };
             row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -678,8 +678,8 @@ namespace PrineTec.Auth.Forms
             label = new Label
             {
                 AutoSize = true,
-                Margin = top ? UiSpacing.Scale(0, 8, 10, 6) : UiSpacing.Scale(0, 6, 10, 6),
-                MinimumSize = new Size(UiSpacing.Scale(130), 0),
+                Margin = top ? UiSpacing.S(0, 8, 10, 6) : UiSpacing.S(0, 6, 10, 6),
+                MinimumSize = new Size(UiSpacing.S(130), 0),
                 Text = text,
                 TextAlign = top ? ContentAlignment.TopLeft : ContentAlignment.MiddleLeft,
                 UseCompatibleTextRendering = true

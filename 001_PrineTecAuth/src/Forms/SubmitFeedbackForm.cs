@@ -59,13 +59,13 @@ public class SubmitFeedbackForm : Form
     {
         // Spacing is recomputed from the form's final font before the theme and the label width
         // use it.
-        UiSpacing.UpdateVertical(Font);
+        UiSpacing.UseScaleFont(Font);
         base.OnShown(e);
-        _theme.ApplyForm(this);
+        _theme.Apply(this);
         StyleInputs(cboIssue);
         UpdateMessageLabelWidth();
-        _theme.ApplyButton(btnSubmit, primary: true);
-        _theme.ApplyButton(btnCancel);
+        _theme.Apply(btnSubmit, primary: true);
+        _theme.Apply(btnCancel, primary: false);
     }
 
     private static void StyleInputs(ComboBox combo)
@@ -79,14 +79,14 @@ public class SubmitFeedbackForm : Form
         // Wraps the appreciation text at the client width minus margins, but never narrower than
         // 200 scaled units.
         var wrappingWidth = Math.Max(
-            UiSpacing.Scale(200),
-            ClientSize.Width - UiSpacing.Scale(40));
+            UiSpacing.S(200),
+            ClientSize.Width - UiSpacing.S(40));
         lblAppreciation.MaximumSize = new Size(wrappingWidth, 0);
     }
 
     private void WireEvents()
     {
-        var toolIdentity = _configuration.Load();
+        var toolIdentity = _configuration.GetIdentity();
         lblToolNameValue.Text = toolIdentity.ToolName;
 
         cboIssue.Items.Clear();
@@ -112,7 +112,7 @@ public class SubmitFeedbackForm : Form
         // The cooldown is held by SubmitCooldownTracker rather than this form, so it still applies
         // when the dialog is closed and opened again; Enter can still fire this handler, hence the
         // check here.
-        if (SubmitCooldownTracker.Remaining(SubmitCooldownScope.Feedback) > 0)
+        if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.Feedback) > 0)
         {
             return;
         }
@@ -124,7 +124,7 @@ public class SubmitFeedbackForm : Form
 
         // Loaded only to name the tool in the log line after success; the tool id is not part of
         // the request.
-        var toolIdentity = _configuration.Load();
+        var toolIdentity = _configuration.GetIdentity();
 
         SetBusy(true);
         try
@@ -171,7 +171,7 @@ public class SubmitFeedbackForm : Form
     private void SetBusy(bool busy)
     {
         // Leaving the busy state must not re-enable Submit while a cooldown is counting down.
-        btnSubmit.Enabled = !busy && SubmitCooldownTracker.Remaining(SubmitCooldownScope.Feedback) <= 0;
+        btnSubmit.Enabled = !busy && SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.Feedback) <= 0;
         btnCancel.Enabled = !busy;
         UseWaitCursor = busy;
     }
@@ -183,7 +183,7 @@ public class SubmitFeedbackForm : Form
     private void RestoreCooldownState()
     {
         UpdateCooldownDisplay();
-        if (SubmitCooldownTracker.Remaining(SubmitCooldownScope.Feedback) > 0)
+        if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.Feedback) > 0)
         {
             cooldownTimer.Start();
         }
@@ -191,7 +191,7 @@ public class SubmitFeedbackForm : Form
 
     private void StartCooldown()
     {
-        SubmitCooldownTracker.StartCooldown(SubmitCooldownScope.Feedback);
+        SubmitCooldownTracker.MarkSubmitted(SubmitCooldownScope.Feedback);
         // Removing AcceptButton stops Enter from targeting the locked Submit button;
         // UpdateCooldownDisplay sets it back when the countdown ends.
         AcceptButton = null;
@@ -209,7 +209,7 @@ public class SubmitFeedbackForm : Form
             return;
         }
 
-        var remaining = SubmitCooldownTracker.Remaining(SubmitCooldownScope.Feedback);
+        var remaining = SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.Feedback);
         if (remaining > 0)
         {
             btnSubmit.Enabled = false;
@@ -228,7 +228,7 @@ public class SubmitFeedbackForm : Form
         UpdateCooldownDisplay();
         // The timer stops itself once the countdown reaches zero, after the last display refresh
         // restored the button.
-        if (SubmitCooldownTracker.Remaining(SubmitCooldownScope.Feedback) <= 0)
+        if (SubmitCooldownTracker.GetRemainingSeconds(SubmitCooldownScope.Feedback) <= 0)
         {
             cooldownTimer.Stop();
         }
@@ -246,30 +246,30 @@ public class SubmitFeedbackForm : Form
     {
         var errors = new List<string>();
 
-        if (!FeedbackFormValidator.ValidateName(txtName.Text, out var nameError))
+        if (!FeedbackFormValidator.TryValidateSenderName(txtName.Text, out var nameError))
         {
             errors.Add(nameError);
         }
 
-        if (!FeedbackFormValidator.ValidateEmail(txtEmail.Text, out var emailError))
+        if (!FeedbackFormValidator.TryValidateSenderEmail(txtEmail.Text, out var emailError))
         {
             errors.Add(emailError);
         }
 
-        if (!FeedbackFormValidator.ValidateCompany(txtCompany.Text, out var companyError))
+        if (!FeedbackFormValidator.TryValidateSenderName(txtCompany.Text, out var companyError))
         {
             errors.Add(companyError);
         }
 
         // An empty issue list leaves SelectedItem null, which is passed on to the validator as is.
-        if (!FeedbackFormValidator.ValidateIssue(cboIssue.SelectedItem?.ToString(), out var issueError))
+        if (!FeedbackFormValidator.TryValidateIssue(cboIssue.SelectedItem?.ToString(), out var issueError))
         {
             errors.Add(issueError);
         }
 
-        // The description is checked with the name rule under its own field name, so errors
-        // mention the description.
-        if (!FeedbackFormValidator.ValidateName(txtDescription.Text, out var descriptionError, Strings.DescriptionFieldName))
+        // The description is checked under its own field name, so errors mention the
+        // description.
+        if (!FeedbackFormValidator.TryValidateDetailedMessage(txtDescription.Text, out var descriptionError, Strings.DescriptionFieldName))
         {
             errors.Add(descriptionError);
         }
@@ -328,7 +328,7 @@ public class SubmitFeedbackForm : Form
         layoutRoot.Controls.Add(rowDescription, 0, 6);
         layoutRoot.Controls.Add(rowButtons, 0, 7);
         layoutRoot.Dock = DockStyle.Fill;
-        layoutRoot.Padding = UiSpacing.ScaleAll(20);
+        layoutRoot.Padding = UiSpacing.Pad(20);
         layoutRoot.RowCount = 8;
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -347,12 +347,12 @@ public class SubmitFeedbackForm : Form
         rowToolName.Controls.Add(lblToolNameCaption, 0, 0);
         rowToolName.Controls.Add(lblToolNameValue, 1, 0);
         rowToolName.Dock = DockStyle.Fill;
-        rowToolName.Margin = UiSpacing.Scale(0, 0, 0, 6);
+        rowToolName.Margin = UiSpacing.S(0, 0, 0, 6);
         rowToolName.RowCount = 1;
         rowToolName.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
         lblToolNameCaption.AutoSize = true;
-        lblToolNameCaption.Margin = UiSpacing.Scale(0, 0, 6, 0);
+        lblToolNameCaption.Margin = UiSpacing.S(0, 0, 6, 0);
         lblToolNameCaption.Text = Strings.ToolNameLabel;
         lblToolNameCaption.TextAlign = ContentAlignment.MiddleLeft;
         lblToolNameCaption.UseCompatibleTextRendering = true;
@@ -363,7 +363,7 @@ public class SubmitFeedbackForm : Form
 
         lblAppreciation.AutoSize = true;
         lblAppreciation.Dock = DockStyle.Fill;
-        lblAppreciation.Margin = UiSpacing.Scale(0, 0, 0, 12);
+        lblAppreciation.Margin = UiSpacing.S(0, 0, 0, 12);
         lblAppreciation.Tag = Strings.AppreciationTag;
         lblAppreciation.Text = Strings.AppreciationText;
         lblAppreciation.UseCompatibleTextRendering = true;
@@ -380,7 +380,7 @@ public class SubmitFeedbackForm : Form
         rowButtons.Controls.Add(btnSubmit, 0, 0);
         rowButtons.Controls.Add(btnCancel, 1, 0);
         rowButtons.Dock = DockStyle.Fill;
-        rowButtons.Margin = UiSpacing.Scale(0, 4, 0, 0);
+        rowButtons.Margin = UiSpacing.S(0, 4, 0, 0);
         rowButtons.RowCount = 1;
         rowButtons.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
@@ -389,7 +389,7 @@ public class SubmitFeedbackForm : Form
         btnSubmit.Click += OnSubmitClick;
 
         btnCancel.DialogResult = DialogResult.Cancel;
-        btnCancel.Margin = UiSpacing.Scale(10, 0, 0, 0);
+        btnCancel.Margin = UiSpacing.S(10, 0, 0, 0);
         btnCancel.Text = Strings.CancelButtonText;
         btnCancel.UseVisualStyleBackColor = true;
         btnCancel.Click += OnCancelClick;
@@ -425,7 +425,7 @@ public class SubmitFeedbackForm : Form
         textBox = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Scale(0, 3, 0, 3)
+            Margin = UiSpacing.S(0, 3, 0, 3)
         };
         row.Controls.Add(textBox, 1, 0);
         return row;
@@ -438,7 +438,7 @@ public class SubmitFeedbackForm : Form
         {
             Dock = DockStyle.Fill,
             DropDownStyle = ComboBoxStyle.DropDownList,
-            Margin = UiSpacing.Scale(0, 3, 0, 3)
+            Margin = UiSpacing.S(0, 3, 0, 3)
         };
         row.Controls.Add(comboBox, 1, 0);
         return row;
@@ -448,12 +448,12 @@ public class SubmitFeedbackForm : Form
     {
         var row = CreateLabelRow(out label, caption, true);
         row.Dock = DockStyle.Fill;
-        row.Margin = UiSpacing.Scale(0, 0, 0, 8);
+        row.Margin = UiSpacing.S(0, 0, 0, 8);
         var multiline = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Scale(0, 3, 0, 3),
-            MinimumSize = new Size(0, UiSpacing.Scale(88))
+            Margin = UiSpacing.S(0, 3, 0, 3),
+            MinimumSize = new Size(0, UiSpacing.S(88))
         };
         multiline.Multiline = true;
         multiline.ScrollBars = ScrollBars.Vertical;
@@ -474,7 +474,7 @@ public class SubmitFeedbackForm : Form
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.Scale(0, 0, 0, 8),
+            Margin = UiSpacing.S(0, 0, 0, 8),
             RowCount = 1
         };
         row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -483,8 +483,8 @@ public class SubmitFeedbackForm : Form
         label = new Label
         {
             AutoSize = true,
-            Margin = topAligned ? UiSpacing.Scale(0, 8, 10, 6) : UiSpacing.Scale(0, 6, 10, 6),
-            MinimumSize = new Size(UiSpacing.Scale(130), 0),
+            Margin = topAligned ? UiSpacing.S(0, 8, 10, 6) : UiSpacing.S(0, 6, 10, 6),
+            MinimumSize = new Size(UiSpacing.S(130), 0),
             Text = caption,
             TextAlign = topAligned ? ContentAlignment.TopLeft : ContentAlignment.MiddleLeft,
             UseCompatibleTextRendering = true

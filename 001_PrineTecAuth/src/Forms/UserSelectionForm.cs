@@ -42,9 +42,9 @@ public class UserSelectionForm : Form
     {
         // The font scale is updated before any UiSpacing.S call, so the list's minimum height is
         // scaled with the current font.
-        UiSpacing.UpdateBaseFontScale(Font);
+        UiSpacing.UseScaleFont(Font);
         base.OnShown(e);
-        _theme.ApplyTitleBar(this);
+        _theme.Apply(this);
         lstUsers.MinimumSize = new Size(0, UiSpacing.S(160));
         ApplySolidListBoxStyle();
         ApplyThemeColors();
@@ -95,7 +95,7 @@ public class UserSelectionForm : Form
     /// <param name="accent"></param>
     private void ApplyThemedButton(Button button, bool accent)
     {
-        _theme.ApplyButtonStyle(button, accent);
+        _theme.Apply(button, accent);
     }
 
     private void LoadUsers()
@@ -106,7 +106,7 @@ public class UserSelectionForm : Form
             lstUsers.Items.Add(user);
         }
 
-        lstUsers.DisplayMember = nameof(AuthUser.DisplayName);
+        lstUsers.DisplayMember = nameof(AuthUser.DisplayLabel);
         btnDeleteUser.Enabled = lstUsers.Items.Count > 0;
 
         // When a preselect Id is given but not found, nothing is selected; the first row is not
@@ -299,7 +299,7 @@ public class UserSelectionForm : Form
         layoutRoot.Controls.Add(pnlStatus, 0, 2);
         layoutRoot.Controls.Add(layoutButtons, 0, 3);
         layoutRoot.Dock = DockStyle.Fill;
-        layoutRoot.Padding = UiSpacing.P(20);
+        layoutRoot.Padding = UiSpacing.Pad(20);
         layoutRoot.RowCount = 4;
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layoutRoot.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
@@ -310,7 +310,7 @@ public class UserSelectionForm : Form
         // 
         lblTitle.AutoSize = true;
         lblTitle.Dock = DockStyle.Fill;
-        lblTitle.Margin = UiSpacing.P(0, 0, 0, 12);
+        lblTitle.Margin = UiSpacing.S(0, 0, 0, 12);
         lblTitle.Tag = AuthStrings.Tags.Title;
         lblTitle.Text = AuthStrings.Labels.SelectUserTitle;
         lblTitle.TextAlign = ContentAlignment.MiddleLeft;
@@ -321,7 +321,7 @@ public class UserSelectionForm : Form
         lstUsers.Dock = DockStyle.Fill;
         lstUsers.FormattingEnabled = true;
         lstUsers.IntegralHeight = false;
-        lstUsers.Margin = UiSpacing.P(0, 0, 0, 10);
+        lstUsers.Margin = UiSpacing.S(0, 0, 0, 10);
         // 
         // pnlStatus
         // 
@@ -330,8 +330,8 @@ public class UserSelectionForm : Form
         pnlStatus.BorderStyle = BorderStyle.FixedSingle;
         pnlStatus.Controls.Add(lblHint);
         pnlStatus.Dock = DockStyle.Fill;
-        pnlStatus.Margin = UiSpacing.P(0, 0, 0, 18);
-        pnlStatus.Padding = UiSpacing.P(12, 10, 12, 10);
+        pnlStatus.Margin = UiSpacing.S(0, 0, 0, 18);
+        pnlStatus.Padding = UiSpacing.S(12, 10, 12, 10);
         // 
         // lblHint
         // 
@@ -357,7 +357,7 @@ public class UserSelectionForm : Form
         layoutButtons.Controls.Add(btnCreateNew, 3, 0);
         layoutButtons.Controls.Add(btnClose, 4, 0);
         layoutButtons.Dock = DockStyle.Fill;
-        layoutButtons.Margin = UiSpacing.P(0);
+        layoutButtons.Margin = UiSpacing.Pad(0);
         layoutButtons.RowCount = 1;
         layoutButtons.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         // 
@@ -369,7 +369,7 @@ public class UserSelectionForm : Form
         // 
         // btnLogin
         // 
-        btnLogin.Margin = UiSpacing.P(10, 0, 0, 0);
+        btnLogin.Margin = UiSpacing.S(10, 0, 0, 0);
         btnLogin.Text = AuthStrings.Buttons.Login;
         btnLogin.UseVisualStyleBackColor = true;
         btnLogin.Click += btnLogin_Click;
@@ -382,7 +382,7 @@ public class UserSelectionForm : Form
         // 
         // btnClose
         // 
-        btnClose.Margin = UiSpacing.P(10, 0, 0, 0);
+        btnClose.Margin = UiSpacing.S(10, 0, 0, 0);
         btnClose.Text = AuthStrings.Buttons.Close;
         btnClose.UseVisualStyleBackColor = true;
         btnClose.Click += btnClose_Click;

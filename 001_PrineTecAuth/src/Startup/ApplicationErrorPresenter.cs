@@ -86,11 +86,11 @@ public static class ApplicationErrorPresenter
                 ? "logs.txt"
                 : options.CrashLogFileName;
 
-            // The subfolder string carries a Windows backslash, giving
-            // LocalApplicationData\PrineTec\Logs\<fileName>.
+            // Gives LocalApplicationData/PrineTec/Logs/<fileName> with the platform's separator.
             string fullPath = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "PrineTec\\Logs",
+                "PrineTec",
+                "Logs",
                 fileName);
 
             // CreateDirectory does nothing when the folder already exists.

@@ -391,12 +391,12 @@ public class MainForm : Form, IAuthApplicationHost
 
     private void OpenFeedback()
     {
-        this.application.Feedback.TryCollectFeedback(this, this.application.AppIcon.ApplyTo);
+        this.application.Feedback.ShowDialog(this, this.application.AppIcon.ApplyTo);
     }
 
     private void OpenCustomSoftwareRequest()
     {
-        this.application.CustomSoftwareRequest.TryCollectRequest(this, this.application.AppIcon.ApplyTo);
+        this.application.CustomSoftwareRequest.ShowDialog(this, this.application.AppIcon.ApplyTo);
     }
 
     protected override void Dispose(bool disposing)
@@ -665,7 +665,28 @@ public class MainForm : Form, IAuthApplicationHost
         this.PerformLayout();
     }
 
-    public IWin32Window GetOwnerWindow() => this;
+    public IWin32Window GetDialogOwner() => this;
+
+    /// <summary>
+    /// The session has ended: another user takes over, or the window locks and, when offered,
+    /// sign-in starts again.
+    /// </summary>
+    public void ExitForExpiredSession(bool offerAutomaticSessionStart, AuthUser? replacementUser)
+    {
+        this.ApplyLockState(replacementUser is null, replacementUser);
+        if (replacementUser is null && offerAutomaticSessionStart)
+        {
+            this.StartAuthentication();
+        }
+    }
+
+    /// <summary>
+    /// Asks whether the signed-in user wants to sign in again; No gives no reason.
+    /// </summary>
+    public string? PromptForReauthenticationReason(AuthUser user) =>
+        MessageBox.Show(this, this.FormatUserDescription(user), this.signInMenuItem.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes
+            ? this.signInMenuItem.Text
+            : null;
 
     public string LockedStatusMessage => StringTable.CachedText1110();
 
