@@ -135,10 +135,10 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         Assert.Equal([EvaluationVersionNotice.Title], notices);
 
         configuration.Auth.UserSessionToken = "expired";
-        var refusedHost = new FakeHost();
-        await AuthApplicationGate.AuthorizeStartupAsync(refusedHost, auth, _ => { }, CancellationToken.None);
+        await AuthApplicationGate.AuthorizeStartupAsync(host, auth, _ => { }, CancellationToken.None);
 
-        Assert.Equal(["expired True "], refusedHost.Calls);
+        Assert.Equal([$"locked False {email}", "expired True "], host.Calls);
+        Assert.Single(notices);
         Assert.Empty(configuration.Auth.UserSessionToken);
         Assert.Equal(email, session.ActiveUser?.Email);
     }

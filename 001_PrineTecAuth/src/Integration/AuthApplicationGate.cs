@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PrineTec.Auth.Abstractions;
 using PrineTec.Auth.Forms;
 using PrineTec.Auth.Services;
@@ -11,12 +12,12 @@ namespace PrineTec.Auth.Integration;
 public sealed record AuthApplicationContext(AuthSessionService Session, IAuthDialogTheme Theme);
 
 /// <summary>
-/// Keeps the host locked until a user is signed in. Shows the evaluation notice once per process
+/// Keeps the host locked until a user is signed in. Shows the evaluation notice once per host
 /// before any sign-in.
 /// </summary>
 public static class AuthApplicationGate
 {
-    private static bool _evaluationNoticeShown;
+    private static readonly ConditionalWeakTable<IAuthApplicationHost, StrongBox<bool>> EvaluationNoticeShown = new();
 
     /// <summary>
     /// With an active user and a stored session token, the service checks the session: accepted
@@ -36,7 +37,7 @@ public static class AuthApplicationGate
             return;
         }
 
-        EvaluationVersionNotice.ShowIfNeeded(host, ref _evaluationNoticeShown);
+        EvaluationVersionNotice.ShowIfNeeded(host, ref EvaluationNoticeShown.GetOrCreateValue(host).Value);
         setStatus($"Checking the session of {user.Name}...");
         var result = await auth.Session.ValidateSessionAsync(user, cancellationToken);
         if (result.Success)
@@ -59,7 +60,7 @@ public static class AuthApplicationGate
         bool isLocked,
         CancellationToken cancellationToken)
     {
-        EvaluationVersionNotice.ShowIfNeeded(host, ref _evaluationNoticeShown);
+        EvaluationVersionNotice.ShowIfNeeded(host, ref EvaluationNoticeShown.GetOrCreateValue(host).Value);
         if (!isLocked && auth.Session.ActiveUser is { } current && host.PromptForReauthenticationReason(current) is null)
         {
             return;
