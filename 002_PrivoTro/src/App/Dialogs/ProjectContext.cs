@@ -1,4 +1,7 @@
 using Generator.Ui;
+using PrineTec.Auth.Feedback;
+using PrineTec.Auth.Integration;
+using PrineTec.Auth.Services;
 
 namespace App.Dialogs;
 
@@ -20,6 +23,11 @@ public sealed class ProjectContext
         this.EcuMGeneration = new EcuMGenerationContext(this.Logging);
         this.BswMGeneration = new BswMGenerationContext(this.Logging);
         this.NmGeneration = new NmGenerationContext(this.Logging);
+        ThemeManager theme = new();
+        AuthApiClient api = new(this.Configuration.Current);
+        this.Auth = new AuthApplicationContext(new AuthSessionService(api, this.Configuration), theme);
+        this.Feedback = new FeedbackService(api, this.Configuration, theme, this.Logging);
+        this.CustomSoftwareRequest = new CustomSoftwareRequestService(api, this.Configuration, theme, this.Logging);
     }
 
     public AppConfigStore Configuration { get; }
@@ -41,6 +49,12 @@ public sealed class ProjectContext
     internal BswMGenerationContext BswMGeneration { get; }
 
     internal NmGenerationContext NmGeneration { get; }
+
+    public AuthApplicationContext Auth { get; }
+
+    public FeedbackService Feedback { get; }
+
+    public CustomSoftwareRequestService CustomSoftwareRequest { get; }
 
     /// <summary>Saves the settings and closes the log.</summary>
     public void Close()
