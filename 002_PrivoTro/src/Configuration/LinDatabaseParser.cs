@@ -26,11 +26,11 @@ internal sealed partial class LinDatabaseParser
         var cleaned = RemoveComments(text);
         var network = new LinNetwork();
 
-        // Order matters: frames look up encodings parsed earlier, and schedule tables look up
+        // Order matters: frames look up signals parsed earlier, and schedule tables look up
         // frames.
         ParseHeader(cleaned, network, warnings);
         ParseNodes(cleaned, network, warnings);
-        ParseSignalEncodingTypes(cleaned, network, warnings);
+        ParseSignals(cleaned, network, warnings);
 
         // Only versions starting with "2" get Enhanced checksums; a missing version leaves
         // whatever default ProtocolVersion holds, so frames fall to Classic unless that default
@@ -119,9 +119,9 @@ internal sealed partial class LinDatabaseParser
         }
     }
 
-    private static void ParseSignalEncodingTypes(string text, LinNetwork network, List<string> warnings)
+    private static void ParseSignals(string text, LinNetwork network, List<string> warnings)
     {
-        if (!TryReadHeadedBlock(text, "Signal_encoding_types", out var block))
+        if (!TryReadHeadedBlock(text, "Signals", out var block))
         {
             return;
         }
@@ -138,13 +138,13 @@ internal sealed partial class LinDatabaseParser
             var values = SplitList(entry[(colon + 1)..]);
             if (values.Count < 2)
             {
-                warnings.Add($"LIN Signal_encoding_types {encodingName} 內容不足。");
+                warnings.Add($"LIN Signals {encodingName} 內容不足。");
                 continue;
             }
 
             if (!int.TryParse(values[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var size))
             {
-                warnings.Add($"LIN Signal_encoding_types {encodingName} 的 Logical/Physical_value size 不是整數。");
+                warnings.Add($"LIN Signals {encodingName} 的 size 不是整數。");
                 continue;
             }
 
@@ -224,7 +224,7 @@ internal sealed partial class LinDatabaseParser
 
                 if (signal is null)
                 {
-                    warnings.Add($"LIN Frames 內的 {frameName} 參照不存在的 Signal_encoding_types {values[0]}。");
+                    warnings.Add($"LIN Frames 內的 {frameName} 參照不存在的 Signals {values[0]}。");
                     continue;
                 }
 
@@ -368,9 +368,8 @@ internal sealed partial class LinDatabaseParser
 
     private static List<string> SplitList(string value)
     {
-        // TrimEntries with RemoveEmptyEntries already drops blank items, so " a , , b " yields
-        // ["a", "b"].
-        return value.Split(',').Select(item => item.Trim()).Where(item => item.Length > 0).ToArray()
+        // Items are trimmed and blank ones dropped, so " a , , b " yields ["a", "b"].
+        return value.Split(',').Select(item => item.Trim())
             .Where(s => s.Length > 0)
             .ToList();
     }
