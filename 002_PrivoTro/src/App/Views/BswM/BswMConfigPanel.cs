@@ -102,7 +102,10 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             HeaderText = StringTable.BswMHdrRuleName(),
             FillWeight = 110f,
         });
-        dgv.Columns.Add(EnumBinding.CreateEnumColumn<BswMMode>(StringTable.BswMHdrRuleMode(), StringTable.BswMHdrRuleModeTip(), null, 80f));
+        // The column binds to Mode; the header and its tip are the column's texts.
+        var mode = EnumBinding.CreateEnumColumn<BswMMode>(nameof(BswMRule.Mode), StringTable.BswMHdrRuleMode(), null, 80f);
+        mode.ToolTipText = StringTable.BswMHdrRuleModeTip();
+        dgv.Columns.Add(mode);
         dgv.Columns.Add(new DataGridViewTextBoxColumn
         {
             DataPropertyName = StringTable.CachedText785(),
