@@ -80,49 +80,6 @@ public sealed class AuthServerFixture : IDisposable
     }
 }
 
-/// <summary>Settings held in memory, standing in for the program's settings file and its store.</summary>
-internal sealed class FakeAuthConfiguration : IAuthConfigurationStore, IAuthAppConfiguration
-{
-    public FakeAuthConfiguration(string baseUrl) => Service.ServiceBaseUrl = baseUrl;
-
-    public int Saves { get; private set; }
-
-    public string ToolName => "PrivoTro";
-
-    public string Version => "1.0";
-
-    public string ProjectName => "Tests";
-
-    public AuthSettings Auth { get; set; } = new();
-
-    public ServiceConnectionSettings Service { get; set; } = new();
-
-    public ToolIdentity GetIdentity() => new() { ToolId = "privotro", ToolName = ToolName, ToolVersion = Version };
-
-    public AuthSettings GetSettings() => Auth;
-
-    public string GetConfigurationDirectoryPath() => Path.GetTempPath();
-
-    public string GetSettingsFilePath() => Path.Combine(Path.GetTempPath(), "settings.json");
-
-    public void Update(Action<AuthSettings> mutation) => mutation(Auth);
-
-    public void Save() => Saves++;
-}
-
-internal sealed class FakeTheme : IAuthDialogTheme
-{
-    public void Apply(Form form)
-    {
-    }
-
-    public void Apply(Button button, bool primary)
-    {
-    }
-
-    public AuthPanelColors GetPanelColors() => new(Color.White, Color.Black);
-}
-
 internal sealed class FakeHost : IAuthApplicationHost
 {
     public List<string> Calls { get; } = [];

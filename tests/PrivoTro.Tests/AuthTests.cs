@@ -1,4 +1,5 @@
 using System.Reflection;
+using App.Dialogs;
 using PrineTec.Auth;
 using PrineTec.Auth.CustomSoftwareRequest;
 using PrineTec.Auth.Feedback;
@@ -17,10 +18,12 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
 {
     private static string NewEmail() => $"ann.{Guid.NewGuid():N}@example.com";
 
-    private (FakeAuthConfiguration Configuration, AuthSessionService Session) NewSession()
+    /// <summary>The program's settings store and session service, with the settings in a new temporary file.</summary>
+    private (AppConfigStore Configuration, AuthSessionService Session) NewSession(string? baseUrl = null)
     {
-        var configuration = new FakeAuthConfiguration(server.BaseUrl);
-        return (configuration, new AuthSessionService(new AuthApiClient(configuration), configuration));
+        var context = new ProjectContext(Path.Combine(Path.GetTempPath(), "auth-" + Guid.NewGuid().ToString("N"), "settings.json"));
+        context.Configuration.Update(config => config.Service.ServiceBaseUrl = baseUrl ?? server.BaseUrl);
+        return (context.Configuration, context.Auth.Session);
     }
 
     private async Task<AuthActionResult> SignInAsync(AuthSessionService session, string email)
@@ -40,14 +43,14 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
 
         Assert.True(result.Success, result.Message);
         Assert.InRange(session.GetCooldownSecondsRemaining(), 55, 60);
-        Assert.NotNull(configuration.Auth.LastSendCodeUtc);
-        var user = Assert.Single(configuration.Auth.CachedUsers);
+        Assert.NotNull(configuration.Current.Auth.LastSendCodeUtc);
+        var user = Assert.Single(configuration.Current.Auth.CachedUsers);
         Assert.Equal(email, user.Email);
-        Assert.Equal(user.Id, configuration.Auth.ActiveUserId);
-        Assert.Equal(result.SessionToken, configuration.Auth.UserSessionToken);
+        Assert.Equal(user.Id, configuration.Current.Auth.ActiveUserId);
+        Assert.Equal(result.SessionToken, configuration.Current.Auth.UserSessionToken);
         Assert.NotEmpty(result.SessionToken);
         Assert.Same(user, session.TryFindCachedUser(email.ToUpperInvariant()));
-        Assert.True(configuration.Saves > 0);
+        Assert.Equal(result.SessionToken, new AppConfigStore(configuration.GetSettingsFilePath()).Current.Auth.UserSessionToken);
     }
 
     [Fact]
@@ -63,8 +66,8 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
 
         Assert.False(refused.Success);
         Assert.NotEmpty(refused.Message);
-        Assert.Empty(configuration.Auth.CachedUsers);
-        Assert.Empty(configuration.Auth.UserSessionToken);
+        Assert.Empty(configuration.Current.Auth.CachedUsers);
+        Assert.Empty(configuration.Current.Auth.UserSessionToken);
         Assert.Equal(0, session.GetRegistrationLockSecondsPending());
 
         for (var attempt = 2; attempt <= 5; attempt++)
@@ -79,8 +82,7 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
     [Fact]
     public async Task An_unreachable_service_gives_a_refusal_not_an_exception()
     {
-        var configuration = new FakeAuthConfiguration("http://127.0.0.1:1");
-        var session = new AuthSessionService(new AuthApiClient(configuration), configuration);
+        var (_, session) = NewSession("http://127.0.0.1:1");
 
         var result = await session.SendVerificationCodeAsync("Ann Example", NewEmail(), "Example Co");
 
@@ -96,7 +98,7 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         var first = (await SignInAsync(session, NewEmail())).User!;
         var active = (await SignInAsync(session, NewEmail())).User!;
 
-        using (var form = new LoginVerificationForm(session, new FakeTheme()))
+        using (var form = new LoginVerificationForm(session, new ThemeManager()))
         {
             form.ApplyRegistrationPrefill(AuthRegistrationPrefill.FromUser(first));
             Assert.Contains(TextBoxes(form), box => box.Text == first.Email);
@@ -106,8 +108,8 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         Assert.True((await session.DeleteUserAsync(prepared.Id)).Success);
 
         Assert.Equal(first.Id, Assert.Single(session.CachedUsers).Id);
-        Assert.Empty(configuration.Auth.ActiveUserId);
-        Assert.Empty(configuration.Auth.UserSessionToken);
+        Assert.Empty(configuration.Current.Auth.ActiveUserId);
+        Assert.Empty(configuration.Current.Auth.UserSessionToken);
         Assert.False(AuthUserValidator.TryPrepareForAction(session.CachedUsers, active, out var message));
         Assert.NotNull(message);
         Assert.False((await session.DeleteUserAsync(active.Id)).Success);
@@ -126,7 +128,7 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         var (configuration, session) = NewSession();
         var email = NewEmail();
         await SignInAsync(session, email);
-        var auth = new AuthApplicationContext(session, new FakeTheme());
+        var auth = new AuthApplicationContext(session, new ThemeManager());
 
         var host = new FakeHost();
         await AuthApplicationGate.AuthorizeStartupAsync(host, auth, _ => { }, CancellationToken.None);
@@ -134,12 +136,12 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         Assert.Equal([$"locked False {email}"], host.Calls);
         Assert.Equal([EvaluationVersionNotice.Title], notices);
 
-        configuration.Auth.UserSessionToken = "expired";
+        configuration.Current.Auth.UserSessionToken = "expired";
         await AuthApplicationGate.AuthorizeStartupAsync(host, auth, _ => { }, CancellationToken.None);
 
         Assert.Equal([$"locked False {email}", "expired True "], host.Calls);
         Assert.Single(notices);
-        Assert.Empty(configuration.Auth.UserSessionToken);
+        Assert.Empty(configuration.Current.Auth.UserSessionToken);
         Assert.Equal(email, session.ActiveUser?.Email);
     }
 
@@ -147,7 +149,7 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
     public async Task Feedback_with_an_empty_email_is_refused_and_a_complete_one_is_stored()
     {
         var email = NewEmail();
-        var api = new AuthApiClient(new FakeAuthConfiguration(server.BaseUrl));
+        var api = new AuthApiClient(NewSession().Configuration.Current);
 
         Assert.False(FeedbackFormValidator.TryValidateSenderEmail(" ", out var error));
         Assert.Equal(nameof(AuthTextKeys.FeedbackValidationSenderEmailRequired), error);
@@ -162,7 +164,7 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
     public async Task A_sixth_attachment_is_refused_and_five_are_sent()
     {
         var email = NewEmail();
-        var api = new AuthApiClient(new FakeAuthConfiguration(server.BaseUrl));
+        var api = new AuthApiClient(NewSession().Configuration.Current);
         var attachments = Enumerable.Range(1, 6)
             .Select(i => new CustomSoftwareAttachmentPayload
             {
