@@ -27,7 +27,7 @@ namespace Configuration
                 {
                     Success = false,
                     ExitCode = -1,
-                    OutputLines = new ReadOnlyList<string>(StringTable.ScriptNotFoundPrefix() + scriptPath)
+                    OutputLines = [StringTable.ScriptNotFoundPrefix() + scriptPath]
                 };
             }
 
@@ -64,7 +64,7 @@ namespace Configuration
                 {
                     Success = false,
                     ExitCode = -1,
-                    OutputLines = new ReadOnlyList<string>($"{StringTable.TimeoutMessagePrefix()}{TimeoutMilliseconds / 1000}{StringTable.TimeoutMessageSuffix()}")
+                    OutputLines = [$"{StringTable.TimeoutMessagePrefix()}{TimeoutMilliseconds / 1000}{StringTable.TimeoutMessageSuffix()}"]
                 };
             }
 

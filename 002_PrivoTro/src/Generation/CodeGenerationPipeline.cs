@@ -29,7 +29,7 @@ internal sealed class CodeGenerationPipeline(
 
         if (string.IsNullOrWhiteSpace(context.OutputRoot))
         {
-            log.bta(StringTable.hpi());
+            log.Info(StringTable.hpi());
             return GenerationResult2.btp(log.Messages, StringTable.hpj(), 0, 0);
         }
 
@@ -52,7 +52,7 @@ internal sealed class CodeGenerationPipeline(
 
         if (templatePath is null)
         {
-            log.bta(StringTable.hpk());
+            log.Info(StringTable.hpk());
             return GenerationResult2.btp(log.Messages, StringTable.hpj(), 0, 0);
         }
 
@@ -83,7 +83,7 @@ internal sealed class CodeGenerationPipeline(
                 cancellationToken.ThrowIfCancellationRequested();
                 if (!string.IsNullOrWhiteSpace(ecuName))
                 {
-                    log.bta(StringTable.hpl() + ecuName + StringTable.dsh());
+                    log.Info(StringTable.hpl() + ecuName + StringTable.dsh());
                 }
 
                 // A unit subfolder is used only when the plan asks for it and there is a unit
@@ -111,7 +111,7 @@ internal sealed class CodeGenerationPipeline(
                         _ => StringTable.hpo(),
                     };
 
-                    log.btc(StringTable.gfu() + modeText + StringTable.hpp() + ecuName + StringTable.hpq());
+                    log.Error(StringTable.gfu() + modeText + StringTable.hpp() + ecuName + StringTable.hpq());
                     return GenerationResult2.btp(log.Messages, outputDirectory, log.WarningCount, log.ErrorCount);
                 }
 
@@ -148,12 +148,12 @@ internal sealed class CodeGenerationPipeline(
         }
         catch (OperationCanceledException)
         {
-            log.bta(StringTable.hpr());
+            log.Info(StringTable.hpr());
             return GenerationResult2.btp(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
         }
         catch (Exception ex)
         {
-            log.btc(StringTable.hps() + ex.Message);
+            log.Error(StringTable.hps() + ex.Message);
             return GenerationResult2.btp(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
         }
     }

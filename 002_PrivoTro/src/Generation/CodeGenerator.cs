@@ -72,7 +72,7 @@ namespace Generation
                 return false;
             }
 
-            ConversionReport importResult = this.conversionReporter.BuildImportResult(workspace.Database);
+            ConversionReport importResult = this.conversionReporter.CreateReport(workspace.Database);
             if (importResult.HasErrors)
             {
                 // Only the first five errors are logged so a badly broken database does not flood
@@ -92,7 +92,7 @@ namespace Generation
             // caller.
             try
             {
-                this.fixtureWriter.WriteNormalizedFixture(workspace.Database, fixturePath);
+                this.fixtureWriter.SaveToFile(workspace.Database, fixturePath);
             }
             catch (Exception ex)
             {
@@ -143,7 +143,7 @@ namespace Generation
             // visible above the error.
             if (!pythonResult.Success)
             {
-                log.Error(ErrorSummarizer.SummarizeErrors(pythonResult.OutputLines, pythonResult.ExitCode));
+                log.Error(ErrorSummarizer.SummarizeErrors(pythonResult.OutputLines, inputFileCount: 1));
                 return false;
             }
 

@@ -22,7 +22,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
         int messageCount = DatabaseStatistics.CountNeurons(database);
         if (messageCount == 0)
         {
-            log.bta(StringTable.hpc());
+            log.Info(StringTable.hpc());
             return null;
         }
 
@@ -32,7 +32,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
 
         if (FreeVersionPolicy.ExceedsNeuronLimit(messageCount, applyFreeLimits))
         {
-            log.btc(GenerationLimits.FormatNeuronLimitMessage(messageCount));
+            log.Error(GenerationLimits.FormatNeuronLimitMessage(messageCount));
             return null;
         }
 
@@ -42,7 +42,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
 
         if (FreeVersionPolicy.ExceedsNodeLimit(ecuNames.Count, applyFreeLimits))
         {
-            log.btc(StringTable.hpd());
+            log.Error(StringTable.hpd());
             return null;
         }
 
@@ -52,7 +52,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
              options.Mode == CodeGenerationMode.RxAndTxSplit) &&
             ecuNames.Count == 0)
         {
-            log.bta(StringTable.hpe());
+            log.Info(StringTable.hpe());
             return null;
         }
 
@@ -60,7 +60,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
 
         if (filtered.Messages.Count == 0)
         {
-            log.bta(StringTable.hpf());
+            log.Info(StringTable.hpf());
             return null;
         }
 
@@ -70,7 +70,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
             ? [null]
             : ecuNames.Select(name => (string?)name).ToList();
 
-        log.bta(StringTable.hpg() + filtered.Messages.Count + StringTable.flu() + ecuNames.Count + StringTable.hph());
+        log.Info(StringTable.hpg() + filtered.Messages.Count + StringTable.flu() + ecuNames.Count + StringTable.hph());
 
         return new GenerationPlan
         {

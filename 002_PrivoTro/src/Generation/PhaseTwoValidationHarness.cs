@@ -60,23 +60,22 @@ namespace Generation
                 switch (message.Level)
                 {
                     case ConversionMessageLevel.Error:
-                        log.btc(line);
+                        log.Error(line);
                         break;
                     case ConversionMessageLevel.Warning:
-                        log.btb(line);
+                        log.Warning(line);
                         break;
                     default:
-                        log.bta(line);
+                        log.Info(line);
                         break;
                 }
             }
 
             // Uses the same limit of 40 as the Take above, so both must change together.
             if (report.Findings.Count > 40)
-                log.bta($"{StringTable.hlm()}{report.Findings.Count - 40}{StringTable.hon()}");
+                log.Info($"{StringTable.hlm()}{report.Findings.Count - 40}{StringTable.hon()}");
 
-            log.bta(report.WarningCount);
-            log.bta($"{StringTable.hoo()}{report.ErrorCount}{StringTable.hop()}{report.WarningCount}{StringTable.ftm()}");
+            log.Info($"{StringTable.hoo()}{report.ErrorCount}{StringTable.hop()}{report.WarningCount}{StringTable.ftm()}");
 
             // Errors take precedence, so the warnings-only message is written only when there are
             // no errors.
@@ -86,18 +85,18 @@ namespace Generation
                 // lines.
                 string firstError = report.Findings.FirstOrDefault(m => m.Level == ConversionMessageLevel.Error)?.Text;
                 if (!string.IsNullOrWhiteSpace(firstError))
-                    log.bta(StringTable.hoq() + firstError);
-                log.bta(StringTable.hor());
+                    log.Info(StringTable.hoq() + firstError);
+                log.Info(StringTable.hor());
             }
             else if (report.WarningCount > 0)
             {
-                log.bta(StringTable.hos());
+                log.Info(StringTable.hos());
             }
 
             // Outside Strict mode, errors are logged but the report still counts as written.
             if (mode == ValidationMode.Strict && report.HasErrors)
             {
-                log.btc($"{StringTable.hot()}{report.ErrorCount}{StringTable.hou()}");
+                log.Error($"{StringTable.hot()}{report.ErrorCount}{StringTable.hou()}");
                 return false;
             }
 

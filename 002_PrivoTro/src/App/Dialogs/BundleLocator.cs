@@ -50,4 +50,12 @@ internal static class EnvironmentReader
 {
     public static string GetVariable(string name, string defaultValue) =>
         Environment.GetEnvironmentVariable(name) is { Length: > 0 } value ? value : defaultValue;
+
+    /// <summary>The name as a folder name: characters a file name can't hold become '_'; a blank name gives the fallback.</summary>
+    public static string btw(string name, string fallback)
+    {
+        char[] invalid = Path.GetInvalidFileNameChars();
+        string folder = new(name.Trim().Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+        return folder.Trim('.').Length == 0 ? fallback : folder;
+    }
 }

@@ -1,9 +1,6 @@
 using System.Diagnostics;
 using Configuration;
-using PrivoTro.Database;
-using PrivoTro.Generation;
 using PrivoTro.Models;
-using PrivoTro.Verification;
 
 namespace App.Dialogs;
 
@@ -43,7 +40,7 @@ internal static class ReportBuilder
             Metrics = metrics,
             OutputVerified = qualityGate.Verified,
             EngineeringInsights = insights,
-            CalculationMethodology = ReportContent.SummaryMetricMethodology,
+            CalculationMethodology = VerificationSummary.Description,
             VerificationIssues = qualityGate.Issues
         };
     }
