@@ -11,7 +11,7 @@ internal static class DatabaseArchiveInitializer
     /// </summary>
     public static void Initialize(NetworkArchive archive)
     {
-        LinLogicalRelationshipSchema.Normalize(archive.Database);
+        NetworkFinalizer.Normalize(archive.Database);
         archive.InitialSemanticFingerprint = NetworkDatabaseJson.ToJson(archive.Database);
         archive.SemanticModelModified = false;
     }

@@ -22,7 +22,7 @@ namespace Generation
             ArgumentException.ThrowIfNullOrWhiteSpace(path);
 
             string json = this.serializer.Serialize(database, true);
-            DatabaseReader.WriteFile(path, json);
+            DatabaseReader.WriteAllText(path, json);
         }
     }
 }

@@ -10,7 +10,7 @@ internal sealed class NetworkParser : DatabaseSerializer
     /// <summary>
     /// Any extension other than the DBC one, compared case-insensitively, is read as XML text.
     /// </summary>
-    public NetworkDatabase Parse(string path)
+    public override NetworkDatabase Parse(string path)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(path, StringTable.dxj());
 
@@ -19,10 +19,10 @@ internal sealed class NetworkParser : DatabaseSerializer
             return DatabaseLoader.LoadXmlDatabase(path, File.ReadAllText(path));
         }
 
-        return DatabaseLoader.LoadDbcFile(path, DatabaseReader.ccq(path));
+        return DatabaseLoader.LoadDbcFile(path, DatabaseReader.ReadAllText(path));
     }
 
-    public string Serialize(NetworkDatabase database, bool indent = true)
+    public override string Serialize(NetworkDatabase database, bool indent = true)
     {
         return DatabaseLoader.SerializeDatabase(database, indent);
     }

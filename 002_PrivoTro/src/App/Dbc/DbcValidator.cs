@@ -77,7 +77,7 @@ internal static class DbcValidator
             issues.Add(CreateWarning(labelPrefix + StringTable.hgg()));
         }
 
-        foreach (var rawLine in DatabaseReader.ccs(dbcUtf8Text))
+        foreach (var rawLine in DatabaseReader.SplitLines(dbcUtf8Text))
         {
             var trimmed = rawLine.Trim();
             // Only lines starting with this prefix are checked against linePattern; all other
