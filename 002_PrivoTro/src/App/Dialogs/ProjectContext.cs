@@ -17,6 +17,9 @@ public sealed class ProjectContext
         this.Logging = new FileLogger();
         this.Logo = new LogoProvider(this.Logging);
         this.AppIcon = new AppIcon();
+        this.NetworkDatabase = new NetworkController(this.Configuration.Current, this.Logging);
+        this.CodeGeneration = new CodeGenerationController(this.Logging);
+        this.BootloaderGeneration = new BootloaderGenerationContext();
         this.LinNetworkDatabase = new NetworkSession(this.Logging);
         this.LinGeneration = new NetworkModule(this.Logging, this.LinNetworkDatabase);
         this.NvMGeneration = new ConfigHolder(this.Logging);
@@ -37,6 +40,12 @@ public sealed class ProjectContext
     public LogoProvider Logo { get; }
 
     public AppIcon AppIcon { get; }
+
+    public NetworkController NetworkDatabase { get; }
+
+    internal CodeGenerationController CodeGeneration { get; }
+
+    internal BootloaderGenerationContext BootloaderGeneration { get; }
 
     public NetworkSession LinNetworkDatabase { get; }
 

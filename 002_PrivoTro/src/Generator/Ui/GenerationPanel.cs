@@ -297,7 +297,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	private void UpdateGenerationStatus()
 	{
 		// Without a result, the label falls back to the network load status.
-		CodeGenerationResult lastResult = CodeGeneration.LastResult;
+		GenerationResult2 lastResult = CodeGeneration.LastResult;
 		if (lastResult == null)
 		{
 			UpdateNetworkStatus();
@@ -322,7 +322,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		};
 	}
 
-	private static string FormatResult(CodeGenerationResult lastResult)
+	private static string FormatResult(GenerationResult2 lastResult)
 	{
 		// Counts the files for the success messages. For a failed result this count is not shown.
 		int count = lastResult.Files.Count;
