@@ -1,3 +1,5 @@
+using App.Localization;
+using App.Dialogs;
 using App.Dbc;
 using PrivoTro.Models;
 
@@ -61,7 +63,13 @@ public class DatabaseReaderTests
     [Fact]
     public void DbcFillsTheModelAndWhatTheExporterWritesBack()
     {
-        NetworkDatabase db = oi.cid("net.dbc", Dbc);
+        // As the Generation tab's Reload loads it: the network controller, then the loader by extension.
+        string folder = GenerationTestData.NewTempDir();
+        ProjectContext context = new(Path.Combine(folder, "settings.json"));
+        context.NetworkDatabase.SourceFilePath = Path.Combine(folder, "net" + StringTable.frl());
+        File.WriteAllText(context.NetworkDatabase.SourceFilePath, Dbc);
+        context.NetworkDatabase.Load();
+        NetworkDatabase db = context.NetworkDatabase.Database!;
 
         Assert.Equal("Powertrain", db.Network.NetworkName);
         Assert.Equal(new[] { "Engine", "Gateway" }, db.Ecus.Select(e => e.EcuName));
@@ -115,14 +123,14 @@ public class DatabaseReaderTests
     [InlineData("BU_: A\nCM_ BO_ 1 \"open\n", "line 2: a string is not closed")]
     public void MalformedDbcSaysWhereAndWhat(string text, string message)
     {
-        FormatException error = Assert.Throws<FormatException>(() => oi.cid("bad.dbc", text));
+        FormatException error = Assert.Throws<FormatException>(() => DatabaseLoader.LoadByExtension("bad" + StringTable.frl(), text));
         Assert.Equal("bad.dbc, " + message + ".", error.Message);
     }
 
     [Fact]
     public void ExportedXmlReadsBackThroughTheXmlReader()
     {
-        NetworkDatabase first = oi.cid("net.dbc", Dbc);
+        NetworkDatabase first = DatabaseLoader.LoadByExtension("net" + StringTable.frl(), Dbc);
         NetworkDatabase second = qd.cqe("net.arxml", NetworkXmlExporter.ExportDatabaseToXml(first));
 
         Assert.Equal("Powertrain", second.Network.NetworkName);
