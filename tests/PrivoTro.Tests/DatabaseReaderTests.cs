@@ -124,7 +124,7 @@ public class DatabaseReaderTests
     public void MalformedDbcSaysWhereAndWhat(string text, string message)
     {
         FormatException error = Assert.Throws<FormatException>(() => DatabaseLoader.LoadByExtension("bad" + StringTable.frl(), text));
-        Assert.Equal("bad.dbc, " + message + ".", error.Message);
+        Assert.Equal("bad" + StringTable.frl() + ", " + message + ".", error.Message);
     }
 
     [Fact]
