@@ -152,4 +152,17 @@ public sealed class MainWindowTests : IClassFixture<AuthServerFixture>, IDisposa
         Assert.Equal("Bench", new AppConfigStore(this.SettingsFile).Current.ConfigurationName);
         Assert.Equal(AppTheme.Dark, new AppConfigStore(this.SettingsFile).Current.Theme);
     }
+
+    [Fact]
+    public void Help_documents_show_the_loader_text_and_about_shows_the_configuration()
+    {
+        ProjectContext context = new(this.SettingsFile);
+
+        using TextViewerDialog documentation = new(context, StringTable.CachedText1085(), StringTable.CachedText1112());
+        using AboutDialog about = new(context);
+
+        // No document ships under the hidden file name, so the viewer shows where it looked.
+        Assert.Contains(BundleLocator.FindUp(StringTable.duu(), StringTable.duv(), StringTable.CachedText1112()), Find<TextBox>(documentation).Text);
+        Assert.Contains(context.Configuration.Current.Version, Find<TextBox>(about).Text);
+    }
 }
