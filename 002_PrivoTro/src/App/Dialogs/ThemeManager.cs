@@ -122,6 +122,9 @@ public sealed class ThemeManager : IAuthDialogTheme
     private static void StyleButton(Button button, Color back, Color fore, Color border)
     {
         button.FlatStyle = FlatStyle.Flat;
+        // A themed button grows to its text; a fixed-size button that is too small for its text
+        // shows no text at all under Mono.
+        button.AutoSize = true;
         button.FlatAppearance.BorderColor = border;
         button.FlatAppearance.BorderSize = 1;
         button.UseVisualStyleBackColor = false;
