@@ -1,4 +1,3 @@
-using PrivoTro.Conversion;
 using PrivoTro.Models;
 
 namespace Configuration;
@@ -52,20 +51,11 @@ internal static class DatabaseSelector
             database.Signals.Where(signal => signal.ReceiverEcu.Split([',', ' ']).Any(receiver => receiver.Trim().Equals(ecuName, StringComparison.OrdinalIgnoreCase)))
                 .Select(static signal => signal.MessageName),
             StringComparer.OrdinalIgnoreCase);
-        return Select(database, message => received.Contains(message.MessageName));
+        return DatabaseStatistics.KeepMessages(database, message => received.Contains(message.MessageName));
     }
 
     /// <summary>The messages the ECU transmits, as sender or additional sender, with all their signals.</summary>
     public static NetworkDatabase bwy(NetworkDatabase database, string ecuName) =>
-        Select(database, message => message.TransmitterEcu.Equals(ecuName, StringComparison.OrdinalIgnoreCase)
+        DatabaseStatistics.KeepMessages(database, message => message.TransmitterEcu.Equals(ecuName, StringComparison.OrdinalIgnoreCase)
             || message.AdditionalSenders.Contains(ecuName, StringComparer.OrdinalIgnoreCase));
-
-    private static NetworkDatabase Select(NetworkDatabase database, Func<MessageModel, bool> keep)
-    {
-        NetworkDatabase subset = NetworkDatabaseSnapshot.FromDatabase(database).ToDatabase();
-        subset.Messages.RemoveAll(message => !keep(message));
-        HashSet<string> kept = new(subset.Messages.Select(static message => message.MessageName), StringComparer.OrdinalIgnoreCase);
-        subset.Signals.RemoveAll(signal => !kept.Contains(signal.MessageName));
-        return subset;
-    }
 }

@@ -24,11 +24,15 @@ public static class DatabaseStatistics
     /// signals; the ECUs and everything else are kept.
     /// </summary>
     public static NetworkDatabase bxx(NetworkDatabase database)
+        => KeepMessages(database, static message => message.IncludeInGeneration);
+
+    /// <summary>A copy of the database with only the messages that match and their signals.</summary>
+    internal static NetworkDatabase KeepMessages(NetworkDatabase database, Func<MessageModel, bool> keep)
     {
-        NetworkDatabase filtered = NetworkDatabaseSnapshot.FromDatabase(database).ToDatabase();
-        filtered.Messages.RemoveAll(static message => !message.IncludeInGeneration);
-        HashSet<string> kept = new(filtered.Messages.Select(static message => message.MessageName), StringComparer.OrdinalIgnoreCase);
-        filtered.Signals.RemoveAll(signal => !kept.Contains(signal.MessageName));
-        return filtered;
+        NetworkDatabase subset = NetworkDatabaseSnapshot.FromDatabase(database).ToDatabase();
+        subset.Messages.RemoveAll(message => !keep(message));
+        HashSet<string> kept = new(subset.Messages.Select(static message => message.MessageName), StringComparer.OrdinalIgnoreCase);
+        subset.Signals.RemoveAll(signal => !kept.Contains(signal.MessageName));
+        return subset;
     }
 }
