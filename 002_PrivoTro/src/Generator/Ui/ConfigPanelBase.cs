@@ -2,6 +2,7 @@ using System.Collections;
 using App.Dbc;
 using App.Dialogs;
 using Configuration;
+using PrineTec.Auth.Utilities;
 using PrivoTro.Models;
 
 namespace Generator.Ui
@@ -136,6 +137,33 @@ namespace Generator.Ui
 
         protected virtual void RefreshTheme()
         {
+        }
+
+        /// <summary>Adds a labeled settings row, anchoring NumericUpDowns and docking other controls fill.</summary>
+        protected static void AddSetting(TableLayoutPanel settings, string label, Control control)
+        {
+            // Each call adds one row and bumps RowCount, so settings appear in the order the calls are
+            // made.
+            var row = settings.RowCount++;
+            settings.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            settings.Controls.Add(new Label
+            {
+                Text = label, AutoSize = true, AutoEllipsis = false, Padding = UiSpacing.S(0, 6, 12, 0)
+            }, 0, row);
+            // NumericUpDowns are anchored to keep their natural width, while the other controls fill
+            // the wide second column.
+            if (control is NumericUpDown d)
+            {
+                d.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+                d.Margin = UiSpacing.S(0, 3, 0, 3);
+            }
+            else
+            {
+                control.Dock = DockStyle.Fill;
+                control.Margin = UiSpacing.S(0, 3, 0, 3);
+            }
+
+            settings.Controls.Add(control, 1, row);
         }
 
         /// <summary>Null while the limited list is within the free version's limit.</summary>

@@ -154,17 +154,4 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
             .ToList();
         foreach (var source in selected) Config.WakeupSources.Remove(source);
     }
-
-    private static void AddSetting(TableLayoutPanel settings, string label, Control control)
-    {
-        var row = settings.RowCount++;
-        settings.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        settings.Controls.Add(new Label { Text = label, AutoSize = true, Padding = UiSpacing.S(0, 6, 12, 0) }, 0, row);
-        if (control is NumericUpDown)
-            control.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-        else
-            control.Dock = DockStyle.Fill;
-        control.Margin = UiSpacing.S(0, 3, 0, 3);
-        settings.Controls.Add(control, 1, row);
-    }
 }
