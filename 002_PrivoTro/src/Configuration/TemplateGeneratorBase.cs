@@ -48,7 +48,7 @@ internal abstract class TemplateGeneratorBase
         {
             output.Status = CodeGenerationStatus.Failed;
             output.Messages.Add($"{this.ModuleDisplayName}: generation refused, the configuration has {validation.Errors.Count} error(s).");
-            output.Messages.AddRange(validation.Errors.Select(finding => finding.ToString()));
+            output.Messages.AddRange(validation.Errors);
             return output;
         }
 

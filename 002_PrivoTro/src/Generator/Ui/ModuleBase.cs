@@ -39,7 +39,7 @@ namespace Generator.Ui
                 output.Messages.AddRange(log.Messages);
                 output.Status = !written.Success
                     ? CodeGenerationStatus.Failed
-                    : output.Validation.Findings.Any(finding => finding.Severity == PrivoTro.Models.Common.ConfigValidationSeverity.Warning)
+                    : output.Validation.CountBySeverity(PrivoTro.Models.Common.ConfigValidationSeverity.Warning) > 0
                         ? CodeGenerationStatus.GeneratedWithWarnings
                         : CodeGenerationStatus.Generated;
             }
