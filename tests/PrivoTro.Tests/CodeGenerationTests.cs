@@ -61,6 +61,21 @@ public sealed class CodeGenerationTests : IDisposable
     }
 
     [Fact]
+    public void The_code_generation_tab_shows_the_selection_after_each_load_and_reset()
+    {
+        ProjectContext context = new(Path.Combine(this.tempDir, "settings.json"));
+        context.NetworkDatabase.SourceFilePath = GenerationTestData.WriteSmallDbc(this.tempDir);
+        using CodeGenerationPanel codeGenerationTab = new(context);
+        using GenerationPanel generationTab = new(context);
+
+        generationTab.PressReload();
+        Assert.Contains(GenerationTestData.FindAll<Label>(codeGenerationTab), label => label.Text == "2 of 2 ECUs and 1 of 1 messages selected");
+
+        generationTab.PressReset();
+        Assert.Contains(GenerationTestData.FindAll<Label>(codeGenerationTab), label => label.Text == "0 of 0 ECUs and 0 of 0 messages selected");
+    }
+
+    [Fact]
     public void The_free_version_refuses_a_database_over_its_message_or_node_limit()
     {
         NetworkDatabase tooManyMessages = GenerationTestData.SmallDatabase();

@@ -20,6 +20,14 @@ internal static class GenerationTestData
         return db;
     }
 
+    /// <summary>Writes a DBC of two ECUs and one message, named with the program's DBC extension.</summary>
+    public static string WriteSmallDbc(string folder)
+    {
+        string path = Path.Combine(folder, "Body" + App.Localization.StringTable.frl());
+        File.WriteAllText(path, "BU_: Engine Dash\nBO_ 256 EngineData: 8 Engine\n SG_ Rpm : 0|16@1+ (1,0) [0|0] \"\" Dash\n");
+        return path;
+    }
+
     public static string NewTempDir() =>
         Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "privotro-" + Guid.NewGuid().ToString("N"))).FullName;
 
@@ -89,6 +97,20 @@ public sealed class GenerationTabTests : IDisposable
         Assert.Equal(1, databasePanel.GetSelectionSummary().SelectedMessageCount);
         CodeGenerationPanel hidden = Assert.Single(GenerationTestData.FindAll<CodeGenerationPanel>(panel));
         Assert.Contains(GenerationTestData.FindAll<Label>(hidden), label => label.Text.Contains("1 of 2 messages"));
+    }
+
+    [Fact]
+    public void Generate_after_loading_puts_the_generation_result_in_the_status_label()
+    {
+        ProjectContext context = this.NewContext();
+        context.NetworkDatabase.SourceFilePath = GenerationTestData.WriteSmallDbc(this.tempDir);
+        context.CodeGeneration.Options.AutoGenerateOnLoad = true;
+        using GenerationPanel panel = new(context);
+
+        panel.PressReload();
+
+        Assert.Equal(CodeGenerationStatus.Failed, context.CodeGeneration.LastResult?.Status);
+        Assert.Contains(GenerationTestData.FindAll<Label>(panel), label => label.Text == App.Localization.StringTable.GenerationLockedStatus());
     }
 
     [Fact]

@@ -111,14 +111,17 @@ public sealed class MainWindowTests : IClassFixture<AuthServerFixture>, IDisposa
     {
         ProjectContext context = this.SignedInContext();
         context.Configuration.Update(config => config.LastOutputFolder = Path.Combine(this.folder, "out"));
+        context.NetworkDatabase.UpdateDatabase(GenerationTestData.SmallDatabase());
         using MainForm form = new(context);
         ShowUnlocked(form);
         TabControl tabs = Find<TabControl>(form);
+        GenerationTestData.FindAll<CheckedListBox>(tabs.TabPages[0]).Last().SetItemChecked(0, false);
 
         tabs.SelectedIndex = 3;
         Assert.Equal("Timing" + StringTable.CachedText1060(), StatusText(form));
         tabs.SelectedIndex = 2;
         Assert.Equal(StringTable.CachedText1049(), StatusText(form));
+        Assert.Contains(GenerationTestData.FindAll<Label>(tabs.TabPages[2]), label => label.Text == "2 of 2 ECUs and 1 of 2 messages selected");
 
         tabs.SelectedIndex = 5;
         FileItems(form)[3].PerformClick();

@@ -765,7 +765,11 @@ public class MainForm : Form, IAuthApplicationHost
     /// Switching tabs refreshes the status bar for the newly selected panel, since status events
     /// only arrive when a panel's own state changes.
     /// </summary>
-    private void MainTabControlSelectedIndexChanged(object? sender, EventArgs e) => this.OnWorkflowStateChanged(this, EventArgs.Empty);
+    private void MainTabControlSelectedIndexChanged(object? sender, EventArgs e)
+    {
+        this.codeGenerationPanel.RefreshSelection();
+        this.OnWorkflowStateChanged(this, EventArgs.Empty);
+    }
 
     /// <summary>
     /// File commands go to the panel behind the selected tab. With no tab control, they are simply

@@ -45,6 +45,7 @@ internal sealed class CodeGenerationPanel : UserControl, IGenerationCommands
         this.autoGenerateCheckBox.CheckedChanged += (_, _) => this.CodeGeneration.Options.AutoGenerateOnLoad = this.autoGenerateCheckBox.Checked;
         this.generateButton.Click += (_, _) => this.Generate();
         this.CodeGeneration.StatusChanged += this.OnCodeGenerationChanged;
+        projectContext.NetworkDatabase.StatusChanged += (_, _) => this.RefreshSelection();
     }
 
     public event EventHandler? StatusChanged;

@@ -268,6 +268,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		if (CodeGeneration.Options.AutoGenerateOnLoad)
 		{
 			codeGenerationPanel.AutoGenerate();
+			UpdateGenerationStatus();
 		}
 	}
 
