@@ -152,12 +152,12 @@ public sealed class LinNetworkPage : ConfigPanelBase
         };
         m_LocalRoleComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         m_LocalRoleComboBox.Items.AddRange(new object[] { StringTable.ikj(), StringTable.ikk() });
-        AddField(layout, StringTable.ikl(), m_ProtocolTextBox);
-        AddField(layout, StringTable.ikm(), m_SpeedUpDown);
-        AddField(layout, StringTable.ikn(), m_MasterTextBox);
-        AddField(layout, StringTable.iko(), m_TimeBaseUpDown);
-        AddField(layout, StringTable.ikp(), m_JitterUpDown);
-        AddField(layout, StringTable.ikq(), m_LocalRoleComboBox);
+        AddSetting(layout, StringTable.ikl(), m_ProtocolTextBox);
+        AddSetting(layout, StringTable.ikm(), m_SpeedUpDown);
+        AddSetting(layout, StringTable.ikn(), m_MasterTextBox);
+        AddSetting(layout, StringTable.iko(), m_TimeBaseUpDown);
+        AddSetting(layout, StringTable.ikp(), m_JitterUpDown);
+        AddSetting(layout, StringTable.ikq(), m_LocalRoleComboBox);
         page.Controls.Add(layout);
         return page;
     }
@@ -560,27 +560,6 @@ public sealed class LinNetworkPage : ConfigPanelBase
             HeaderText = header,
             FillWeight = fillWeight
         };
-    }
-
-    private static void AddField(TableLayoutPanel layout, string labelText, Control editor)
-    {
-        // RowCount++ yields the old count, so the new field goes into the row it just added.
-        int row = layout.RowCount++;
-        layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        layout.Controls.Add(new Label { Text = labelText, AutoSize = true, Padding = UiSpacing.S(0, 6, 12, 0) }, 0, row);
-        // Numeric editors are anchored rather than docked, so they keep their natural width
-        // instead of stretching across the column.
-        if (editor is NumericUpDown)
-        {
-            editor.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-            editor.Margin = UiSpacing.S(0, 3, 0, 3);
-        }
-        else
-        {
-            editor.Dock = DockStyle.Fill;
-            editor.Margin = UiSpacing.S(0, 3, 0, 3);
-        }
-        layout.Controls.Add(editor, 1, row);
     }
 
     private void OnNetworkChanged(object? sender, EventArgs e)
