@@ -61,6 +61,18 @@ public sealed class CodeGenerationTests : IDisposable
     }
 
     [Fact]
+    public void The_staged_fixture_keeps_an_ethernet_bus_type()
+    {
+        NetworkDatabase db = GenerationTestData.SmallDatabase();
+        db.Messages[0].Attributes["BusType"] = "Ethernet";
+        string fixture = Path.Combine(this.tempDir, "fixture.json");
+
+        new NetworkDatabaseExporter().SaveToFile(db, fixture);
+
+        Assert.Contains("\"busType\":\"ethernet\"", File.ReadAllText(fixture).Replace(" ", string.Empty));
+    }
+
+    [Fact]
     public void The_code_generation_tab_shows_the_selection_after_each_load_and_reset()
     {
         ProjectContext context = new(Path.Combine(this.tempDir, "settings.json"));

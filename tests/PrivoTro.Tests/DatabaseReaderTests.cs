@@ -1,6 +1,7 @@
 using App.Localization;
 using App.Dialogs;
 using App.Dbc;
+using Configuration;
 using PrivoTro.Models;
 
 namespace PrivoTro.Tests;
@@ -114,6 +115,12 @@ public class DatabaseReaderTests
         Assert.Equal(("Key position", "Vector__XXX"), (pres.EnvironmentVariables.Single().Comment, pres.EnvironmentVariables.Single().AccessNode));
         Assert.Equal(new[] { "Speed", "Temp" }, pres.SignalGroups.Single().SignalNames);
         Assert.Equal("Mode", pres.SgMulValEntries.Single().MultiplexerSignal);
+
+        // Each description is written back as one quoted comment string.
+        string exported = DatabaseLoader.SerializeDatabase(db, false);
+        Assert.Contains("Engine \"Engine control unit\";", exported);
+        Assert.Contains("256 \"Engine state\";", exported);
+        Assert.Contains("Speed \"Vehicle speed\";", exported);
     }
 
     [Theory]
@@ -142,6 +149,17 @@ public class DatabaseReaderTests
         Assert.Equal(first.Signals.Select(Shape), second.Signals.Select(Shape));
         Assert.Equal("Mode", second.Signals.Single(s => s.SignalName == "Level").MultiplexerSignal);
         Assert.True(second.Signals.Single(s => s.SignalName == "Mode").IsMultiplexer);
+        Assert.Equal(SchemaCatalog.GetSchemaFileName(first), SchemaCatalog.ReadSchemaLocation(NetworkXmlExporter.ExportDatabaseToXml(first)));
+    }
+
+    [Fact]
+    public void AMalformedSchemaFileGivesAMessageNotAnException()
+    {
+        string folder = GenerationTestData.NewTempDir();
+        File.WriteAllText(Path.Combine(folder, SchemaCatalog.DefaultSchemaFileName), "<xs:schema");
+
+        string message = Assert.Single(SchemaValidator.ValidateAgainstSchema("<AUTOSAR/>", null, folder));
+        Assert.StartsWith(StringTable.XmlErrorPrefix(), message);
     }
 
     private static string Shape(SignalModel s) => string.Join("|", s.MessageName, s.SignalName, s.StartBit, s.BitLength, s.ByteOrder, s.IsSigned,

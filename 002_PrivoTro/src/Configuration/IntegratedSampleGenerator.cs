@@ -146,8 +146,13 @@ internal sealed class IntegratedSampleGenerator
             });
         }
 
-        // The BSP common template writes to a relative path equal to its template name.
-        files.Add(RenderTemplate(templateRoot, IntegratedSampleTemplateNames.BspCommon, IntegratedSampleTemplateNames.BspCommon, tokens, blocks, request));
+        // The BSP common template writes to a relative path equal to its template name. Without
+        // it, the file is reported as missing and not rendered.
+        string bspCommonFile = Path.Combine(templateRoot, IntegratedSampleTemplateNames.BspCommon.Replace('/', Path.DirectorySeparatorChar) + ".template");
+        if (File.Exists(bspCommonFile))
+            files.Add(RenderTemplate(templateRoot, IntegratedSampleTemplateNames.BspCommon, IntegratedSampleTemplateNames.BspCommon, tokens, blocks, request));
+        else
+            missing.Add($"BSP common template was not found: '{bspCommonFile}'.");
         // This returns null and adds a warning when bsp_override/<Family>.h.template is absent.
         // Its output path uses the Target, while the template lookup uses the Family.
         files.Add(RenderTemplate(templateRoot, request, tokens, blocks, warnings)!);
@@ -220,7 +225,7 @@ internal sealed class IntegratedSampleGenerator
 
         string source = File.ReadAllText(overrideFile);
         // The output path uses the concrete target enum, not the family.
-        string relativePath = $"bsp_override/{request.Target}.h";
+        string relativePath = $"bsp_override/bsp_target_{request.Target}.h";
         Dictionary<string, string> tokens = new(existingTokens.ToDictionary(pair => pair.Key, pair => pair.Value), StringComparer.Ordinal)
         {
             ["IFX_BSP_TARGET_HEADER"] = BuildHeaderComment($"bsp_target_{request.Target}.h", request)
@@ -340,7 +345,6 @@ internal sealed class IntegratedSampleGenerator
         builder.AppendLine("# are taken from the bootloader");
         builder.AppendLine("# configuration file.");
         builder.AppendLine("#");
-        builder.Append('}');
 
         return builder.ToString();
     }

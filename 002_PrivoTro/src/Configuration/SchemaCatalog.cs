@@ -176,7 +176,7 @@ internal static partial class SchemaCatalog
         return fileName;
     }
 
-    /// <summary>Returns the file name named last in the root element's targetNamespace attribute. Returns null if the snippet is not valid XML.</summary>
+    /// <summary>Returns the file name named last in the root element's schemaLocation attribute. Returns null if the snippet is not valid XML.</summary>
     public static string? ReadSchemaLocation(string arxmlSnippet)
     {
         if (string.IsNullOrWhiteSpace(arxmlSnippet))
@@ -188,8 +188,8 @@ internal static partial class SchemaCatalog
             if (root is null)
                 return null;
 
-            string? targetNamespace = root.Attribute(XName.Get("targetNamespace", StringTable.SchemaLocationAttributeNamespace()))?.Value
-                ?? root.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals("targetNamespace", StringComparison.OrdinalIgnoreCase))?.Value;
+            string? targetNamespace = root.Attribute(XName.Get("schemaLocation", StringTable.SchemaLocationAttributeNamespace()))?.Value
+                ?? root.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals("schemaLocation", StringComparison.OrdinalIgnoreCase))?.Value;
             if (string.IsNullOrWhiteSpace(targetNamespace))
                 return null;
 

@@ -41,11 +41,6 @@ internal static class SchemaValidator
             Path.GetDirectoryName(schemaPath) ?? throw new InvalidOperationException(StringTable.SchemaDirectoryUnknownMessage()));
 
         var schemas = new XmlSchemaSet { XmlResolver = resolver };
-        // The index schema is added before the main schema so its definitions are in the set when
-        // the main schema is compiled.
-        if (indexSchemaPath is not null)
-            schemas.Add(StringTable.IndexSchemaTargetNamespace(), indexSchemaPath);
-        schemas.Add(StringTable.MainSchemaTargetNamespace(), schemaPath);
 
         var settings = new XmlReaderSettings
         {
@@ -64,7 +59,12 @@ internal static class SchemaValidator
 
         try
         {
-            // Compiling inside the try turns schema faults into messages instead of exceptions.
+            // The index schema is added before the main schema so its definitions are in the set
+            // when the main schema is compiled. Adding and compiling inside the try turns schema
+            // faults into messages instead of exceptions.
+            if (indexSchemaPath is not null)
+                schemas.Add(StringTable.IndexSchemaTargetNamespace(), indexSchemaPath);
+            schemas.Add(StringTable.MainSchemaTargetNamespace(), schemaPath);
             schemas.Compile();
             using XmlReader reader = XmlReader.Create(new StringReader(xml), settings);
             // Reading to the end is what drives validation; the content itself is not used.

@@ -118,15 +118,15 @@ internal sealed class NetworkDatabaseExporter : IDatabaseExporter
     {
         if (message.Attributes.TryGetValue("BusType", out var busType) && !string.IsNullOrWhiteSpace(busType))
         {
-            // Any BusType other than flexray or ethernet, with case ignored, maps to "CAN"; both
-            // flexray and ethernet are exported as "flexray".
+            // Any BusType other than flexray or ethernet, with case ignored, maps to "CAN"; flexray
+            // and ethernet are exported as "flexray" and "ethernet".
             if (!busType.Equals("flexray", StringComparison.OrdinalIgnoreCase) &&
                 !busType.Equals("ethernet", StringComparison.OrdinalIgnoreCase))
             {
                 return "CAN";
             }
 
-            return "flexray";
+            return busType.Equals("ethernet", StringComparison.OrdinalIgnoreCase) ? "ethernet" : "flexray";
         }
 
         return "CAN";

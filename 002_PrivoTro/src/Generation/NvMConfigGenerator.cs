@@ -93,7 +93,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
 
             ramMirror.AppendLine(
                 $"{StringTable.structOpen()}{blockEnum}{StringTable.hexOffsetSeparator()}" +
-                $"{romOffset.ToString(StringTable.hexFormat())}{StringTable.unsignedSeparator()}" +
+                $"{ramOffset.ToString(StringTable.hexFormat())}{StringTable.unsignedSeparator()}" +
                 $"{length}{StringTable.unsignedSeparator()}{accessMode}{StringTable.listSeparator()}" +
                 $"{primaryMode}{StringTable.listSeparator()}{ToCBool(block.CrcEnabled)}{StringTable.listSeparator()}" +
                 $"{ToCBool(block.ReadAllEnabled)}{StringTable.listSeparator()}" +
@@ -103,8 +103,9 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
                 $"{StringTable.unsignedSeparator()}{deviceIndex}{StringTable.structClose()}");
 
             // Offsets move forward only after both entries are written, so each entry gets its own
-            // block's start offset. Example: with lengths 4 and 8, where the second block is
-            // redundant, ROM offsets are 0x0 and 0x4, and the RAM size is 4 + 16 = 20.
+            // block's start offset. Example: with lengths 8 and 4, where the first block is
+            // redundant, ROM offsets are 0x0 and 0x8, RAM offsets 0x0 and 0x10, and the RAM size is
+            // 16 + 4 = 20.
             romOffset += length;
             ramOffset += length * (block.BlockManagement == NvMBlockManagement.Redundant ? 2 : 1);
             blockIndex++;

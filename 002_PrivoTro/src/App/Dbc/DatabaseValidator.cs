@@ -50,14 +50,14 @@ internal static partial class DatabaseValidator
             return;
         }
 
-        // The count here is of messages excluded from generation, while the text speaks of
-        // messages that classes are generated from.
+        // The note appears only when some messages are excluded, and it counts the messages that
+        // classes are generated from.
         var excludedMessageCount = network.Messages.Count(message => !message.IncludeInGeneration);
         if (excludedMessageCount > 0)
         {
             messages.Add(new ConversionMessage(
                 ConversionMessageLevel.Information,
-                $"{excludedMessageCount}개의 메시지에서 클래스를 생성합니다."));
+                $"{network.Messages.Count(message => message.IncludeInGeneration)}개의 메시지에서 클래스를 생성합니다."));
         }
 
         foreach (var message in network.Messages.Where(message => message.IncludeInGeneration && !network.Signals.Any(signal =>

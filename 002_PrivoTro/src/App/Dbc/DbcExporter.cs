@@ -510,12 +510,12 @@ namespace App.Dbc
             // Only entries with a non-blank description produce a comment line. A blank line
             // closes the section.
             foreach (EcuModel e in s.Ecus.Where(static e => !string.IsNullOrWhiteSpace(e.Description)))
-                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBUBu}{e.EcuName} {EscapeDbcString(e.Description)}\";"));
+                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBUBu}{e.EcuName} \"{EscapeDbcString(e.Description)}\";"));
 
             foreach (MessageModel m in s.Messages.Where(static m => !string.IsNullOrWhiteSpace(m.Description)))
             {
                 uint id = GetCanId(m);
-                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAboBo}{id} {EscapeDbcString(m.Description)}\";"));
+                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAboBo}{id} \"{EscapeDbcString(m.Description)}\";"));
             }
 
             foreach (SignalModel s1 in s.Signals.Where(static s1 => !string.IsNullOrWhiteSpace(s1.Description)))
@@ -525,7 +525,7 @@ namespace App.Dbc
                 if (msg is null)
                     continue;
                 uint id = GetCanId(msg);
-                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigM}{id} {s1.SignalName} {EscapeDbcString(s1.Description)}\";"));
+                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigM}{id} {s1.SignalName} \"{EscapeDbcString(s1.Description)}\";"));
             }
 
             sb.AppendLine();

@@ -103,8 +103,8 @@ internal static class ControlLayout
         nestedEditor.Height = controlHeight;
         nestedEditor.Margin = FieldMargin;
 
-        StyleToolbarButton(nestedBrowseButton, palette, true, browseSize, UiSpacing.S(3, 2, 4, 2));
-        StyleToolbarButton(nestedActionButton, palette, false, actionSize, UiSpacing.S(0, 2, 3, 2));
+        StyleToolbarButton(nestedBrowseButton, palette, true, new Size(browseSize.Width, controlHeight), UiSpacing.S(3, 2, 4, 2));
+        StyleToolbarButton(nestedActionButton, palette, false, new Size(actionSize.Width, controlHeight), UiSpacing.S(0, 2, 3, 2));
     }
 
     public static void RefreshControlFont(Control topBar)

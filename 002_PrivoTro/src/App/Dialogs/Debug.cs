@@ -90,6 +90,7 @@ namespace App.Dialogs
 
             // The previous day's writer is closed before the new file is opened.
             _writer?.Dispose();
+            _writer = null;
             _currentDate = date;
             var suffix = _colorEncoderEnabled ? "colored" : "normal";
             var path = Path.Combine(_logDirectory, $"Debug_{date}_{suffix}.log");

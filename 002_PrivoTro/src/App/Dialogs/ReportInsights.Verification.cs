@@ -133,7 +133,12 @@ internal static class NetworkDatabaseValidator
             }
         }
 
-        issues.Add(Note($"Signal inventory: {database.Signals.Count} signal(s) across all messages."));
+        // As with the ECU inventory, no note when there are no signals, so an empty database gets
+        // the all-clear note.
+        if (database.Signals.Count > 0)
+        {
+            issues.Add(Note($"Signal inventory: {database.Signals.Count} signal(s) across all messages."));
+        }
     }
 
     private static IEnumerable<string> ParseReceivers(string? receivers)

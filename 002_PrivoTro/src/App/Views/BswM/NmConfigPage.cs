@@ -68,9 +68,16 @@ public sealed class NmConfigPage : ConfigPanelBase
             Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0)
         };
         var addChannel = new Button { Text = "Add Channel", AutoSize = true };
-        // The name uses count + 1, so adding after a removal can repeat an existing name; with
-        // channels A and ADD_CHANNEL2, removing A and adding gives a second ADD_CHANNEL2.
-        addChannel.Click += (_, _) => Config.Channels.Add(new NmChannel { Name = $"ADD_CHANNEL{Config.Channels.Count + 1}" });
+        // The name starts from count + 1 and skips numbers already in use, so adding after a
+        // removal never repeats a name; with channels A and ADD_CHANNEL2, removing A and adding
+        // gives ADD_CHANNEL3.
+        addChannel.Click += (_, _) =>
+        {
+            int number = Config.Channels.Count + 1;
+            while (Config.Channels.Any(channel => channel.Name == $"ADD_CHANNEL{number}"))
+                number++;
+            Config.Channels.Add(new NmChannel { Name = $"ADD_CHANNEL{number}" });
+        };
         var removeChannel = new Button { Text = "Remove Channel", AutoSize = true };
         removeChannel.Click += (_, _) => RemoveSelectedChannels();
         buttons.Controls.AddRange([addChannel, removeChannel]);

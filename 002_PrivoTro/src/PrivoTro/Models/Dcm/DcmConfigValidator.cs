@@ -30,6 +30,11 @@ namespace PrivoTro.Models.Dcm
                 builder.AddError("Invalid Logic", "P2 Server Max must be positive.");
             }
 
+            if (config.P2StarServerMaxMs <= 0)
+            {
+                builder.AddError("Invalid Logic", "P2* Server Max must be positive.");
+            }
+
             // This is only a warning, since the checks above already flag the non-positive cases
             // as errors.
             if (config.P2StarServerMaxMs < config.P2ServerMaxMs)
