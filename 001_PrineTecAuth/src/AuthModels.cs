@@ -32,9 +32,9 @@ public sealed class AuthUser
     public string AuthorizedToolVersion { get; set; } = string.Empty;
 
     /// <summary>
-    /// Fields are joined with no separator, so "Ann", "a@b", "Co" yields "Anna@bCo".
+    /// Fields are joined with separators, so "Ann", "a@b", "Co" yields "Ann <a@b>, Co".
     /// </summary>
-    public string DisplayLabel => $"{Name}{Email}{Company}";
+    public string DisplayLabel => $"{Name} <{Email}>, {Company}";
 }
 
 public sealed class AuthSettings

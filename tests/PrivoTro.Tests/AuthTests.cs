@@ -190,6 +190,21 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
     }
 
     [Fact]
+    public void A_request_dialog_that_sent_a_request_returns_OK_when_closed_by_the_title_bar()
+    {
+        var context = new ProjectContext(Path.Combine(Path.GetTempPath(), "auth-" + Guid.NewGuid().ToString("N"), "settings.json"));
+
+        DialogResult result = context.CustomSoftwareRequest.ShowDialog(null!, form => form.Shown += (_, _) =>
+        {
+            // As after a successful submit; the form then closes as the title-bar X closes it.
+            typeof(RequestCustomSoftwareForm).GetField("_requestSubmitted", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(form, true);
+            form.Close();
+        });
+
+        Assert.Equal(DialogResult.OK, result);
+    }
+
+    [Fact]
     public void An_unhandled_cancellation_on_the_UI_thread_is_logged_without_a_dialog()
     {
         var logged = new List<string>();

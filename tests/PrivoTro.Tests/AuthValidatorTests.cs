@@ -30,6 +30,7 @@ public sealed class AuthValidatorTests
         Assert.False(FeedbackFormValidator.TryValidateSenderEmail("not an address", out var error));
         Assert.Equal(nameof(AuthTextKeys.FeedbackValidationSenderEmailInvalid), error);
         Assert.True(FeedbackFormValidator.TryValidateSenderName(string.Empty, out _));
+        Assert.True(FeedbackFormValidator.TryValidateSenderPhone("+49 30 1234567", out _));
         Assert.False(FeedbackFormValidator.TryValidateIssue("Something else", out error));
         Assert.Equal(nameof(AuthTextKeys.FeedbackValidationInvalidIssue), error);
         Assert.False(FeedbackFormValidator.TryValidateDetailedMessage(" ", out error, "Description"));

@@ -350,6 +350,17 @@ namespace PrineTec.Auth.Forms
             }
         }
 
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // Closing through the title bar returns OK too once a request went through.
+            if (_requestSubmitted)
+            {
+                DialogResult = DialogResult.OK;
+            }
+
+            base.OnFormClosing(e);
+        }
+
         private void OnCancelClick(object? sender, System.EventArgs e)
         {
             // The close result reflects whether any request succeeded, not which button was

@@ -11,6 +11,7 @@ public class UserSelectionForm : Form
 {
     private readonly AuthSessionService _auth;
     private readonly IAuthDialogTheme _theme;
+    private bool _deleteInProgress;
     private System.ComponentModel.IContainer? components;
     private TableLayoutPanel layoutRoot;
     private Label lblTitle;
@@ -64,6 +65,14 @@ public class UserSelectionForm : Form
 
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
+        // The title-bar X cannot close the dialog while a delete is awaited, as the disabled
+        // buttons cannot.
+        if (_deleteInProgress)
+        {
+            e.Cancel = true;
+            return;
+        }
+
         // Any close that is not a login (OK) or a registration hand-off (Retry with
         // VerificationFormRequested) counts as a request to exit, including the title-bar X and
         // Escape through CancelButton.
@@ -209,8 +218,9 @@ public class UserSelectionForm : Form
             return;
         }
 
-        // Every action button stays disabled while the delete is awaited, so the dialog cannot
-        // close or start another action while the request is in progress.
+        // Every action button stays disabled while the delete is awaited, and OnFormClosing refuses
+        // the title-bar X, so the dialog cannot close or start another action while the request is
+        // in progress.
         btnDeleteUser.Enabled = false;
         btnLogin.Enabled = false;
         btnCreateNew.Enabled = false;
@@ -218,7 +228,9 @@ public class UserSelectionForm : Form
 
         // ConfigureAwait(true) resumes on the UI thread, which the control updates after the await
         // require.
+        _deleteInProgress = true;
         AuthActionResult result = await _auth.DeleteUserAsync(selected.Id).ConfigureAwait(true);
+        _deleteInProgress = false;
         if (!result.Success)
         {
             MessageBox.Show(this, result.Message, AuthStrings.Buttons.Delete, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -230,9 +242,10 @@ public class UserSelectionForm : Form
         }
 
         // Once the last cached user is deleted, the dialog switches to registration instead of
-        // showing an empty list.
+        // showing an empty list. The emptied list gives no prefill Id.
         if (!_auth.HasCachedUsers)
         {
+            LoadUsers();
             OpenRegistration();
             return;
         }

@@ -19,8 +19,15 @@ public static class DesktopApplicationHost
         _options = options;
 
         // Sends UI-thread exceptions to Application.ThreadException instead of terminating; this
-        // must run before any window handle is created or Windows Forms throws.
-        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+        // must run before any window handle is created or Windows Forms throws. A later call keeps
+        // the mode the first call set and still installs the new handlers.
+        try
+        {
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+        }
+        catch (InvalidOperationException)
+        {
+        }
 
         // Static lambdas read the _options field at call time, so Disable makes later events
         // no-ops even if a handler is still running.
