@@ -188,14 +188,14 @@ internal static partial class SchemaCatalog
             if (root is null)
                 return null;
 
-            string? targetNamespace = root.Attribute(XName.Get("schemaLocation", StringTable.SchemaLocationAttributeNamespace()))?.Value
+            string? schemaLocation = root.Attribute(XName.Get("schemaLocation", StringTable.SchemaLocationAttributeNamespace()))?.Value
                 ?? root.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals("schemaLocation", StringComparison.OrdinalIgnoreCase))?.Value;
-            if (string.IsNullOrWhiteSpace(targetNamespace))
+            if (string.IsNullOrWhiteSpace(schemaLocation))
                 return null;
 
             // Only the last of at least two space-separated entries is taken; a single entry gives
             // null.
-            string[] parts = targetNamespace.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = schemaLocation.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             return parts.Length < 2 ? null : Path.GetFileName(parts[^1]);
         }
         catch
