@@ -126,7 +126,7 @@ internal sealed class NetworkDatabaseExporter : IDatabaseExporter
                 return "CAN";
             }
 
-            return busType.Equals("ethernet", StringComparison.OrdinalIgnoreCase) ? "ethernet" : "flexray";
+            return busType.ToLowerInvariant();
         }
 
         return "CAN";

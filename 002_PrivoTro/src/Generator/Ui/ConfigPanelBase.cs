@@ -166,6 +166,19 @@ namespace Generator.Ui
             settings.Controls.Add(control, 1, row);
         }
 
+        /// <summary>
+        /// The name for a new list entry: the prefix and the first number from count + 1 that no
+        /// entry uses, ignoring case, so adding after a removal never repeats a name. With entries
+        /// A and Prefix2, removing A and adding gives Prefix3.
+        /// </summary>
+        protected static string NewEntryName<T>(string prefix, IList<T> entries, Func<T, string> nameOf)
+        {
+            int number = entries.Count + 1;
+            while (entries.Any(entry => string.Equals(nameOf(entry), prefix + number, StringComparison.OrdinalIgnoreCase)))
+                number++;
+            return prefix + number;
+        }
+
         /// <summary>Null while the limited list is within the free version's limit.</summary>
         protected virtual string? GetFreeVersionLimitMessage()
         {

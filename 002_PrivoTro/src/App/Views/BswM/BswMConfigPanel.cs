@@ -40,19 +40,19 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             StringTable.BswMTabRules(),
             out _dgvRules,
             ConfigureRuleGrid,
-            () => Config.Rules.Add(new BswMRule { Name = $"{StringTable.BswMNameNewRulePrefix()}{Config.Rules.Count + 1}" }),
+            () => Config.Rules.Add(new BswMRule { Name = NewEntryName(StringTable.BswMNameNewRulePrefix(), Config.Rules, rule => rule.Name) }),
             () => RemoveSelected(_dgvRules, o => Config.Rules.Remove((BswMRule)o))));
         tabs.TabPages.Add(CreateTab(
             StringTable.BswMTabActionLists(),
             out _dgvLists,
             ConfigureActionListGrid,
-            () => Config.ActionLists.Add(new BswMActionList { Name = $"{StringTable.BswMNameNewActionPrefix()}{Config.ActionLists.Count + 1}" }),
+            () => Config.ActionLists.Add(new BswMActionList { Name = NewEntryName(StringTable.BswMNameNewActionPrefix(), Config.ActionLists, list => list.Name) }),
             () => RemoveSelected(_dgvLists, o => Config.ActionLists.Remove((BswMActionList)o))));
         tabs.TabPages.Add(CreateTab(
             StringTable.BswMTabRequestSources(),
             out _dgvSources,
             ConfigureSourceGrid,
-            () => Config.Sources.Add(new BswMRequestSource { Name = $"{StringTable.BswMNameNewSourcePrefix()}{Config.Sources.Count + 1}" }),
+            () => Config.Sources.Add(new BswMRequestSource { Name = NewEntryName(StringTable.BswMNameNewSourcePrefix(), Config.Sources, source => source.Name) }),
             () => RemoveSelected(_dgvSources, o => Config.Sources.Remove((BswMRequestSource)o))));
 
         var initPanel = new TableLayoutPanel

@@ -59,7 +59,7 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
 
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0) };
         var addSource = new Button { Text = "Add Source", AutoSize = true };
-        addSource.Click += (_, _) => Config.WakeupSources.Add(new EcuMWakeupSource { Name = $"WakeupSource{Config.WakeupSources.Count + 1}" });
+        addSource.Click += (_, _) => Config.WakeupSources.Add(new EcuMWakeupSource { Name = NewEntryName("WakeupSource", Config.WakeupSources, source => source.Name) });
         var removeSource = new Button { Text = "Remove Source", AutoSize = true };
         removeSource.Click += (_, _) => RemoveSelectedSources();
         buttons.Controls.AddRange([addSource, removeSource]);

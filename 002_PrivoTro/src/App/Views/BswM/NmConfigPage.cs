@@ -68,16 +68,8 @@ public sealed class NmConfigPage : ConfigPanelBase
             Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0)
         };
         var addChannel = new Button { Text = "Add Channel", AutoSize = true };
-        // The name starts from count + 1 and skips numbers already in use, so adding after a
-        // removal never repeats a name; with channels A and ADD_CHANNEL2, removing A and adding
-        // gives ADD_CHANNEL3.
         addChannel.Click += (_, _) =>
-        {
-            int number = Config.Channels.Count + 1;
-            while (Config.Channels.Any(channel => channel.Name == $"ADD_CHANNEL{number}"))
-                number++;
-            Config.Channels.Add(new NmChannel { Name = $"ADD_CHANNEL{number}" });
-        };
+            Config.Channels.Add(new NmChannel { Name = NewEntryName("ADD_CHANNEL", Config.Channels, channel => channel.Name) });
         var removeChannel = new Button { Text = "Remove Channel", AutoSize = true };
         removeChannel.Click += (_, _) => RemoveSelectedChannels();
         buttons.Controls.AddRange([addChannel, removeChannel]);

@@ -132,12 +132,11 @@ namespace App.Views.BswM
             var btnAdd = new Button { Text = StringTable.BtnAdd(), AutoSize = true };
             btnAdd.Click += (_, _) =>
             {
-                // The suffix is Count + 1, so after a deletion the new name can repeat an existing
-                // one; names are not checked for uniqueness here. With three blocks the new one
-                // gets the prefix followed by 4.
+                // With three blocks the new one gets the prefix followed by 4, or the next number
+                // that no block uses.
                 Config.Blocks.Add(new NvMBlock
                 {
-                    Name = $"{StringTable.NvMNewBlockPrefix()}{Config.Blocks.Count + 1}"
+                    Name = NewEntryName(StringTable.NvMNewBlockPrefix(), Config.Blocks, block => block.Name)
                 });
             };
             var btnDelete = new Button { Text = StringTable.BtnDeleteSelected(), AutoSize = true };
