@@ -138,7 +138,7 @@ public class DatabaseReaderTests
     public void ExportedXmlReadsBackThroughTheXmlReader()
     {
         NetworkDatabase first = DatabaseLoader.LoadByExtension("net" + StringTable.frl(), Dbc);
-        NetworkDatabase second = qd.cqe("net.arxml", NetworkXmlExporter.ExportDatabaseToXml(first));
+        NetworkDatabase second = ArxmlReader.Read("net.arxml", NetworkXmlExporter.ExportDatabaseToXml(first));
 
         Assert.Equal("Powertrain", second.Network.NetworkName);
         Assert.Equal(500000, second.Network.NominalBaudrate);

@@ -40,7 +40,7 @@ internal static class DatabaseLoader
 
     public static NetworkDatabase LoadDbcFile(string sourceFilePath, string sourceText)
     {
-        return oi.cid(sourceFilePath, sourceText);
+        return DbcReader.Read(sourceFilePath, sourceText);
     }
 
     /// <summary>
@@ -54,10 +54,10 @@ internal static class DatabaseLoader
         if (!XDocument.Parse(sourceText, LoadOptions.PreserveWhitespace).Descendants()
             .Any(element => element.Name.LocalName.Equals(StringTable.gzj(), StringComparison.OrdinalIgnoreCase)))
         {
-            return pb.ckm(sourceFilePath, sourceText);
+            return UnknownXmlReader.Read(sourceFilePath, sourceText);
         }
 
-        return qd.cqe(sourceFilePath, sourceText);
+        return ArxmlReader.Read(sourceFilePath, sourceText);
     }
 
     /// <summary>

@@ -15,9 +15,9 @@ namespace App.Dbc;
 /// rebuild into <see cref="ArxmlPreservation"/>. Elements are matched by local name, in any
 /// namespace, with the exporter's own tag names.
 /// </summary>
-internal static class qd
+internal static class ArxmlReader
 {
-    public static NetworkDatabase cqe(string sourceFilePath, string sourceText)
+    public static NetworkDatabase Read(string sourceFilePath, string sourceText)
     {
         XDocument document = XDocument.Parse(sourceText, LoadOptions.SetLineInfo);
         string fileName = Path.GetFileName(sourceFilePath ?? string.Empty);
@@ -64,7 +64,7 @@ internal static class qd
         foreach (XElement ecu in Elements(document, StringTable.EcuInstanceTag()))
             database.Ecus.Add(new EcuModel { EcuName = ShortName(ecu), Description = Description(ecu) });
 
-        oi.LinkMultiplexers(database);
+        DbcReader.LinkMultiplexers(database);
         ArxmlPreservationHelper.ImportExtraPackages(document, database);
         return database;
     }

@@ -9,9 +9,9 @@ namespace App.Dbc;
 /// network description. The program converts between DBC and AUTOSAR XML only and knows no other
 /// XML network format, so such a file is refused with a message that names it.
 /// </summary>
-internal static class pb
+internal static class UnknownXmlReader
 {
-    public static NetworkDatabase ckm(string sourceFilePath, string sourceText)
+    public static NetworkDatabase Read(string sourceFilePath, string sourceText)
     {
         string root = XDocument.Parse(sourceText).Root?.Name.LocalName ?? string.Empty;
         throw new InvalidDataException(Path.GetFileName(sourceFilePath ?? string.Empty) + ": the XML (root element '" + root

@@ -12,9 +12,9 @@ namespace App.Dbc;
 /// lines before the node line, the node line and the value tables before the first frame are kept
 /// as read; frames and the sections after them are rebuilt from the model and the parsed entries.
 /// </summary>
-internal static class oi
+internal static class DbcReader
 {
-    public static NetworkDatabase cid(string sourceFilePath, string sourceText)
+    public static NetworkDatabase Read(string sourceFilePath, string sourceText)
     {
         ArgumentNullException.ThrowIfNull(sourceText);
         return new Parser(sourceFilePath ?? string.Empty, sourceText).Read();
