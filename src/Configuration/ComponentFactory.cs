@@ -34,7 +34,7 @@ internal static class ComponentFactory
 
         return new GeneratorComponents(
             pipeline,
-            new lf(setup),
+            new ToolConfiguration(setup),
             new EcuNameCollector(),
             new GeneratedFileWriter(),
             parser,

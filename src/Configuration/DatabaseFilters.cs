@@ -22,7 +22,7 @@ internal static class DatabaseFilters
         };
 
     /// <summary>The network name, else the source file's name, else "Network".</summary>
-    public static string bul(NetworkDatabase database, CodeGenerationOptions options)
+    public static string GetDatabaseName(NetworkDatabase database, CodeGenerationOptions options)
     {
         if (!string.IsNullOrWhiteSpace(database.Network.NetworkName))
         {
@@ -34,7 +34,7 @@ internal static class DatabaseFilters
     }
 
     /// <summary>The database name as an identifier: every character other than a letter, digit or '_' becomes '_'.</summary>
-    public static string bul(string databaseName, CodeGenerationOptions options)
+    public static string ToIdentifier(string databaseName, CodeGenerationOptions options)
     {
         string label = new(databaseName.Select(static c => char.IsLetterOrDigit(c) && c < 128 || c == '_' ? c : '_').ToArray());
         return label.Length > 0 && char.IsDigit(label[0]) ? "_" + label : label;
@@ -45,7 +45,7 @@ internal static class DatabaseFilters
 internal static class DatabaseSelector
 {
     /// <summary>The messages with a signal that the ECU receives, with all their signals.</summary>
-    public static NetworkDatabase bwx(NetworkDatabase database, string ecuName)
+    public static NetworkDatabase SelectReceived(NetworkDatabase database, string ecuName)
     {
         HashSet<string> received = new(
             database.Signals.Where(signal => signal.ReceiverEcu.Split([',', ' ']).Any(receiver => receiver.Trim().Equals(ecuName, StringComparison.OrdinalIgnoreCase)))
@@ -55,7 +55,7 @@ internal static class DatabaseSelector
     }
 
     /// <summary>The messages the ECU transmits, as sender or additional sender, with all their signals.</summary>
-    public static NetworkDatabase bwy(NetworkDatabase database, string ecuName) =>
+    public static NetworkDatabase SelectTransmitted(NetworkDatabase database, string ecuName) =>
         DatabaseStatistics.KeepMessages(database, message => message.TransmitterEcu.Equals(ecuName, StringComparison.OrdinalIgnoreCase)
             || message.AdditionalSenders.Contains(ecuName, StringComparer.OrdinalIgnoreCase));
 }

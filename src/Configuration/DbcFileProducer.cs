@@ -12,8 +12,8 @@ internal sealed class DbcFileProducer
 {
     public IEnumerable<ConversionJob> CreateOutputs(GenerationPlan plan, CodeGenerationOptions options, string workRoot, string outputRoot, string? ecuNodeName)
     {
-        string databaseName = DatabaseFilters.bul(plan.FilteredDatabase, options);
-        string databaseLabel = DatabaseFilters.bul(databaseName, options);
+        string databaseName = DatabaseFilters.GetDatabaseName(plan.FilteredDatabase, options);
+        string databaseLabel = DatabaseFilters.ToIdentifier(databaseName, options);
         string ecuName = ecuNodeName?.Trim() ?? string.Empty;
 
         // Per-unit modes need a unit name; with a blank name they fall through to the single
@@ -21,7 +21,7 @@ internal sealed class DbcFileProducer
         switch (plan.Mode)
         {
             case CodeGenerationMode.RxOnly when !string.IsNullOrWhiteSpace(ecuName):
-                if (TryCreateJob(DatabaseSelector.bwx(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hov(), databaseName + StringTable.how(), StringTable.hox(), databaseLabel, ecuName, out ConversionJob rxJob))
+                if (TryCreateJob(DatabaseSelector.SelectReceived(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hov(), databaseName + StringTable.how(), StringTable.hox(), databaseLabel, ecuName, out ConversionJob rxJob))
                 {
                     yield return rxJob;
                 }
@@ -29,7 +29,7 @@ internal sealed class DbcFileProducer
                 // Stops here so a per-unit mode never also yields the full-network job.
                 yield break;
             case CodeGenerationMode.TxOnly when !string.IsNullOrWhiteSpace(ecuName):
-                if (TryCreateJob(DatabaseSelector.bwy(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hoy(), databaseName + StringTable.hoz(), StringTable.hpa(), databaseLabel, ecuName, out ConversionJob txJob))
+                if (TryCreateJob(DatabaseSelector.SelectTransmitted(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hoy(), databaseName + StringTable.hoz(), StringTable.hpa(), databaseLabel, ecuName, out ConversionJob txJob))
                 {
                     yield return txJob;
                 }
@@ -38,12 +38,12 @@ internal sealed class DbcFileProducer
             // Split mode yields up to two jobs, receive first and then transmit; either is skipped
             // when the unit has no messages in that direction.
             case CodeGenerationMode.RxAndTxSplit when !string.IsNullOrWhiteSpace(ecuName):
-                if (TryCreateJob(DatabaseSelector.bwx(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hov(), databaseName + StringTable.how(), StringTable.hox(), databaseLabel, ecuName, out ConversionJob splitRxJob))
+                if (TryCreateJob(DatabaseSelector.SelectReceived(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hov(), databaseName + StringTable.how(), StringTable.hox(), databaseLabel, ecuName, out ConversionJob splitRxJob))
                 {
                     yield return splitRxJob;
                 }
 
-                if (TryCreateJob(DatabaseSelector.bwy(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hoy(), databaseName + StringTable.hoz(), StringTable.hpa(), databaseLabel, ecuName, out ConversionJob splitTxJob))
+                if (TryCreateJob(DatabaseSelector.SelectTransmitted(plan.FilteredDatabase, ecuName), workRoot, outputRoot, StringTable.hoy(), databaseName + StringTable.hoz(), StringTable.hpa(), databaseLabel, ecuName, out ConversionJob splitTxJob))
                 {
                     yield return splitTxJob;
                 }

@@ -5,7 +5,7 @@ namespace Configuration;
 /// <summary>Runs one CAN code generation from a network database to the files below the output root.</summary>
 internal interface ICodeGenerationPipeline
 {
-    GenerationResult2 Generate(NetworkContext context, IGenerationLog log, CancellationToken cancellationToken = default);
+    CodeGenerationResult Generate(NetworkContext context, IGenerationLog log, CancellationToken cancellationToken = default);
 }
 
 internal interface IGenerationPlanner

@@ -42,7 +42,7 @@ internal sealed class NetworkContext
     public required NetworkDatabase Database { get; init; }
 
     /// <summary>The messages selected for generation and their signals, copied once from <see cref="Database"/>.</summary>
-    public NetworkDatabase FilteredDatabase => this.filteredDatabase ??= DatabaseStatistics.bxx(this.Database);
+    public NetworkDatabase FilteredDatabase => this.filteredDatabase ??= DatabaseStatistics.KeepSelectedMessages(this.Database);
 
     public string OutputRoot { get; init; } = string.Empty;
 
@@ -128,7 +128,7 @@ internal sealed class ToolParameters
 /// The result of a CAN code generation run. A failed run keeps its log messages and counts; a
 /// finished run adds its files and, through the report builder, its metrics and verification.
 /// </summary>
-internal sealed class GenerationResult2
+internal sealed class CodeGenerationResult
 {
     public bool Success { get; init; }
 
@@ -155,7 +155,7 @@ internal sealed class GenerationResult2
     public IReadOnlyList<string> VerificationIssues { get; init; } = Array.Empty<string>();
 
     /// <summary>A failed run.</summary>
-    public static GenerationResult2 btp(IReadOnlyList<string> messages, string outputDirectory, int warningCount, int errorCount) => new()
+    public static CodeGenerationResult Failed(IReadOnlyList<string> messages, string outputDirectory, int warningCount, int errorCount) => new()
     {
         Success = false,
         Status = CodeGenerationStatus.Failed,
@@ -166,7 +166,7 @@ internal sealed class GenerationResult2
     };
 
     /// <summary>A finished run; warnings make it GeneratedWithWarnings.</summary>
-    public static GenerationResult2 btp(IReadOnlyList<GeneratedCodeFile> files, IReadOnlyList<string> messages, string outputDirectory, int warningCount) => new()
+    public static CodeGenerationResult Completed(IReadOnlyList<GeneratedCodeFile> files, IReadOnlyList<string> messages, string outputDirectory, int warningCount) => new()
     {
         Success = true,
         Status = warningCount > 0 ? CodeGenerationStatus.GeneratedWithWarnings : CodeGenerationStatus.Generated,
@@ -182,7 +182,7 @@ internal sealed class ToolSetup
 {
 }
 
-internal sealed class lf(ToolSetup setup) : IToolConfiguration
+internal sealed class ToolConfiguration(ToolSetup setup) : IToolConfiguration
 {
     public ToolSetup Setup { get; } = setup;
 }

@@ -14,7 +14,7 @@ internal static class ReportValidator
     public static ValidationResult CheckReport(
         NetworkContext result,
         GenerationPlan options,
-        GenerationResult2 runtimeContext)
+        CodeGenerationResult runtimeContext)
     {
         ArgumentNullException.ThrowIfNull(result, StringTable.dst());
         ArgumentNullException.ThrowIfNull(options, StringTable.dsu());

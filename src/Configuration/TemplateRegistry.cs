@@ -14,7 +14,7 @@ internal sealed class TemplateRegistry
 
     private readonly string root = Path.Combine(TemplateGeneratorBase.DefaultTemplateRoot, "CodeGeneration");
 
-    public GenerationRequest bus(string templateId) => new()
+    public GenerationRequest CreateRequest(string templateId) => new()
     {
         TemplateId = templateId,
         BackendKind = StringTable.PythonCommand(),
@@ -22,7 +22,7 @@ internal sealed class TemplateRegistry
     };
 
     /// <summary>The template's folder, or null when no such template ships.</summary>
-    public string? but(string templateId)
+    public string? FindTemplateFolder(string templateId)
     {
         string folder = Path.Combine(this.root, templateId);
         return !string.IsNullOrWhiteSpace(templateId) && Directory.Exists(folder) ? folder : null;

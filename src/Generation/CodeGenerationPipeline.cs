@@ -19,7 +19,7 @@ internal sealed class CodeGenerationPipeline(
     /// Failures are reported through the log and the returned result, except cancellation and other
     /// exceptions inside the try, which are caught and logged as well.
     /// </summary>
-    public GenerationResult2 Generate(
+    public CodeGenerationResult Generate(
         NetworkContext context,
         IGenerationLog log,
         CancellationToken cancellationToken = default)
@@ -30,13 +30,13 @@ internal sealed class CodeGenerationPipeline(
         if (string.IsNullOrWhiteSpace(context.OutputRoot))
         {
             log.Info(StringTable.hpi());
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), 0, 0);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), 0, 0);
         }
 
         GenerationPlan? plan = planner.CreatePlan(context.Database, context.Options, log);
         if (plan is null)
         {
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), 0, 0);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), 0, 0);
         }
 
         ConversionReport report = reporter.CreateDetailedReport(plan.FilteredDatabase);
@@ -44,16 +44,16 @@ internal sealed class CodeGenerationPipeline(
         // created.
         if (!reporter.WriteReport(report, context.ValidationPolicy, log))
         {
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), log.WarningCount, report.ErrorCount);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), log.WarningCount, report.ErrorCount);
         }
 
-        GenerationRequest request = templates.bus(context.Options.Template);
-        string? templatePath = templates.but(context.Options.Template);
+        GenerationRequest request = templates.CreateRequest(context.Options.Template);
+        string? templatePath = templates.FindTemplateFolder(context.Options.Template);
 
         if (templatePath is null)
         {
             log.Info(StringTable.hpk());
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), 0, 0);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), 0, 0);
         }
 
         ICodeGenerator generator = resolver.Resolve(request);
@@ -89,11 +89,11 @@ internal sealed class CodeGenerationPipeline(
                 // A unit subfolder is used only when the plan asks for it and there is a unit
                 // name; the full-network pass always writes to the root.
                 string ecuOutputDirectory = plan.UseEcuSubfolders && !string.IsNullOrWhiteSpace(ecuName)
-                    ? Path.Combine(outputDirectory, EnvironmentReader.btw(ecuName, StringTable.edc()))
+                    ? Path.Combine(outputDirectory, EnvironmentReader.ToFolderName(ecuName, StringTable.edc()))
                     : outputDirectory;
 
                 string ecuWorkDirectory = plan.UseEcuSubfolders && !string.IsNullOrWhiteSpace(ecuName)
-                    ? Path.Combine(workDirectory, EnvironmentReader.btw(ecuName, StringTable.edc()))
+                    ? Path.Combine(workDirectory, EnvironmentReader.ToFolderName(ecuName, StringTable.edc()))
                     : workDirectory;
 
                 // Materialized so the job count can be checked and the folders get created before
@@ -112,7 +112,7 @@ internal sealed class CodeGenerationPipeline(
                     };
 
                     log.Error(StringTable.gfu() + modeText + StringTable.hpp() + ecuName + StringTable.hpq());
-                    return GenerationResult2.btp(log.Messages, outputDirectory, log.WarningCount, log.ErrorCount);
+                    return CodeGenerationResult.Failed(log.Messages, outputDirectory, log.WarningCount, log.ErrorCount);
                 }
 
                 foreach (ConversionJob job in jobs)
@@ -123,7 +123,7 @@ internal sealed class CodeGenerationPipeline(
                     // and the work folder is left in place.
                     if (!generator.Generate(job, context.Options, request, templatePath, log, cancellationToken))
                     {
-                        return GenerationResult2.btp(log.Messages, outputDirectory, log.WarningCount, log.ErrorCount);
+                        return CodeGenerationResult.Failed(log.Messages, outputDirectory, log.WarningCount, log.ErrorCount);
                     }
 
                     // Files are read back after each job, so later jobs see earlier output only
@@ -141,7 +141,7 @@ internal sealed class CodeGenerationPipeline(
             stopwatch.Stop();
 
             return ReportBuilder.BuildReport(
-                GenerationResult2.btp(files, log.Messages, outputDirectory, log.WarningCount),
+                CodeGenerationResult.Completed(files, log.Messages, outputDirectory, log.WarningCount),
                 context,
                 plan,
                 stopwatch);
@@ -149,12 +149,12 @@ internal sealed class CodeGenerationPipeline(
         catch (OperationCanceledException)
         {
             log.Info(StringTable.hpr());
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
         }
         catch (Exception ex)
         {
             log.Error(StringTable.hps() + ex.Message);
-            return GenerationResult2.btp(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
+            return CodeGenerationResult.Failed(log.Messages, StringTable.hpj(), log.WarningCount, log.ErrorCount);
         }
     }
 

@@ -56,7 +56,7 @@ internal sealed class GenerationPlanner : IGenerationPlanner
             return null;
         }
 
-        NetworkDatabase filtered = DatabaseStatistics.bxx(database);
+        NetworkDatabase filtered = DatabaseStatistics.KeepSelectedMessages(database);
 
         if (filtered.Messages.Count == 0)
         {

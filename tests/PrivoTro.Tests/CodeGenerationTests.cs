@@ -44,7 +44,7 @@ public sealed class CodeGenerationTests : IDisposable
 
         ((IGenerationCommands)panel).RunCodeGeneration();
 
-        GenerationResult2 result = Assert.IsType<GenerationResult2>(context.CodeGeneration.LastResult);
+        CodeGenerationResult result = Assert.IsType<CodeGenerationResult>(context.CodeGeneration.LastResult);
         Assert.Equal(CodeGenerationStatus.Failed, result.Status);
         Assert.False(result.Success);
         Assert.StartsWith(PythonNotFound, result.Messages.Last());
@@ -135,7 +135,7 @@ public sealed class CodeGenerationTests : IDisposable
         // transmit job, in Engine's subfolder. The run stops at the missing interpreter there.
         ProjectContext context = this.NewContext(db);
         context.CodeGeneration.Options.Mode = CodeGenerationMode.RxAndTxSplit;
-        GenerationResult2 result = context.CodeGeneration.Generate(db, this.OutputFolder);
+        CodeGenerationResult result = context.CodeGeneration.Generate(db, this.OutputFolder);
 
         string engine = Path.Combine(this.OutputFolder, "Can", "Engine");
         Assert.StartsWith(PythonNotFound, result.Messages.Last());

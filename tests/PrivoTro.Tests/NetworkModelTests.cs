@@ -27,7 +27,7 @@ public class NetworkModelTests
         Assert.False(FreeVersionPolicy.ExceedsNeuronLimit(DatabaseStatistics.CountNeurons(db), GenerationLimits.FreeVersion));
         Assert.False(FreeVersionPolicy.ExceedsNodeLimit(DatabaseStatistics.GetNodes(db).Count, GenerationLimits.FreeVersion));
 
-        NetworkDatabase filtered = DatabaseStatistics.bxx(db);
+        NetworkDatabase filtered = DatabaseStatistics.KeepSelectedMessages(db);
         Assert.Equal(max, filtered.Messages.Count);
         Assert.DoesNotContain(filtered.Signals, s => s.MessageName == "M" + max);
         Assert.Equal(max + 1, db.Signals.Count);

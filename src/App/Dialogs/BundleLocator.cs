@@ -52,7 +52,7 @@ internal static class EnvironmentReader
         Environment.GetEnvironmentVariable(name) is { Length: > 0 } value ? value : defaultValue;
 
     /// <summary>The name as a folder name: characters a file name can't hold become '_'; a blank name gives the fallback.</summary>
-    public static string btw(string name, string fallback)
+    public static string ToFolderName(string name, string fallback)
     {
         char[] invalid = Path.GetInvalidFileNameChars();
         string folder = new(name.Trim().Select(c => invalid.Contains(c) ? '_' : c).ToArray());

@@ -21,17 +21,17 @@ internal sealed class CodeGenerationController
 
     public CodeGenerationOptions Options { get; } = new();
 
-    public GenerationResult2? LastResult { get; private set; }
+    public CodeGenerationResult? LastResult { get; private set; }
 
     /// <summary>Generates the code of the database's selection below the output folder; no database gives a failed result.</summary>
-    public GenerationResult2 Generate(NetworkDatabase? database, string outputFolder)
+    public CodeGenerationResult Generate(NetworkDatabase? database, string outputFolder)
     {
         GenerationLog log = new();
-        GenerationResult2 result;
+        CodeGenerationResult result;
         if (database is null)
         {
             log.Error("No network database is loaded.");
-            result = GenerationResult2.btp(log.Messages, string.Empty, 0, log.ErrorCount);
+            result = CodeGenerationResult.Failed(log.Messages, string.Empty, 0, log.ErrorCount);
         }
         else
         {

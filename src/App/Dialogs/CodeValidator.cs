@@ -34,7 +34,7 @@ internal static class CodeValidator
     public static ValidationReport Validate(
         NetworkContext network,
         GenerationPlan plan,
-        GenerationResult2 generation)
+        CodeGenerationResult generation)
     {
         // A failed generation skips every file check and reports a single issue with zero counts,
         // because there is no output to inspect.
@@ -118,7 +118,7 @@ internal static class CodeValidator
         }
     }
 
-    private static void AddDirectoryLayoutIssue(GenerationResult2 generation, List<string> issues)
+    private static void AddDirectoryLayoutIssue(CodeGenerationResult generation, List<string> issues)
     {
         if (generation.Files.Any(static f => f.FileName.Equals(StringTable.hmg(), StringComparison.OrdinalIgnoreCase)))
         {

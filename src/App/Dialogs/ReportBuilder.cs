@@ -10,8 +10,8 @@ namespace App.Dialogs;
 /// </summary>
 internal static class ReportBuilder
 {
-    public static GenerationResult2 BuildReport(
-        GenerationResult2 result,
+    public static CodeGenerationResult BuildReport(
+        CodeGenerationResult result,
         NetworkContext state,
         GenerationPlan request,
         TimeSpan elapsed)
@@ -28,7 +28,7 @@ internal static class ReportBuilder
         CodeValidator.ValidationReport qualityGate = CodeValidator.Validate(state, request, result);
         List<string> insights = VerificationSummary.Summarize(state, request, result, metrics, qualityGate).ToList();
 
-        return new GenerationResult2
+        return new CodeGenerationResult
         {
             Success = result.Success,
             Status = result.Status,
@@ -45,8 +45,8 @@ internal static class ReportBuilder
         };
     }
 
-    public static GenerationResult2 BuildReport(
-        GenerationResult2 result,
+    public static CodeGenerationResult BuildReport(
+        CodeGenerationResult result,
         NetworkContext state,
         GenerationPlan request,
         Stopwatch stopwatch)
@@ -59,7 +59,7 @@ internal static class ReportBuilder
     private static GenerationStatistics BuildQualityMetrics(
         NetworkContext state,
         GenerationPlan request,
-        GenerationResult2 result,
+        CodeGenerationResult result,
         TimeSpan elapsed)
     {
         // Clamped to 0.001 ms so a zero or negative elapsed time cannot divide by zero or flip the

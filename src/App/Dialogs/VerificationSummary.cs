@@ -15,7 +15,7 @@ internal static class VerificationSummary
     public static IReadOnlyList<string> Summarize(
         NetworkContext state,
         GenerationPlan request,
-        GenerationResult2 result,
+        CodeGenerationResult result,
         GenerationStatistics? metrics,
         CodeValidator.ValidationReport qualityGate)
     {

@@ -99,7 +99,7 @@ internal static class SplitterHelper
     /// Gives the first panel the ratio of the split's size once the split has room for both
     /// minimum sizes; before that the minimums can't be set without an exception.
     /// </summary>
-    public static void adi(SplitContainer split, float ratio, int panel1MinSize, int panel2MinSize)
+    public static void SetInitialSplit(SplitContainer split, float ratio, int panel1MinSize, int panel2MinSize)
     {
         void Arrange(object? sender, EventArgs e)
         {

@@ -117,7 +117,7 @@ internal sealed class CodeGenerationPanel : UserControl, IGenerationCommands
 
     private void ShowResult()
     {
-        GenerationResult2? result = this.CodeGeneration.LastResult;
+        CodeGenerationResult? result = this.CodeGeneration.LastResult;
         if (result is null)
         {
             this.ClearResult();

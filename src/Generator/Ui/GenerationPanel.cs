@@ -298,7 +298,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	private void UpdateGenerationStatus()
 	{
 		// Without a result, the label falls back to the network load status.
-		GenerationResult2 lastResult = CodeGeneration.LastResult;
+		CodeGenerationResult lastResult = CodeGeneration.LastResult;
 		if (lastResult == null)
 		{
 			UpdateNetworkStatus();
@@ -323,7 +323,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		};
 	}
 
-	private static string FormatResult(GenerationResult2 lastResult)
+	private static string FormatResult(CodeGenerationResult lastResult)
 	{
 		// Counts the files for the success messages. For a failed result this count is not shown.
 		int count = lastResult.Files.Count;

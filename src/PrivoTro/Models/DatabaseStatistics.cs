@@ -23,7 +23,7 @@ public static class DatabaseStatistics
     /// A copy of the database that holds only the messages selected for generation and their
     /// signals; the ECUs and everything else are kept.
     /// </summary>
-    public static NetworkDatabase bxx(NetworkDatabase database)
+    public static NetworkDatabase KeepSelectedMessages(NetworkDatabase database)
         => KeepMessages(database, static message => message.IncludeInGeneration);
 
     /// <summary>A copy of the database with only the messages that match and their signals.</summary>

@@ -263,7 +263,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         Button removeEntriesButton = new() { Text = StringTable.ilp(), AutoSize = true };
         removeEntriesButton.Click += OnRemoveEntriesClick;
         SplitContainer split = new() { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-        SplitterHelper.adi(split, 0.42f, 140, 180);
+        SplitterHelper.SetInitialSplit(split, 0.42f, 140, 180);
         split.Panel1.Controls.Add(tablesLayout);
         split.Panel2.Controls.Add(BuildGridToolbar(m_EntriesGrid, addEntryButton, removeEntriesButton));
         page.Controls.Add(split);
