@@ -40,10 +40,10 @@ internal interface ICodeGenerator
     bool IsSupported(GenerationRequest template);
 
     bool Generate(
-        ConversionJob workspace,
+        ConversionJob job,
         CodeGenerationOptions options,
         GenerationRequest template,
-        string outputDirectory,
+        string templateDirectory,
         IGenerationLog log,
         CancellationToken cancellationToken = default);
 }

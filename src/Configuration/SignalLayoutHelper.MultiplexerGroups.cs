@@ -25,7 +25,7 @@ internal static partial class SignalLayoutHelper
         {
             if (!string.IsNullOrWhiteSpace(signal.MultiplexerSignal))
             {
-                // Parents are matched by exact name, as GenerateSignalSegment matches them.
+                // Parents are matched by exact name, as ValidateSignalSegment matches them.
                 SignalModel? parent = signals.FirstOrDefault(candidate => string.Equals(candidate.SignalName, signal.MultiplexerSignal, StringComparison.Ordinal));
                 if (parent is null || !IsMultiplexedSignal(parent))
                 {

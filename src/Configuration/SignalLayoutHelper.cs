@@ -119,7 +119,7 @@ internal static partial class SignalLayoutHelper
         // Every message bit starts as null (unclaimed) and then holds the name of the signal that
         // claims it; its size comes from the DLC, not from the signals.
         var messageBits = new string[message.Dlc * BitsPerByte];
-        foreach (var line in GenerateSignalSegment(message, signals, messageBits, null, null))
+        foreach (var line in ValidateSignalSegment(message, signals, messageBits, null, null))
         {
             yield return line;
         }
@@ -144,7 +144,7 @@ internal static partial class SignalLayoutHelper
         return false;
     }
 
-    private static IEnumerable<string> GenerateSignalSegment(
+    private static IEnumerable<string> ValidateSignalSegment(
         MessageModel message,
         IReadOnlyList<SignalModel> signals,
         string[] messageBits,
@@ -195,7 +195,7 @@ internal static partial class SignalLayoutHelper
         {
             if (!IsMultiplexedSignal(signal))
             {
-                foreach (var line in ProcessSignalBits(message, signal, segmentBits))
+                foreach (var line in ClaimSignalBits(message, signal, segmentBits))
                 {
                     yield return line;
                 }
@@ -227,7 +227,7 @@ internal static partial class SignalLayoutHelper
                 }
             }
 
-            foreach (var line in ProcessSignalBits(message, signal, segmentBits))
+            foreach (var line in ClaimSignalBits(message, signal, segmentBits))
             {
                 yield return line;
             }
@@ -239,7 +239,7 @@ internal static partial class SignalLayoutHelper
                 // multiplexer itself, so children of different values may reuse the same bits
                 // without being flagged.
                 var singlevalsignals = (string[])parentBits.Clone();
-                foreach (var line in GenerateSignalSegment(
+                foreach (var line in ValidateSignalSegment(
                     message,
                     signals,
                     singlevalsignals,
@@ -265,7 +265,7 @@ internal static partial class SignalLayoutHelper
         }
     }
 
-    private static IEnumerable<string> ProcessSignalBits(
+    private static IEnumerable<string> ClaimSignalBits(
         MessageModel message,
         SignalModel signal,
         string[] messageBits)

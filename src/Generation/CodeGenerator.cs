@@ -12,19 +12,19 @@ namespace Generation
     internal sealed class CodeGenerator : ICodeGenerator
     {
         private readonly IDatabaseExporter fixtureWriter;
-        private readonly ProcessRunner pythonGenerator;
-        private readonly PythonLocator pythonProbe;
+        private readonly ProcessRunner processRunner;
+        private readonly PythonLocator pythonLocator;
         private readonly IConversionReporter conversionReporter;
 
         public CodeGenerator(
             IDatabaseExporter fixtureWriter,
-            ProcessRunner pythonGenerator,
-            PythonLocator pythonProbe,
+            ProcessRunner processRunner,
+            PythonLocator pythonLocator,
             IConversionReporter conversionReporter)
         {
             this.fixtureWriter = fixtureWriter;
-            this.pythonGenerator = pythonGenerator;
-            this.pythonProbe = pythonProbe;
+            this.processRunner = processRunner;
+            this.pythonLocator = pythonLocator;
             this.conversionReporter = conversionReporter;
         }
 
@@ -38,10 +38,10 @@ namespace Generation
         /// true without running the script. Cancellation is checked only once, at entry.
         /// </summary>
         public bool Generate(
-            ConversionJob workspace,
+            ConversionJob job,
             CodeGenerationOptions options,
             GenerationRequest template,
-            string outputDirectory,
+            string templateDirectory,
             IGenerationLog log,
             CancellationToken cancellationToken = default)
         {
@@ -49,7 +49,7 @@ namespace Generation
 
             // Locating Python runs first so a missing interpreter is reported before any database
             // checks or file staging.
-            string? pythonExecutablePath = this.pythonProbe.LocatePython();
+            string? pythonExecutablePath = this.pythonLocator.LocatePython();
             if (pythonExecutablePath is null)
             {
                 log.Error(
@@ -60,43 +60,43 @@ namespace Generation
 
             // An empty database is not an error in demo mode, but the DBC-aware backend cannot run
             // without messages.
-            if (workspace.Database.Messages.Count == 0)
+            if (job.Database.Messages.Count == 0)
             {
                 if (options.Mode == CodeGenerationMode.Demo)
                 {
-                    log.Info($"{workspace.Category}: no DBC messages imported - generating demo placeholder files for category '{workspace.Category.ToLowerInvariant()}' node '{workspace.EcuNodeName}'.");
+                    log.Info($"{job.Category}: no DBC messages imported - generating demo placeholder files for category '{job.Category.ToLowerInvariant()}' node '{job.EcuNodeName}'.");
                     return true;
                 }
 
-                log.Error($"{workspace.Category}: no DBC messages imported - skipping DBC-aware backend for category '{workspace.Category.ToLowerInvariant()}' node '{workspace.EcuNodeName}'.");
+                log.Error($"{job.Category}: no DBC messages imported - skipping DBC-aware backend for category '{job.Category.ToLowerInvariant()}' node '{job.EcuNodeName}'.");
                 return false;
             }
 
-            ConversionReport importResult = this.conversionReporter.CreateReport(workspace.Database);
-            if (importResult.HasErrors)
+            ConversionReport report = this.conversionReporter.CreateReport(job.Database);
+            if (report.HasErrors)
             {
                 // Only the first five errors are logged so a badly broken database does not flood
                 // the log, while the summary still gives the full count.
-                foreach (ConversionMessage message in importResult.Findings.Where(static message => message.Level == ConversionMessageLevel.Error).Take(5))
+                foreach (ConversionMessage message in report.Findings.Where(static message => message.Level == ConversionMessageLevel.Error).Take(5))
                 {
-                    log.Error($"{workspace.Category}: {message.Text}");
+                    log.Error($"{job.Category}: {message.Text}");
                 }
 
-                log.Error($"Generation stopped for DBC category '{workspace.Category}' because the selected DBC '{workspace.DatabaseName}' still has {importResult.ErrorCount} validation error(s).");
+                log.Error($"Generation stopped for DBC category '{job.Category}' because the selected DBC '{job.DatabaseName}' still has {report.ErrorCount} validation error(s).");
                 return false;
             }
 
-            string fixturePath = Path.Combine(workspace.WorkDirectory, workspace.Category, "fixtures", "normalized_database.json");
-            string requestPath = Path.Combine(workspace.WorkDirectory, workspace.Category, StringTable.RequestFileName());
+            string fixturePath = Path.Combine(job.WorkDirectory, job.Category, "fixtures", "normalized_database.json");
+            string requestPath = Path.Combine(job.WorkDirectory, job.Category, StringTable.RequestFileName());
             // Any exporter exception is turned into a logged failure instead of propagating to the
             // caller.
             try
             {
-                this.fixtureWriter.SaveToFile(workspace.Database, fixturePath);
+                this.fixtureWriter.SaveToFile(job.Database, fixturePath);
             }
             catch (Exception ex)
             {
-                log.Error($"Fixture staging failed for DBC category '{workspace.Category}': {ex.Message}");
+                log.Error($"Fixture staging failed for DBC category '{job.Category}': {ex.Message}");
                 return false;
             }
 
@@ -104,23 +104,23 @@ namespace Generation
             // the fixture to exist.
             if (!File.Exists(fixturePath))
             {
-                log.Error($"Fixture file was not created for DBC category '{workspace.Category}'.");
+                log.Error($"Fixture file was not created for DBC category '{job.Category}'.");
                 return false;
             }
 
             ToolParameters pythonRequest = DatabaseFilters.Build(
                 options,
                 fixturePath,
-                workspace.OutputDirectory,
-                workspace.DatabaseName,
-                workspace.DbcLabel,
-                workspace.EcuNodeName);
+                job.OutputDirectory,
+                job.DatabaseName,
+                job.DbcLabel,
+                job.EcuNodeName);
 
-            // The script is resolved under outputDirectory, while the request JSON is written
+            // The script is resolved under templateDirectory, while the request JSON is written
             // under the work directory's category folder.
-            ProcessResult pythonResult = this.pythonGenerator.Execute(
+            ProcessResult pythonResult = this.processRunner.Execute(
                 pythonExecutablePath,
-                outputDirectory,
+                templateDirectory,
                 template.EntryScript,
                 requestPath,
                 pythonRequest);

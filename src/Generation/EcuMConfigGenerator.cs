@@ -65,7 +65,7 @@ internal sealed class EcuMConfigGenerator : TemplateGeneratorBase
             // same order.
             _ = wakeupStructureRows.AppendLine($"    {{{symbol,-24}, {index}u}},");
             _ = wakeupSourceRows.AppendLine(
-                $"    {{{symbol}, {busMacro}, {EcuM(wakeupSource.Enabled)}, {EcuM(validationRequired)}, {timeoutMs}}},"
+                $"    {{{symbol}, {busMacro}, {ToYesNo(wakeupSource.Enabled)}, {ToYesNo(validationRequired)}, {timeoutMs}}},"
             );
             index++;
         }
@@ -82,11 +82,11 @@ internal sealed class EcuMConfigGenerator : TemplateGeneratorBase
         return new Dictionary<string, string>(StringComparer.Ordinal)
         {
             ["ECUM_WAKEUP_SOURCE_COUNT"] = config.WakeupSources.Count.ToString(CultureInfo.InvariantCulture),
-            ["ECUM_RUN_STATE_ENABLED"] = EcuMTrueFalse(config.RunStateEnabled),
-            ["ECUM_SLEEP_STATE_ENABLED"] = EcuMTrueFalse(config.SleepStateEnabled),
-            ["ECUM_SHUTDOWN_STATE_ENABLED"] = EcuMTrueFalse(config.ShutdownStateEnabled),
-            ["ECUM_POSTRUN_STATE_ENABLED"] = EcuMTrueFalse(config.PostRunStateEnabled),
-            ["ECUM_VALIDATION_ENABLED"] = EcuMTrueFalse(config.WakeupValidationEnabled),
+            ["ECUM_RUN_STATE_ENABLED"] = ToTrueFalse(config.RunStateEnabled),
+            ["ECUM_SLEEP_STATE_ENABLED"] = ToTrueFalse(config.SleepStateEnabled),
+            ["ECUM_SHUTDOWN_STATE_ENABLED"] = ToTrueFalse(config.ShutdownStateEnabled),
+            ["ECUM_POSTRUN_STATE_ENABLED"] = ToTrueFalse(config.PostRunStateEnabled),
+            ["ECUM_VALIDATION_ENABLED"] = ToTrueFalse(config.WakeupValidationEnabled),
             ["ECUM_DEFAULT_SHUTDOWN_TARGET"] = shutdownTargetMacro,
             ["ECUM_RUN_MINIMUM_TIME_MS"] = Math.Max(0, config.RunMinimumTimeMs).ToString(CultureInfo.InvariantCulture),
             ["ECUM_WAKEUP_STRUCTURE"] = wakeupStructureRows.Length > 0
@@ -108,7 +108,7 @@ internal sealed class EcuMConfigGenerator : TemplateGeneratorBase
         };
     }
 
-    private static string EcuMTrueFalse(bool value) => value ? "EV_CFG_TRUE" : "EV_CFG_FALSE";
+    private static string ToTrueFalse(bool value) => value ? "EV_CFG_TRUE" : "EV_CFG_FALSE";
 
-    private static string EcuM(bool value) => value ? "EV_CFG_YES" : "EV_CFG_NO";
+    private static string ToYesNo(bool value) => value ? "EV_CFG_YES" : "EV_CFG_NO";
 }

@@ -25,15 +25,15 @@ namespace Generation
             List<GeneratedCodeFile> updated = new(generatedFiles.Count);
             foreach (GeneratedCodeFile generatedFile in generatedFiles)
             {
-                updated.Add(RelocateMissingHeaderInPlace(generatedFile));
+                updated.Add(AddHeaderIfMissing(generatedFile));
             }
 
             return updated;
         }
 
-        private static GeneratedCodeFile RelocateMissingHeaderInPlace(GeneratedCodeFile generatedFile)
+        private static GeneratedCodeFile AddHeaderIfMissing(GeneratedCodeFile generatedFile)
         {
-            if (HasSarHeader(generatedFile.Content))
+            if (HasFileHeader(generatedFile.Content))
             {
                 return generatedFile;
             }
@@ -55,7 +55,7 @@ namespace Generation
             };
         }
 
-        private static bool HasSarHeader(string content)
+        private static bool HasFileHeader(string content)
         {
             // Only the first 400 characters are searched, so a header placed further down is not
             // detected and a second header would be added.

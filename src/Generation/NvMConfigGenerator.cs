@@ -67,7 +67,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
             {
                 // The default is expanded to exactly the block length, so the array matches the
                 // size written in the comment line before it.
-                byte[] bytes = NvMDefaultValue.ExpandToHex(block.DefaultValue, length);
+                byte[] bytes = NvMDefaultValue.ExpandToLength(block.DefaultValue, length);
                 defaultRom.AppendLine(
                     $"{StringTable.defaultRomCommentPrefix()}{blockEnum}{StringTable.defaultRomCommentSeparator()}" +
                     $"{length}{StringTable.defaultRomCommentSuffix()}{FormatHexBytes(bytes)}{StringTable.defaultRomLineEnd()}");

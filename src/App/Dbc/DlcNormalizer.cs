@@ -10,7 +10,7 @@ internal static class DlcNormalizer
     /// </summary>
     private static readonly int[] CanFdDataLengthCodeLengths = [0, 1, 2, 3, 4, 5, 6, 7, 8, 12, 16, 20, 24, 32, 48, 64];
 
-    public static IReadOnlyList<ConversionMessage> ValidateMessages(NetworkDatabase database)
+    public static IReadOnlyList<ConversionMessage> NormalizeMessages(NetworkDatabase database)
     {
         ArgumentNullException.ThrowIfNull(database, nameof(database));
 

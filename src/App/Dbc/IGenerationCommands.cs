@@ -8,7 +8,7 @@ namespace App.Dbc
     public interface IGenerationCommands
     {
         void NewConfiguration();
-        void OpenLdfFile();
+        void OpenFile();
         void SaveConfiguration();
         void RunCodeGeneration();
     }

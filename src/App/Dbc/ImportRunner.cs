@@ -10,7 +10,7 @@ internal static class ImportRunner
 
         // Normalization runs first so the stored issues describe the lengths that were actually
         // changed in the database.
-        var messages = DlcNormalizer.ValidateMessages(database);
+        var messages = DlcNormalizer.NormalizeMessages(database);
         // Save replaces any issues left from an earlier import, even when this run produces none.
         IssueStorage.Save(database, messages);
         return messages;

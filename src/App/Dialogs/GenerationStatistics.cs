@@ -19,11 +19,8 @@ internal sealed class GenerationStatistics
 
     public long GeneratedBytes { get; init; }
 
-    /// <summary>
-    /// ElapsedMs is in milliseconds, unlike the unit named here, so any conversion happens wherever
-    /// this value is computed.
-    /// </summary>
-    public double ThroughputKbps { get; init; }
+    /// <summary>Generated kibibytes per second.</summary>
+    public double ThroughputKiBps { get; init; }
 
     public int TraceableMessageCount { get; init; }
 

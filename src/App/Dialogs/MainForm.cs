@@ -75,7 +75,7 @@ public class MainForm : Form, IAuthApplicationHost
         this.BuildWorkspaces();
         this.BuildMenus();
         this.ApplyConfiguration();
-        this.ApplyWorkflowState();
+        this.ApplyTheme();
         this.ApplyLockState(true, null);
         this.application.Configuration.ConfigurationChanged += this.OnConfigurationChanged;
     }
@@ -254,7 +254,7 @@ public class MainForm : Form, IAuthApplicationHost
     /// Applies the current theme to the form first, then to every panel, so panel-specific styling
     /// is applied after the form-wide pass.
     /// </summary>
-    private void ApplyWorkflowState()
+    private void ApplyTheme()
     {
         ThemeManager.Apply(this, this.application.Configuration.Current.Theme);
         this.generationPanel?.ApplyTheme();
@@ -274,7 +274,7 @@ public class MainForm : Form, IAuthApplicationHost
         if (e.Scope.HasFlag(ConfigurationChangeScope.Appearance))
         {
             this.ApplyConfiguration();
-            this.ApplyWorkflowState();
+            this.ApplyTheme();
         }
 
         if (e.Scope.HasFlag(ConfigurationChangeScope.Workspace))
@@ -340,7 +340,7 @@ public class MainForm : Form, IAuthApplicationHost
         using var dialog = new SettingsDialog(this.application);
         if (dialog.ShowDialog(this) == DialogResult.OK)
         {
-            this.ApplyWorkflowState();
+            this.ApplyTheme();
             this.ApplyConfiguration();
             this.generationPanel?.LoadFromNetwork();
             this.codeGenerationPanel?.LoadFromNetwork();
@@ -354,9 +354,9 @@ public class MainForm : Form, IAuthApplicationHost
         }
     }
 
-    private void ShowMessage(string title, string text)
+    private void ShowDocument(string title, string fileName)
     {
-        using var dialog = new TextViewerDialog(this.application, title, text);
+        using var dialog = new TextViewerDialog(this.application, title, fileName);
         _ = dialog.ShowDialog(this);
     }
 
@@ -777,7 +777,7 @@ public class MainForm : Form, IAuthApplicationHost
     /// </summary>
     private void NewMenuItem_Click(object? sender, EventArgs e) => this.ActiveWorkspace?.NewConfiguration();
 
-    private void OpenMenuItem_Click(object? sender, EventArgs e) => this.ActiveWorkspace?.OpenLdfFile();
+    private void OpenMenuItem_Click(object? sender, EventArgs e) => this.ActiveWorkspace?.OpenFile();
 
     private void SaveMenuItem_Click(object? sender, EventArgs e) => this.ActiveWorkspace?.SaveConfiguration();
 
@@ -789,11 +789,11 @@ public class MainForm : Form, IAuthApplicationHost
 
     private void ExitMenuItem_Click(object? sender, EventArgs e) => this.Close();
 
-    private void DocumentationMenuItem_Click(object? sender, EventArgs e) => this.ShowMessage(StringTable.CachedText1085(), StringTable.CachedText1112());
+    private void DocumentationMenuItem_Click(object? sender, EventArgs e) => this.ShowDocument(StringTable.CachedText1085(), StringTable.CachedText1112());
 
-    private void ReleaseNotesMenuItem_Click(object? sender, EventArgs e) => this.ShowMessage(StringTable.CachedText1083(), StringTable.CachedText1113());
+    private void ReleaseNotesMenuItem_Click(object? sender, EventArgs e) => this.ShowDocument(StringTable.CachedText1083(), StringTable.CachedText1113());
 
-    private void SoftwareLicensingMenuItem_Click(object? sender, EventArgs e) => this.ShowMessage(StringTable.CachedText1087(), StringTable.CachedText1114());
+    private void SoftwareLicensingMenuItem_Click(object? sender, EventArgs e) => this.ShowDocument(StringTable.CachedText1087(), StringTable.CachedText1114());
 
     private void AboutMenuItem_Click(object? sender, EventArgs e) => this.ShowAbout();
 

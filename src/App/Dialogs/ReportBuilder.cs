@@ -82,7 +82,7 @@ internal static class ReportBuilder
             SelectedMessageCount = selectedMessages,
             GeneratedFileCount = result.Files.Count,
             GeneratedBytes = totalBytes,
-            ThroughputKbps = totalBytes / elapsedMs * 1000.0 / 1024.0,
+            ThroughputKiBps = totalBytes / elapsedMs * 1000.0 / 1024.0,
             TraceableMessageCount = outputGate.TraceableMessageCount,
             TraceabilityGapCount = outputGate.TraceabilityGapCount
         };

@@ -19,8 +19,8 @@ namespace App.Dialogs
 
         private Button closeButton;
 
-        public TextViewerDialog(ProjectContext context, string title, string text)
-            : this(context, title, DocumentLoader.ReadDocument(text), true)
+        public TextViewerDialog(ProjectContext context, string title, string fileName)
+            : this(context, title, DocumentLoader.ReadDocument(fileName), true)
         {
         }
 

@@ -105,7 +105,7 @@ internal sealed class CodeGenerationPanel : UserControl, IGenerationCommands
 
     void IGenerationCommands.NewConfiguration() => this.CodeGeneration.Reset();
 
-    void IGenerationCommands.OpenLdfFile()
+    void IGenerationCommands.OpenFile()
     {
     }
 

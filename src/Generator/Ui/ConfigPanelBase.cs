@@ -58,7 +58,7 @@ namespace Generator.Ui
             RefreshTheme();
         }
 
-        public virtual void OpenLdfFile()
+        public virtual void OpenFile()
         {
         }
 

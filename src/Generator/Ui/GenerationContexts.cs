@@ -19,7 +19,7 @@ namespace Generator.Ui
 
         protected override string OutputSubfolderName => "NvM";
 
-        protected override GeneratedOutput LoadModel() => _generator.Generate(Config);
+        protected override GeneratedOutput GenerateOutput() => _generator.Generate(Config);
     }
 
     /// <summary>The EcuM page's configuration and its generation.</summary>
@@ -33,7 +33,7 @@ namespace Generator.Ui
 
         protected override string OutputSubfolderName => "EcuM";
 
-        protected override GeneratedOutput LoadModel() => _generator.Generate(Config);
+        protected override GeneratedOutput GenerateOutput() => _generator.Generate(Config);
     }
 
     /// <summary>The BswM page's configuration and its generation.</summary>
@@ -47,7 +47,7 @@ namespace Generator.Ui
 
         protected override string OutputSubfolderName => "BswM";
 
-        protected override GeneratedOutput LoadModel() => _generator.Generate(Config);
+        protected override GeneratedOutput GenerateOutput() => _generator.Generate(Config);
     }
 
     /// <summary>The NM page's configuration and its generation.</summary>
@@ -61,6 +61,6 @@ namespace Generator.Ui
 
         protected override string OutputSubfolderName => "Nm";
 
-        protected override GeneratedOutput LoadModel() => _generator.Generate(Config);
+        protected override GeneratedOutput GenerateOutput() => _generator.Generate(Config);
     }
 }

@@ -388,7 +388,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		PressGenerate();
 	}
 
-	void IGenerationCommands.OpenLdfFile()
+	void IGenerationCommands.OpenFile()
 	{
 		PressBrowseSource();
 	}

@@ -23,7 +23,7 @@ namespace Generator.Ui
 
         public GeneratedOutput? LastResult { get; private set; }
 
-        protected abstract GeneratedOutput LoadModel();
+        protected abstract GeneratedOutput GenerateOutput();
 
         /// <summary>
         /// A refused generation (validation errors, no templates) writes nothing. Warnings from the
@@ -31,7 +31,7 @@ namespace Generator.Ui
         /// </summary>
         public GeneratedOutput Generate(string outputFolder)
         {
-            GeneratedOutput output = LoadModel();
+            GeneratedOutput output = GenerateOutput();
             if (output.Status != CodeGenerationStatus.Failed)
             {
                 GenerationLog log = new();

@@ -25,7 +25,7 @@ namespace Generator.Ui
         /// Generates from whichever network the shared session holds at the time of the call, so a
         /// later load is picked up on the next generation.
         /// </summary>
-        protected override GeneratedOutput LoadModel()
+        protected override GeneratedOutput GenerateOutput()
         {
             return _generator.Generate(_session.Network, null);
         }

@@ -434,7 +434,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         }
     }
 
-    public override void OpenLdfFile()
+    public override void OpenFile()
     {
         ImportLdf();
     }

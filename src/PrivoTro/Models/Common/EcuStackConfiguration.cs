@@ -37,7 +37,7 @@ public sealed class EcuStackConfiguration
     /// Returns a new stack made of per-module clones and leaves this instance unchanged; each
     /// module uses its own clone method name.
     /// </summary>
-    public EcuStackConfiguration Upgrade() => new()
+    public EcuStackConfiguration Clone() => new()
     {
         Dcm = Dcm.CloneConfig(),
         Dem = Dem.Clone(),

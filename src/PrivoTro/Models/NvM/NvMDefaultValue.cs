@@ -28,7 +28,7 @@ public static class NvMDefaultValue
     }
 
     /// <summary>The default value cut or padded with zero bytes to exactly length bytes.</summary>
-    public static byte[] ExpandToHex(string? text, int length)
+    public static byte[] ExpandToLength(string? text, int length)
     {
         byte[] bytes = new byte[Math.Max(0, length)];
         IReadOnlyList<byte> values = NormalizeForHeader(text, out _);
