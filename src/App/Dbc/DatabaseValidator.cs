@@ -7,42 +7,42 @@ namespace App.Dbc;
 
 internal static partial class DatabaseValidator
 {
-    public static List<ConversionMessage> CollectDatabaseMessages(NetworkDatabase network)
+    public static List<ConversionMessage> CollectDatabaseMessages(NetworkDatabase database)
     {
-        // Normalization issues stored for this network come first, followed by the checks that do
+        // Normalization issues stored for this database come first, followed by the checks that do
         // not depend on generation.
-        return MergeDatabaseMessages(network, IssueStorage.Load(network));
+        return MergeDatabaseMessages(database, IssueStorage.Load(database));
     }
 
-    public static List<ConversionMessage> MergeDatabaseMessages(NetworkDatabase network, IEnumerable<ConversionMessage> normalizationMessages)
+    public static List<ConversionMessage> MergeDatabaseMessages(NetworkDatabase database, IEnumerable<ConversionMessage> normalizationMessages)
     {
-        ArgumentNullException.ThrowIfNull(network);
+        ArgumentNullException.ThrowIfNull(database);
         ArgumentNullException.ThrowIfNull(normalizationMessages);
 
         var messages = new List<ConversionMessage>();
         messages.AddRange(normalizationMessages);
-        AddSummaryMessages(network, messages);
-        AddDefinitionValidationMessages(network, messages);
-        AddSignalLayoutValidationMessages(network, messages);
-        AddEcuValidationMessages(network, messages);
+        AddSummaryMessages(database, messages);
+        AddDefinitionValidationMessages(database, messages);
+        AddSignalLayoutValidationMessages(database, messages);
+        AddEcuValidationMessages(database, messages);
         return messages;
     }
 
-    public static List<ConversionMessage> ValidateDatabase(NetworkDatabase network)
+    public static List<ConversionMessage> ValidateDatabase(NetworkDatabase database)
     {
         // Generation and identifier checks are added after the shared checks, so their entries
         // always come last.
-        var validationMessages = CollectDatabaseMessages(network);
-        AddGenerationValidationMessages(network, validationMessages);
-        AddIdentifierValidationMessages(network, validationMessages);
+        var validationMessages = CollectDatabaseMessages(database);
+        AddGenerationValidationMessages(database, validationMessages);
+        AddIdentifierValidationMessages(database, validationMessages);
         return validationMessages;
     }
 
-    private static void AddGenerationValidationMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddGenerationValidationMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
         // An empty generation set stops this step early, so the notes, signal and ECU checks below
         // run only when at least one message will be generated.
-        if (network.Messages.Count(message => message.IncludeInGeneration) == 0)
+        if (database.Messages.Count(message => message.IncludeInGeneration) == 0)
         {
             messages.Add(Error(
                 "선택된 variation/edition에서 아카이브가 필요한 메시지가 하나도 없습니다.",
@@ -52,15 +52,15 @@ internal static partial class DatabaseValidator
 
         // The note appears only when some messages are excluded, and it counts the messages that
         // classes are generated from.
-        var excludedMessageCount = network.Messages.Count(message => !message.IncludeInGeneration);
+        var excludedMessageCount = database.Messages.Count(message => !message.IncludeInGeneration);
         if (excludedMessageCount > 0)
         {
             messages.Add(new ConversionMessage(
                 ConversionMessageLevel.Information,
-                $"{network.Messages.Count(message => message.IncludeInGeneration)}개의 메시지에서 클래스를 생성합니다."));
+                $"{database.Messages.Count(message => message.IncludeInGeneration)}개의 메시지에서 클래스를 생성합니다."));
         }
 
-        foreach (var message in network.Messages.Where(message => message.IncludeInGeneration && !network.Signals.Any(signal =>
+        foreach (var message in database.Messages.Where(message => message.IncludeInGeneration && !database.Signals.Any(signal =>
                      signal.MessageName.Equals(message.MessageName, StringComparison.OrdinalIgnoreCase))))
         {
             messages.Add(Warning(
@@ -70,18 +70,18 @@ internal static partial class DatabaseValidator
 
         // Only ECUs marked for generation count here. More than one is an error, while zero or one
         // passes.
-        var databaseEcus = network.Ecus.Where(ecu => ecu.IncludeInGeneration).ToList();
-        if (databaseEcus.Count > 1)
+        var generatedEcus = database.Ecus.Where(ecu => ecu.IncludeInGeneration).ToList();
+        if (generatedEcus.Count > 1)
         {
             messages.Add(Error(
-                "ECU Support Table 확장은 일차 지원 범위에서 제외됩니다. 현재 ECU: " + string.Join(", ", databaseEcus.Select(ecu => ecu.EcuName)),
+                "ECU Support Table 확장은 일차 지원 범위에서 제외됩니다. 현재 ECU: " + string.Join(", ", generatedEcus.Select(ecu => ecu.EcuName)),
                 "단일 송신 ECU 또는 ECU를 지정하지 않은 DBC만 변환하세요."));
         }
     }
 
-    private static void AddIdentifierValidationMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddIdentifierValidationMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
-        foreach (var message in network.Messages.Where(message => message.IncludeInGeneration))
+        foreach (var message in database.Messages.Where(message => message.IncludeInGeneration))
         {
             if (!IsValidIdentifier(message.MessageName))
             {
@@ -93,7 +93,7 @@ internal static partial class DatabaseValidator
 
         // A signal is checked only when its message name matches, case-insensitively, some message
         // that is included in generation.
-        foreach (var signal in network.Signals.Where(signal => network.Messages.Any(message =>
+        foreach (var signal in database.Signals.Where(signal => database.Messages.Any(message =>
                      message.IncludeInGeneration && message.MessageName.Equals(signal.MessageName, StringComparison.OrdinalIgnoreCase))))
         {
             if (!IsValidIdentifier(signal.SignalName))
@@ -105,38 +105,38 @@ internal static partial class DatabaseValidator
         }
     }
 
-    private static void AddSummaryMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddSummaryMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
-        if (string.IsNullOrWhiteSpace(network.Network.NetworkName))
+        if (string.IsNullOrWhiteSpace(database.Network.NetworkName))
         {
             messages.Add(Warning(
                 "네트워크 이름(Network Name)이 비어 있습니다.",
                 "network 또는 입력 DBC의 BS_ 값을 확인하세요."));
         }
 
-        if (network.Messages.Count == 0)
+        if (database.Messages.Count == 0)
         {
             messages.Add(Warning(
                 "변환할 메시지를 찾지 못했습니다.",
                 "파일 경로, DBC 파일 형식, BO_ 항목을 확인하세요."));
         }
 
-        if (network.Signals.Count == 0 && network.Messages.Count > 0)
+        if (database.Signals.Count == 0 && database.Messages.Count > 0)
         {
             messages.Add(Warning(
                 "변환할 신호를 찾지 못했습니다.",
                 "선택한 지원 형식과 DBC 파일의 SG_ 항목을 확인하세요."));
         }
 
-        var hasCanFdMessages = network.Messages.Any(message => message.IsCanFd);
-        if (network.Network.BusType.Equals("CAN", StringComparison.OrdinalIgnoreCase) && !hasCanFdMessages)
+        var hasCanFdMessages = database.Messages.Any(message => message.IsCanFd);
+        if (database.Network.BusType.Equals("CAN", StringComparison.OrdinalIgnoreCase) && !hasCanFdMessages)
         {
             messages.Add(Warning(
                 "pure CAN database입니다. CAN-FD 메시지가 없으므로 BRS/ESI는 false가 됩니다.",
                 ""));
         }
 
-        if (hasCanFdMessages && network.Network.DataBaudrate <= 0)
+        if (hasCanFdMessages && database.Network.DataBaudrate <= 0)
         {
             messages.Add(Warning(
                 "CAN-FD 메시지가 있지만 data baudrate가 없습니다.",
@@ -144,38 +144,38 @@ internal static partial class DatabaseValidator
         }
     }
 
-    private static void AddDefinitionValidationMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddDefinitionValidationMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
         // Each message with CAN ID 0 is reported on its own. The duplicate grouping below excludes
         // ID 0, so two ID-0 messages never produce a second, duplicate-ID error.
-        foreach (var message in network.Messages.Where(static message => message.CanId == 0))
+        foreach (var message in database.Messages.Where(static message => message.CanId == 0))
         {
             messages.Add(Error(
                 $"DBC 변환에서 CAN ID 0 메시지가 있습니다: {message.MessageName}",
                 "Standard DBC의 CAN ID 0은 메시지 식별자로 중복할 수 없으므로 한 메시지만 남기고 제거하거나 임시 최대값 0x1FFFFFFF로 이동하세요."));
         }
 
-        foreach (var duplicateMessage in network.Messages
+        foreach (var duplicateIdGroup in database.Messages
             .Where(message => message.CanId != 0)
             .GroupBy(message => message.CanId)
             .Where(group => group.Count() > 1))
         {
             messages.Add(Error(
-                $"DBC 변환에서 중복 CAN ID 0x{duplicateMessage.Key:X} 메시지가 있습니다. {string.Join(", ", duplicateMessage.Select(message => message.MessageName))}",
+                $"DBC 변환에서 중복 CAN ID 0x{duplicateIdGroup.Key:X} 메시지가 있습니다. {string.Join(", ", duplicateIdGroup.Select(message => message.MessageName))}",
                 "생성 대상 메시지를 각각 다른 CAN ID로 수정하세요."));
         }
 
-        foreach (var duplicateMessage in network.Messages
+        foreach (var duplicateNameGroup in database.Messages
             .Where(message => !string.IsNullOrWhiteSpace(message.MessageName))
             .GroupBy(message => message.MessageName, StringComparer.OrdinalIgnoreCase)
             .Where(group => group.Count() > 1))
         {
             messages.Add(Warning(
-                $"메시지 exportedMessageName이 중복되었습니다: {duplicateMessage.Key}",
+                $"메시지 exportedMessageName이 중복되었습니다: {duplicateNameGroup.Key}",
                 "C++/Python generated 이름이 충돌하지 않도록 메시지 이름(Message)을 직접 입력하세요."));
         }
 
-        foreach (var message in network.Messages)
+        foreach (var message in database.Messages)
         {
             AddCanIdValidationMessages(message, messages);
             AddDlcValidationMessages(message, messages);
@@ -253,37 +253,37 @@ internal static partial class DatabaseValidator
         }
     }
 
-    private static void AddSignalLayoutValidationMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddSignalLayoutValidationMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
         // Message names are matched case-insensitively in every check, so "Msg" and "MSG" refer to
         // the same message.
         var knownMessageNames = new HashSet<string>(
-            network.Messages.Select(message => message.MessageName),
+            database.Messages.Select(message => message.MessageName),
             StringComparer.OrdinalIgnoreCase);
 
-        foreach (var signal in network.Signals.Where(signal => !knownMessageNames.Contains(signal.MessageName)))
+        foreach (var signal in database.Signals.Where(signal => !knownMessageNames.Contains(signal.MessageName)))
         {
             messages.Add(Warning(
                 $"Signal Groups에서 존재하지 않는 Message를 참조합니다: {signal.SignalName} -> {signal.MessageName}",
                 "Message Attributes의 Message 이름과 Signal Groups의 Message 이름을 맞추세요."));
         }
 
-        foreach (var message in network.Messages)
+        foreach (var message in database.Messages)
         {
             // DLC is read as a byte count here, so DLC 8 gives 64 bits and DLC 64 gives 512. A
             // zero or negative DLC yields 0, which turns the range check below off instead of
             // flagging every signal.
             var maxBitLength = Math.Max(0, message.Dlc) * 8;
-            var messageSignals = network.Signals.Where(signal =>
+            var messageSignals = database.Signals.Where(signal =>
                 signal.MessageName.Equals(message.MessageName, StringComparison.OrdinalIgnoreCase)).ToList();
 
-            foreach (var duplicateSignal in messageSignals
+            foreach (var duplicateSignalGroup in messageSignals
                 .Where(signal => !string.IsNullOrWhiteSpace(signal.SignalName))
                 .GroupBy(signal => signal.SignalName, StringComparer.OrdinalIgnoreCase)
                 .Where(group => group.Count() > 1))
             {
                 messages.Add(Warning(
-                    $"메시지 내부 Signal Groups에서 중복 신호 이름입니다: {duplicateSignal.Key} ({message.MessageName})",
+                    $"메시지 내부 Signal Groups에서 중복 신호 이름입니다: {duplicateSignalGroup.Key} ({message.MessageName})",
                     "같은 메시지 내부에서 생성 Python 변수와 C++ 함수 이름이 겹치지 않게 신호 이름(Signal)을 직접 수정하세요."));
             }
 
@@ -400,9 +400,9 @@ internal static partial class DatabaseValidator
         return !string.IsNullOrWhiteSpace(name) && IdentifierRegex().IsMatch(name);
     }
 
-    private static void AddEcuValidationMessages(NetworkDatabase network, List<ConversionMessage> messages)
+    private static void AddEcuValidationMessages(NetworkDatabase database, List<ConversionMessage> messages)
     {
-        var knownEcus = network.Ecus
+        var knownEcus = database.Ecus
             .Select(ecu => ecu.EcuName)
             .Where(name => !string.IsNullOrWhiteSpace(name))
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
@@ -411,7 +411,7 @@ internal static partial class DatabaseValidator
         // of this single summary warning.
         if (knownEcus.Count == 0)
         {
-            if (network.Messages.Count > 0 || network.Signals.Count > 0)
+            if (database.Messages.Count > 0 || database.Signals.Count > 0)
             {
                 messages.Add(Warning(
                     "ECU 정보가 없어 송신/수신 ECU를 자동 확장하지 못했습니다.",
@@ -419,7 +419,7 @@ internal static partial class DatabaseValidator
             }
         }
 
-        foreach (var message in network.Messages)
+        foreach (var message in database.Messages)
         {
             if (!string.IsNullOrWhiteSpace(message.TransmitterEcu) && !knownEcus.Contains(message.TransmitterEcu))
             {
@@ -429,7 +429,7 @@ internal static partial class DatabaseValidator
             }
         }
 
-        foreach (var signal in network.Signals)
+        foreach (var signal in database.Signals)
         {
             // Receivers are a comma-separated list. Empty and padded entries are dropped, so "A,
             // ,B" checks A and B only.

@@ -20,35 +20,35 @@ namespace App.Dbc
             // model, including its preservation data.
             model = DefaultsApplier.ApplyDefaults(model);
             StringBuilder sb = new StringBuilder();
-            DbcPreservation? pres = model.DbcPreservation;
+            DbcPreservation? preservation = model.DbcPreservation;
             // Lines written through AppendRaw use the imported file's line ending. Lines written
             // with AppendLine use Environment.NewLine.
-            string nl = pres?.NewLine ?? Environment.NewLine;
+            string newLine = preservation?.NewLine ?? Environment.NewLine;
 
-            if (pres?.HeaderLines is {Count: > 0} hdrLines)
+            if (preservation?.HeaderLines is {Count: > 0})
             {
-                foreach (string line in pres.HeaderLines)
-                    AppendRaw(sb, line, nl);
+                foreach (string line in preservation.HeaderLines)
+                    AppendRaw(sb, line, newLine);
             }
             else
-                AppendComments(sb, nl);
+                AppendDefaultHeader(sb, newLine);
 
-            if (!string.IsNullOrWhiteSpace(pres?.BuLine))
-                AppendRaw(sb, pres.BuLine, nl);
+            if (!string.IsNullOrWhiteSpace(preservation?.BuLine))
+                AppendRaw(sb, preservation.BuLine, newLine);
             else
-                AppendNodesLine(sb, model, nl);
+                AppendNodesLine(sb, model, newLine);
 
             // Preserved pre-frame lines take priority. Named value tables are only regenerated
             // when no such lines exist.
-            if (pres?.PreFrameLines is {Count: > 0} preLines)
+            if (preservation?.PreFrameLines is {Count: > 0})
             {
-                foreach (string line in pres.PreFrameLines)
-                    AppendRaw(sb, line, nl);
+                foreach (string line in preservation.PreFrameLines)
+                    AppendRaw(sb, line, newLine);
             }
-            else if (pres?.NamedValueTables is {Count: > 0})
+            else if (preservation?.NamedValueTables is {Count: > 0})
             {
-                foreach (DbcNamedValueTableEntry t in pres.NamedValueTables)
-                    AppendVaTable(sb, t, nl);
+                foreach (DbcNamedValueTableEntry table in preservation.NamedValueTables)
+                    AppendNamedValueTable(sb, table, newLine);
             }
 
             foreach (MessageModel m in model.Messages)
@@ -58,20 +58,20 @@ namespace App.Dbc
                 if (m.VerbatimFrameLines is {Count: > 0})
                 {
                     foreach (string line in m.VerbatimFrameLines)
-                        AppendRaw(sb, line, nl);
+                        AppendRaw(sb, line, newLine);
                     continue;
                 }
 
-                AppendMessage(sb, model, m, nl);
+                AppendMessage(sb, model, m, newLine);
             }
 
             // Preserved post-frame lines replace everything that would be generated after the
             // frames. The early return skips comments, bus settings, attribute lines and
             // SG_MUL_VAL entries.
-            if (pres is {HasPostFrameLines: true})
+            if (preservation is {HasPostFrameLines: true})
             {
-                foreach (string line in pres.PostFrameLines)
-                    AppendRaw(sb, line, nl);
+                foreach (string line in preservation.PostFrameLines)
+                    AppendRaw(sb, line, newLine);
                 return sb.ToString();
             }
 
@@ -84,52 +84,52 @@ namespace App.Dbc
             AppendTypeTable(sb);
             sb.AppendLine(FormattableString.Invariant($"{Announce.SgNameLine}{EscapeDbcString(model.Network.NetworkName)}"));
             foreach (MessageModel m in model.Messages)
-                AppendBoMComment(sb, m);
+                AppendMessageAttributes(sb, m);
             foreach (SignalModel s in model.Signals)
-                AppendBoSImComment(sb, model, s);
+                AppendSignalStartValue(sb, model, s);
             foreach (SignalModel s in model.Signals.Where(static s => s.ValueTable is {Count: > 0}))
-                AppendValueTableComment(sb, model, s);
+                AppendValueDescriptions(sb, model, s);
             foreach (SignalModel s in model.Signals.Where(static s => s.ValueType is 1 or 2))
-                AppendRawMsgValueTypeLine(sb, model, s);
+                AppendSignalValueType(sb, model, s);
 
             // SG_MUL_VAL entries and attribute definitions come only from preservation data, so a
             // model built from scratch gets neither.
-            if (pres is not null)
+            if (preservation is not null)
             {
-                foreach (DbcSgMulValEntry sgmulVal in pres.SgMulValEntries)
-                    AppendSgMulVal(sb, sgmulVal);
-                AppendAttributeDefsAndEnvVars(sb, model, nl);
+                foreach (DbcSgMulValEntry entry in preservation.SgMulValEntries)
+                    AppendSgMulVal(sb, entry);
+                AppendAttributeDefsAndEnvVars(sb, model, newLine);
             }
 
             return sb.ToString();
         }
 
-        private static void AppendRaw(StringBuilder sb, string line, string nl)
+        private static void AppendRaw(StringBuilder sb, string line, string newLine)
         {
             sb.Append(line);
-            sb.Append(nl);
+            sb.Append(newLine);
         }
 
-        private static void AppendMessage(StringBuilder sb, NetworkDatabase model, MessageModel m, string nl)
+        private static void AppendMessage(StringBuilder sb, NetworkDatabase model, MessageModel m, string newLine)
         {
             // An empty or whitespace transmitter is replaced by the placeholder node, so the frame
             // line always has a sender.
             string transmitter = string.IsNullOrWhiteSpace(m.TransmitterEcu) ? DbcKnownValues.Vector__XXX : m.TransmitterEcu;
             uint can = GetCanId(m);
             AppendRaw(sb, string.Format(CultureInfo.InvariantCulture, Announce.MessageLineFormat,
-                can, m.MessageName, m.Dlc, transmitter), nl);
+                can, m.MessageName, m.Dlc, transmitter), newLine);
             // Signals are attached to a message by case-insensitive name and appear in
             // model.Signals order. A signal whose name matches no message is never written as a
             // signal line.
             foreach (SignalModel s in model.Signals.Where(s =>
                          s.MessageName.Equals(m.MessageName, StringComparison.OrdinalIgnoreCase)))
-                AppendSignal(sb, s, nl);
+                AppendSignal(sb, s, newLine);
 
             // A blank line ends each generated frame block.
-            AppendRaw(sb, string.Empty, nl);
+            AppendRaw(sb, string.Empty, newLine);
         }
 
-        private static void AppendSignal(StringBuilder sb, SignalModel s, string nl)
+        private static void AppendSignal(StringBuilder sb, SignalModel s, string newLine)
         {
             string mux = string.Empty;
             // The multiplexor check comes first, so a multiplexor signal never gets a
@@ -153,12 +153,12 @@ namespace App.Dbc
             string receiver = string.IsNullOrWhiteSpace(s.ReceiverEcu) ? DbcKnownValues.Vector__XXX : s.ReceiverEcu;
             AppendRaw(sb, string.Format(CultureInfo.InvariantCulture, Announce.SignalLineFormat,
                 s.SignalName, mux, s.StartBit, s.BitLength, byteOrder, sign,
-                FormatTimingNumber(s.Factor), FormatTimingNumber(s.Offset),
-                FormatTimingNumber(s.Minimum.GetValueOrDefault()), FormatTimingNumber(s.Maximum.GetValueOrDefault()),
-                s.Unit, receiver), nl);
+                FormatNumber(s.Factor), FormatNumber(s.Offset),
+                FormatNumber(s.Minimum.GetValueOrDefault()), FormatNumber(s.Maximum.GetValueOrDefault()),
+                s.Unit, receiver), newLine);
         }
 
-        private static void AppendVaTable(StringBuilder sb, DbcNamedValueTableEntry entry, string nl)
+        private static void AppendNamedValueTable(StringBuilder sb, DbcNamedValueTableEntry entry, string newLine)
         {
             sb.Append(Announce.ValueTable);
             sb.Append(entry.Name);
@@ -173,7 +173,7 @@ namespace App.Dbc
             }
 
             sb.Append(';');
-            sb.Append(nl);
+            sb.Append(newLine);
         }
 
         private static void AppendAttributeDefinitionEntry(StringBuilder sb, DbcAttributeDefinitionEntry entry)
@@ -266,42 +266,42 @@ namespace App.Dbc
             return string.Join(", ", parts);
         }
 
-        private static void AppendComments(StringBuilder sb, string nl)
+        private static void AppendDefaultHeader(StringBuilder sb, string newLine)
         {
-            AppendRaw(sb, Announce.GenMsgSendType, nl);
-            AppendRaw(sb, string.Empty, nl);
-            AppendRaw(sb, Announce.GenMsgCycleTime, nl);
-            AppendRaw(sb, Announce.GenMsgVfrFormats, nl);
-            AppendRaw(sb, Announce.GenMsgPropertyEvent, nl);
-            AppendRaw(sb, Announce.GenMsgPropertyPdu, nl);
-            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetAddressMode, nl);
-            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetIpv4AddressList, nl);
-            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetPort, nl);
-            AppendRaw(sb, Announce.GenMsgAutosarPduHeaderLengthBit, nl);
-            AppendRaw(sb, Announce.GenMsgAutosarPduStartPortFromSource, nl);
-            AppendRaw(sb, Announce.GenMsgNmStationAddress, nl);
-            AppendRaw(sb, Announce.GenMsgCounterSourceDlc, nl);
-            AppendRaw(sb, Announce.GenMsgCounterStartBit, nl);
-            AppendRaw(sb, Announce.GenMsgCounterValue, nl);
-            AppendRaw(sb, Announce.GenMsgCountervalueHighOrderBitsOverflow, nl);
-            AppendRaw(sb, Announce.GenMsgCountervalueLowOrderBitsOverlap, nl);
-            AppendRaw(sb, Announce.GenMsgCryptoSuiteId, nl);
-            AppendRaw(sb, Announce.GenMsgCycleTimeFast, nl);
-            AppendRaw(sb, Announce.GenMsgCycleTimeFastStart, nl);
-            AppendRaw(sb, Announce.GenMsgDelayTime, nl);
-            AppendRaw(sb, Announce.GenMsgEventId, nl);
-            AppendRaw(sb, Announce.GenMsgFreshnessValueId, nl);
-            AppendRaw(sb, Announce.GenMsgFreshnessValueStartBit, nl);
-            AppendRaw(sb, Announce.GenMsgNmBaseAddress, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry24, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry25, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry26, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry27, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry28, nl);
-            AppendRaw(sb, Announce.NewSymbolEntry29, nl);
-            AppendRaw(sb, string.Empty, nl);
-            AppendRaw(sb, Announce.GenSigPhysValSwitchOffset, nl);
-            AppendRaw(sb, string.Empty, nl);
+            AppendRaw(sb, Announce.GenMsgSendType, newLine);
+            AppendRaw(sb, string.Empty, newLine);
+            AppendRaw(sb, Announce.GenMsgCycleTime, newLine);
+            AppendRaw(sb, Announce.GenMsgVfrFormats, newLine);
+            AppendRaw(sb, Announce.GenMsgPropertyEvent, newLine);
+            AppendRaw(sb, Announce.GenMsgPropertyPdu, newLine);
+            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetAddressMode, newLine);
+            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetIpv4AddressList, newLine);
+            AppendRaw(sb, Announce.GenMsgAutosarPduEthernetPort, newLine);
+            AppendRaw(sb, Announce.GenMsgAutosarPduHeaderLengthBit, newLine);
+            AppendRaw(sb, Announce.GenMsgAutosarPduStartPortFromSource, newLine);
+            AppendRaw(sb, Announce.GenMsgNmStationAddress, newLine);
+            AppendRaw(sb, Announce.GenMsgCounterSourceDlc, newLine);
+            AppendRaw(sb, Announce.GenMsgCounterStartBit, newLine);
+            AppendRaw(sb, Announce.GenMsgCounterValue, newLine);
+            AppendRaw(sb, Announce.GenMsgCountervalueHighOrderBitsOverflow, newLine);
+            AppendRaw(sb, Announce.GenMsgCountervalueLowOrderBitsOverlap, newLine);
+            AppendRaw(sb, Announce.GenMsgCryptoSuiteId, newLine);
+            AppendRaw(sb, Announce.GenMsgCycleTimeFast, newLine);
+            AppendRaw(sb, Announce.GenMsgCycleTimeFastStart, newLine);
+            AppendRaw(sb, Announce.GenMsgDelayTime, newLine);
+            AppendRaw(sb, Announce.GenMsgEventId, newLine);
+            AppendRaw(sb, Announce.GenMsgFreshnessValueId, newLine);
+            AppendRaw(sb, Announce.GenMsgFreshnessValueStartBit, newLine);
+            AppendRaw(sb, Announce.GenMsgNmBaseAddress, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry24, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry25, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry26, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry27, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry28, newLine);
+            AppendRaw(sb, Announce.NewSymbolEntry29, newLine);
+            AppendRaw(sb, string.Empty, newLine);
+            AppendRaw(sb, Announce.GenSigPhysValSwitchOffset, newLine);
+            AppendRaw(sb, string.Empty, newLine);
         }
 
         private static void AppendBusUsedAndBaudratesComment(StringBuilder sb, bool includeCanFdFlag)
@@ -342,7 +342,7 @@ namespace App.Dbc
             sb.AppendLine();
         }
 
-        private static void AppendBoMComment(StringBuilder sb, MessageModel m)
+        private static void AppendMessageAttributes(StringBuilder sb, MessageModel m)
         {
             uint idVal = GetCanId(m);
             // The cycle time line appears only for positive cycle times. The send type and frame
@@ -350,11 +350,11 @@ namespace App.Dbc
             if (m.CycleTime > 0)
                 sb.AppendLine(FormattableString.Invariant($"{Announce.GenMsgCycleTimeLine}{idVal} {m.CycleTime};"));
 
-            sb.AppendLine(FormattableString.Invariant($"{Announce.GenMsgSendTypeLine}{idVal} {GetVfrFormat(m)};"));
-            sb.AppendLine(FormattableString.Invariant($"{Announce.GenMsgVfrFormatLine}{idVal} {GetVfrMsgVfrFormatValue(m)};"));
+            sb.AppendLine(FormattableString.Invariant($"{Announce.GenMsgSendTypeLine}{idVal} {GetSendTypeIndex(m)};"));
+            sb.AppendLine(FormattableString.Invariant($"{Announce.GenMsgVfrFormatLine}{idVal} {GetVFrameFormatValue(m)};"));
         }
 
-        private static void AppendBoSImComment(StringBuilder sb, NetworkDatabase model, SignalModel s)
+        private static void AppendSignalStartValue(StringBuilder sb, NetworkDatabase model, SignalModel s)
         {
             MessageModel? msg = model.Messages.FirstOrDefault(m =>
                 m.MessageName.Equals(s.MessageName, StringComparison.OrdinalIgnoreCase));
@@ -368,12 +368,12 @@ namespace App.Dbc
             // and cast to long, so 2.5 gives 3 and -2.5 gives -3.
             if (s.InitialValue != 0)
             {
-                long st = (long) Math.Round(s.InitialValue, MidpointRounding.AwayFromZero);
-                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigSt}{can} {s.SignalName} {st};"));
+                long startValue = (long) Math.Round(s.InitialValue, MidpointRounding.AwayFromZero);
+                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigSt}{can} {s.SignalName} {startValue};"));
             }
         }
 
-        private static void AppendValueTableComment(StringBuilder sb, NetworkDatabase model, SignalModel s)
+        private static void AppendValueDescriptions(StringBuilder sb, NetworkDatabase model, SignalModel s)
         {
             MessageModel? msg = model.Messages.FirstOrDefault(m =>
                 m.MessageName.Equals(s.MessageName, StringComparison.OrdinalIgnoreCase));
@@ -398,7 +398,7 @@ namespace App.Dbc
             sb.AppendLine(Announce.ValCloseQuoteSemi);
         }
 
-        private static void AppendRawMsgValueTypeLine(StringBuilder sb, NetworkDatabase model, SignalModel s)
+        private static void AppendSignalValueType(StringBuilder sb, NetworkDatabase model, SignalModel s)
         {
             MessageModel? msg = model.Messages.FirstOrDefault(m =>
                 m.MessageName.Equals(s.MessageName, StringComparison.OrdinalIgnoreCase));
@@ -424,16 +424,16 @@ namespace App.Dbc
                 $"{Announce.SigMulValKeyword}{entry.RawMessageId} {entry.SignalName} {entry.MultiplexerSignal} {idSpec};"));
         }
 
-        private static void AppendAttributeDefsAndEnvVars(StringBuilder sb, NetworkDatabase model, string nl)
+        private static void AppendAttributeDefsAndEnvVars(StringBuilder sb, NetworkDatabase model, string newLine)
         {
-            DbcPreservation? pres = model.DbcPreservation;
-            if (pres is null)
+            DbcPreservation? preservation = model.DbcPreservation;
+            if (preservation is null)
                 return;
 
-            foreach (DbcAttributeDefinitionEntry entry in pres.AttributeDefinitions)
+            foreach (DbcAttributeDefinitionEntry entry in preservation.AttributeDefinitions)
                 AppendAttributeDefinitionEntry(sb, entry);
 
-            foreach (KeyValuePair<string, string> kv in pres.AttributeDefaults)
+            foreach (KeyValuePair<string, string> kv in preservation.AttributeDefaults)
             {
                 // Integer defaults and string defaults use different line prefixes. The test
                 // matches FormatAttributeDefaultValue, so "3" is written as a number and "3.5" as
@@ -446,7 +446,7 @@ namespace App.Dbc
                         $"{Announce.AttributeDefaultValue}{EscapeDbcString(kv.Key)}{Announce.SpcQ}{EscapeDbcString(kv.Value)}\";"));
             }
 
-            foreach (KeyValuePair<string, string> kv in pres.RelationAttributeDefaults)
+            foreach (KeyValuePair<string, string> kv in preservation.RelationAttributeDefaults)
             {
                 if (int.TryParse(kv.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
                     sb.AppendLine(FormattableString.Invariant(
@@ -456,11 +456,11 @@ namespace App.Dbc
                         $"{Announce.RelationAttributeDefaultValue}{EscapeDbcString(kv.Key)}{Announce.SpcQ}{EscapeDbcString(kv.Value)}\";"));
             }
 
-            foreach (DbcEnvironmentVariableEntry ev in pres.EnvironmentVariables)
+            foreach (DbcEnvironmentVariableEntry ev in preservation.EnvironmentVariables)
             {
                 sb.AppendLine(
-                    $"{Announce.EnvVarFormatPrefix}{ev.Name} {ev.EnvType} {FormatTimingNumber(ev.Minimum)} " +
-                    $"{FormatTimingNumber(ev.Maximum)} {EscapeDbcString(ev.Unit)} {FormatTimingNumber(ev.InitialValue)} " +
+                    $"{Announce.EnvVarFormatPrefix}{ev.Name} {ev.EnvType} {FormatNumber(ev.Minimum)} " +
+                    $"{FormatNumber(ev.Maximum)} {EscapeDbcString(ev.Unit)} {FormatNumber(ev.InitialValue)} " +
                     $"{ev.EnvId} {ev.AccessType} {ev.AccessNode}{Announce.EnvVarFormatSuffix}");
                 // An environment variable comment line is written only when its comment is
                 // non-blank.
@@ -469,30 +469,30 @@ namespace App.Dbc
                         $"{Announce.CmtAbloEnvVarEv}{ev.Name}{Announce.CommaSeparator}{EscapeDbcString(ev.Comment)}\";"));
             }
 
-            foreach (DbcSignalGroupEntry g in pres.SignalGroups)
+            foreach (DbcSignalGroupEntry group in preservation.SignalGroups)
             {
                 // Signal names are joined in stored order.
-                string sigList = string.Join(Announce.SpcSemicolonSpc, g.SignalNames);
-                sb.AppendLine(FormattableString.Invariant($"{Announce.SigGroupKeyword}{g.RawMessageId} {g.GroupName} {g.Repetitions} : {sigList};"));
+                string sigList = string.Join(Announce.SpcSemicolonSpc, group.SignalNames);
+                sb.AppendLine(FormattableString.Invariant($"{Announce.SigGroupKeyword}{group.RawMessageId} {group.GroupName} {group.Repetitions} : {sigList};"));
             }
 
-            foreach (DbcRelationAttributeEntry rel in pres.RelationAttributes)
+            foreach (DbcRelationAttributeEntry relation in preservation.RelationAttributes)
             {
                 // The message form and the signal form differ only in the trailing signal name.
-                if (rel.IsMessageRelation)
+                if (relation.IsMessageRelation)
                     sb.AppendLine(FormattableString.Invariant(
-                        $"{Announce.RelationAttributeFormatPrefix}{EscapeDbcString(rel.AttributeName)}\" {rel.NodeName} {rel.RawMessageId} {FormatAttributeDefaultValue(rel.Value)}{Announce.Boms}"));
+                        $"{Announce.RelationAttributeFormatPrefix}{EscapeDbcString(relation.AttributeName)}\" {relation.NodeName} {relation.RawMessageId} {FormatAttributeDefaultValue(relation.Value)}{Announce.Boms}"));
                 else
                     sb.AppendLine(FormattableString.Invariant(
-                        $"{Announce.RelationAttributeFormatSignalPrefix}{EscapeDbcString(rel.AttributeName)}\" {rel.NodeName} {rel.RawMessageId} {rel.SignalName} {FormatAttributeDefaultValue(rel.Value)}{Announce.Boms}"));
+                        $"{Announce.RelationAttributeFormatSignalPrefix}{EscapeDbcString(relation.AttributeName)}\" {relation.NodeName} {relation.RawMessageId} {relation.SignalName} {FormatAttributeDefaultValue(relation.Value)}{Announce.Boms}"));
             }
         }
 
-        private static void AppendNodesLine(StringBuilder sb, NetworkDatabase s, string nl)
+        private static void AppendNodesLine(StringBuilder sb, NetworkDatabase model, string newLine)
         {
             // Names are deduplicated case-insensitively and the first spelling is kept. Blank
             // names are dropped.
-            List<string> nodeNames = s.Ecus
+            List<string> nodeNames = model.Ecus
                 .Select(static e => e.EcuName)
                 .Where(static n => !string.IsNullOrWhiteSpace(n))
                 .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -502,30 +502,30 @@ namespace App.Dbc
             if (nodeNames.Count == 0)
                 nodeNames.Add(DbcKnownValues.Vector__XXX);
 
-            AppendRaw(sb, Announce.ECUs + string.Join(' ', nodeNames), nl);
+            AppendRaw(sb, Announce.ECUs + string.Join(' ', nodeNames), newLine);
         }
 
-        private static void AppendComments(StringBuilder sb, NetworkDatabase s)
+        private static void AppendComments(StringBuilder sb, NetworkDatabase model)
         {
             // Only entries with a non-blank description produce a comment line. A blank line
             // closes the section.
-            foreach (EcuModel e in s.Ecus.Where(static e => !string.IsNullOrWhiteSpace(e.Description)))
+            foreach (EcuModel e in model.Ecus.Where(static e => !string.IsNullOrWhiteSpace(e.Description)))
                 sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBUBu}{e.EcuName} \"{EscapeDbcString(e.Description)}\";"));
 
-            foreach (MessageModel m in s.Messages.Where(static m => !string.IsNullOrWhiteSpace(m.Description)))
+            foreach (MessageModel m in model.Messages.Where(static m => !string.IsNullOrWhiteSpace(m.Description)))
             {
                 uint id = GetCanId(m);
                 sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAboBo}{id} \"{EscapeDbcString(m.Description)}\";"));
             }
 
-            foreach (SignalModel s1 in s.Signals.Where(static s1 => !string.IsNullOrWhiteSpace(s1.Description)))
+            foreach (SignalModel signal in model.Signals.Where(static signal => !string.IsNullOrWhiteSpace(signal.Description)))
             {
-                MessageModel? msg = s.Messages.FirstOrDefault(m =>
-                    m.MessageName.Equals(s1.MessageName, StringComparison.OrdinalIgnoreCase));
+                MessageModel? msg = model.Messages.FirstOrDefault(m =>
+                    m.MessageName.Equals(signal.MessageName, StringComparison.OrdinalIgnoreCase));
                 if (msg is null)
                     continue;
                 uint id = GetCanId(msg);
-                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigM}{id} {s1.SignalName} \"{EscapeDbcString(s1.Description)}\";"));
+                sb.AppendLine(FormattableString.Invariant($"{Announce.CmtAbloBoSigM}{id} {signal.SignalName} \"{EscapeDbcString(signal.Description)}\";"));
             }
 
             sb.AppendLine();
@@ -546,14 +546,13 @@ namespace App.Dbc
             return m.CanId | 0x80000000U;
         }
 
-        private static int GetVfrFormat(MessageModel m)
+        private static int GetSendTypeIndex(MessageModel m)
         {
             // A send type index stored on the message wins over the mapping from its send type
             // text.
             if (m.GenMsgSendTypeIndex is not null)
                 return m.GenMsgSendTypeIndex.Value;
-            bool isFd = m.IsCanFd;
-            return GetBizGenSendTypeIndex(m.SendType, isFd);
+            return SendTypeIndexFromText(m.SendType, m.IsCanFd);
         }
 
         /// <summary>
@@ -561,9 +560,9 @@ namespace App.Dbc
         /// to 8 for FD messages and to 1 for classic messages. The FD table has fewer entries, so
         /// some classic types also fall through to 8.
         /// </summary>
-        private static int GetBizGenSendTypeIndex(string s, bool canFd)
+        private static int SendTypeIndexFromText(string sendType, bool canFd)
         {
-            string? key = s.ToLowerInvariant();
+            string? key = sendType.ToLowerInvariant();
             if (canFd)
                 return key switch
                 {
@@ -588,16 +587,16 @@ namespace App.Dbc
         /// Combines the two flags: 0 is classic standard, 1 is classic extended, 14 is FD standard
         /// and 15 is FD extended.
         /// </summary>
-        private static int GetVfrMsgVfrFormatValue(MessageModel m)
+        private static int GetVFrameFormatValue(MessageModel m)
         {
-            bool isX = m.FrameFormat.Equals(Announce.FrameFormatExtended, StringComparison.OrdinalIgnoreCase);
+            bool isExtended = m.FrameFormat.Equals(Announce.FrameFormatExtended, StringComparison.OrdinalIgnoreCase);
             if (m.IsCanFd)
-                return isX ? 15 : 14;
+                return isExtended ? 15 : 14;
 
-            return isX ? 1 : 0;
+            return isExtended ? 1 : 0;
         }
 
-        private static string FormatTimingNumber(double d)
+        private static string FormatNumber(double d)
             => d.ToString(Announce.FloatFmt, CultureInfo.InvariantCulture);
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace App.Dbc;
 /// </summary>
 internal static class DbcValidator
 {
-    private static readonly Regex linePattern = new(
+    private static readonly Regex LinePattern = new(
         StringTable.goj(),
         RegexOptions.Compiled
     );
@@ -27,10 +27,11 @@ internal static class DbcValidator
     }
 
     /// <summary>
-    /// 校验 DBC UTF-8 文本：经 <see cref="DatabaseLoader.LoadDbcFile"/> 解析后做各项检查，返回提示与错误列表。
+    /// Validates DBC UTF-8 text: parses it with <see cref="DatabaseLoader.LoadDbcFile"/>, runs the
+    /// checks and returns the list of notes and errors.
     /// </summary>
-    /// <param name="dbcUtf8Text">DBC 正文。</param>
-    /// <param name="labelPrefix">输出前缀，默认「Exported DBC」。</param>
+    /// <param name="dbcUtf8Text">The DBC text.</param>
+    /// <param name="labelPrefix">Prefix for the output messages; "Exported DBC" by default.</param>
     public static IReadOnlyList<ValidationResult> ValidateDatabase(string dbcUtf8Text, string labelPrefix = "Exported DBC")
     {
         List<ValidationResult> issues = new();
@@ -41,10 +42,10 @@ internal static class DbcValidator
             return issues;
         }
 
-        NetworkDatabase networkDb;
+        NetworkDatabase database;
         try
         {
-            networkDb = DatabaseLoader.LoadDbcFile(StringTable.hga(), dbcUtf8Text);
+            database = DatabaseLoader.LoadDbcFile(StringTable.hga(), dbcUtf8Text);
         }
         catch (Exception parseException)
         {
@@ -54,7 +55,7 @@ internal static class DbcValidator
 
         // A file that parses but holds no messages stops here, since the later checks and the
         // summary would have nothing to report on.
-        if (networkDb.Messages.Count == 0)
+        if (database.Messages.Count == 0)
         {
             issues.Add(CreateError(labelPrefix + StringTable.hgc()));
             return issues;
@@ -80,14 +81,14 @@ internal static class DbcValidator
         foreach (var rawLine in DatabaseReader.SplitLines(dbcUtf8Text))
         {
             var trimmed = rawLine.Trim();
-            // Only lines starting with this prefix are checked against linePattern; all other
+            // Only lines starting with this prefix are checked against LinePattern; all other
             // lines are skipped.
             if (!trimmed.StartsWith(StringTable.hgh(), StringComparison.Ordinal))
             {
                 continue;
             }
 
-            if (linePattern.IsMatch(trimmed))
+            if (LinePattern.IsMatch(trimmed))
             {
                 continue;
             }
@@ -95,11 +96,11 @@ internal static class DbcValidator
             issues.Add(CreateError(labelPrefix + StringTable.hgi() + trimmed + StringTable.edp()));
         }
 
-        foreach (var signalModel in networkDb.Signals)
+        foreach (var signalModel in database.Signals)
         {
             // Owner lookup ignores case, so a signal whose message name differs from a message
             // only in casing still counts as owned.
-            var ownedByMessage = networkDb.Messages.Any(messageModel =>
+            var ownedByMessage = database.Messages.Any(messageModel =>
                 messageModel.MessageName.Equals(signalModel.MessageName, StringComparison.OrdinalIgnoreCase));
             if (!ownedByMessage)
             {
@@ -107,7 +108,7 @@ internal static class DbcValidator
             }
         }
 
-        foreach (var messageModel in networkDb.Messages)
+        foreach (var messageModel in database.Messages)
         {
             if (messageModel.FrameFormat.Equals(StringTable.gmw(), StringComparison.OrdinalIgnoreCase))
             {
@@ -137,8 +138,7 @@ internal static class DbcValidator
             }
         }
 
-        var conversionSteps = DatabaseValidator.CollectDatabaseMessages(networkDb);
-        foreach (var conversionMessage in conversionSteps)
+        foreach (var conversionMessage in DatabaseValidator.CollectDatabaseMessages(database))
         {
             // Conversion messages below error level are dropped and never reach the result list.
             if (conversionMessage.Level == ConversionMessageLevel.Error)
@@ -151,7 +151,7 @@ internal static class DbcValidator
         // it, since CreateWarning sets IsError to false like CreateInfo.
         if (issues.All(candidate => !candidate.IsError))
         {
-            issues.Add(CreateInfo(labelPrefix + StringTable.hgo() + networkDb.Messages.Count + StringTable.fkt() + networkDb.Signals.Count + StringTable.fku() + networkDb.Ecus.Count + StringTable.fkv()));
+            issues.Add(CreateInfo(labelPrefix + StringTable.hgo() + database.Messages.Count + StringTable.fkt() + database.Signals.Count + StringTable.fku() + database.Ecus.Count + StringTable.fkv()));
         }
 
         return issues;

@@ -27,30 +27,30 @@ internal static class DlcNormalizer
 
             var originalDlc = message.Dlc;
             // Byte length needed by this message's signals; zero when it has none.
-            var maximumSignalLength = RequiredDlc(database, message);
+            var signalByteLength = RequiredDlc(database, message);
 
             if (message.Dlc <= 0)
             {
                 // Falls back to 8 bytes when the signals give no length.
-                message.Dlc = maximumSignalLength > 0 ? maximumSignalLength : 8;
+                message.Dlc = signalByteLength > 0 ? signalByteLength : 8;
                 messages.Add(new ConversionMessage(
                     ConversionMessageLevel.Warning,
-                    $"{message.MessageName} had DLC {originalDlc} during DBC normalization; using {message.Dlc} byte(s) and {(maximumSignalLength > 0 ? "signal-derived" : "target-applied")} DLC generation."));
+                    $"{message.MessageName} had DLC {originalDlc} during DBC normalization; using {message.Dlc} byte(s) and {(signalByteLength > 0 ? "signal-derived" : "target-applied")} DLC generation."));
             }
 
             // Tests the value read from the file, so a DLC fixed above is not checked again.
             if (originalDlc > 64)
             {
-                if (maximumSignalLength > 0 && maximumSignalLength <= 64)
+                if (signalByteLength > 0 && signalByteLength <= 64)
                 {
-                    message.Dlc = maximumSignalLength;
+                    message.Dlc = signalByteLength;
                     messages.Add(new ConversionMessage(
                         ConversionMessageLevel.Warning,
                         $"{message.MessageName} had invalid DLC {originalDlc}; using {message.Dlc} byte(s) from the CAN FD signals and continuing with DLC generation."));
                 }
                 else
                 {
-                    if (maximumSignalLength > 64)
+                    if (signalByteLength > 64)
                     {
                         // Signals longer than any CAN FD frame cannot fit, so the message is
                         // capped at 64 bytes and taken out of generation.
@@ -59,7 +59,7 @@ internal static class DlcNormalizer
                         message.IsCanFd = true;
                         messages.Add(new ConversionMessage(
                             ConversionMessageLevel.Warning,
-                            $"{message.MessageName} had invalid DLC {originalDlc}, but DBC signals require {maximumSignalLength} bytes; skipping DLC generation for this message."));
+                            $"{message.MessageName} had invalid DLC {originalDlc}, but DBC signals require {signalByteLength} bytes; skipping DLC generation for this message."));
                         continue;
                     }
 
@@ -86,7 +86,7 @@ internal static class DlcNormalizer
             {
                 // Rounds up to a valid CAN FD size that still holds every signal, so 13 with
                 // signals needing 17 becomes 20.
-                var normalizedDlc = RoundUpToValidDlc(Math.Max(message.Dlc, maximumSignalLength));
+                var normalizedDlc = RoundUpToValidDlc(Math.Max(message.Dlc, signalByteLength));
                 if (normalizedDlc != message.Dlc)
                 {
                     messages.Add(new ConversionMessage(
@@ -98,7 +98,7 @@ internal static class DlcNormalizer
             else if (message.Dlc > 8 && isCanFdNetwork)
             {
                 message.IsCanFd = true;
-                var normalizedDlc = RoundUpToValidDlc(Math.Max(message.Dlc, maximumSignalLength));
+                var normalizedDlc = RoundUpToValidDlc(Math.Max(message.Dlc, signalByteLength));
                 if (normalizedDlc != message.Dlc)
                 {
                     messages.Add(new ConversionMessage(
@@ -114,27 +114,27 @@ internal static class DlcNormalizer
 
             // Computed again after the changes above; the signal set is the same, so only the DLC
             // it is compared with has changed.
-            maximumSignalLength = RequiredDlc(database, message);
-            if (maximumSignalLength > message.Dlc)
+            signalByteLength = RequiredDlc(database, message);
+            if (signalByteLength > message.Dlc)
             {
                 // On a classic network a signal fitting in 8 bytes keeps the declared length and
                 // only produces an informational message.
-                if (isCanFdNetwork || maximumSignalLength > 8)
+                if (isCanFdNetwork || signalByteLength > 8)
                 {
                     message.IsCanFd = true;
                     // For 6 bytes on a CAN FD network this stays 6, since lengths up to 8 are
                     // already valid.
-                    var normalizedDlc = RoundUpToValidDlc(maximumSignalLength);
+                    var normalizedDlc = RoundUpToValidDlc(signalByteLength);
                     messages.Add(new ConversionMessage(
                         ConversionMessageLevel.Warning,
-                        $"{message.MessageName} has signal byte length {maximumSignalLength}, but declared DLC {message.Dlc}; marking this message as CAN FD and using data length {normalizedDlc} to contain all signals."));
+                        $"{message.MessageName} has signal byte length {signalByteLength}, but declared DLC {message.Dlc}; marking this message as CAN FD and using data length {normalizedDlc} to contain all signals."));
                     message.Dlc = normalizedDlc;
                 }
                 else
                 {
                     messages.Add(new ConversionMessage(
                         ConversionMessageLevel.Message,
-                        $"{message.MessageName} has signal byte length {maximumSignalLength}, but declared DLC {message.Dlc}; target generation will keep the declared message length and may not include signals beyond it."));
+                        $"{message.MessageName} has signal byte length {signalByteLength}, but declared DLC {message.Dlc}; target generation will keep the declared message length and may not include signals beyond it."));
                 }
             }
         }

@@ -77,10 +77,10 @@ internal static partial class ErrorSummarizer
         }
 
         // Matches a word followed later by DLC and a number, so "MsgA DLC 12" names MsgA.
-        var needsDlcMatch = DlcMessageNameRegex().Match(trimmed);
-        if (needsDlcMatch.Success)
+        var dlcMatch = DlcMessageNameRegex().Match(trimmed);
+        if (dlcMatch.Success)
         {
-            return BuildLocalizedImportSummary(needsDlcMatch.Groups["name"].Value);
+            return BuildLocalizedImportSummary(dlcMatch.Groups["name"].Value);
         }
 
         var parentMarkerIndex = trimmed.IndexOf("parent:", StringComparison.OrdinalIgnoreCase);

@@ -19,18 +19,18 @@ internal static class IssueStorage
         // Clearing first removes the keys of a longer earlier list that would otherwise remain.
         Clear(database);
 
-        var sectionCount = 0;
+        var issueCount = 0;
         foreach (var message in messages)
         {
-            database.MappingParameters[$"Import.Issue.{sectionCount}.Level"] = message.Level.ToString();
-            database.MappingParameters[$"Import.Issue.{sectionCount}.Text"] = message.Text;
-            sectionCount++;
+            database.MappingParameters[$"Import.Issue.{issueCount}.Level"] = message.Level.ToString();
+            database.MappingParameters[$"Import.Issue.{issueCount}.Text"] = message.Text;
+            issueCount++;
         }
 
         // With no issues the count key stays absent, so Load returns an empty list.
-        if (sectionCount > 0)
+        if (issueCount > 0)
         {
-            database.MappingParameters[CountKey] = sectionCount.ToString(CultureInfo.InvariantCulture);
+            database.MappingParameters[CountKey] = issueCount.ToString(CultureInfo.InvariantCulture);
         }
     }
 

@@ -13,12 +13,13 @@ using PrivoTro.Models;
 namespace App.Dbc
 {
     /// <summary>
-    /// 将网络数据库导出为 AUTOSAR ARXML 文本：集群、帧、PDU、信号、系统信号、ECU、基础类型与换算方法各成一个 AR-PACKAGE。
+    /// Exports a network database as AUTOSAR ARXML text. The cluster, frames, PDUs, signals, system
+    /// signals, ECUs, base types and compu methods each get their own AR-PACKAGE.
     /// </summary>
     internal static class NetworkXmlExporter
     {
-        private static readonly XNamespace Ns = (XNamespace)"http://autosar.org/schema/r4.0";
-        private static readonly XNamespace NsXsi = (XNamespace)"http://www.w3.org/2001/XMLSchema-instance";
+        private static readonly XNamespace Ns = "http://autosar.org/schema/r4.0";
+        private static readonly XNamespace NsXsi = "http://www.w3.org/2001/XMLSchema-instance";
 
         private static readonly HashSet<string> ExcludedParameterKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -52,9 +53,9 @@ namespace App.Dbc
                 ? ResolveFieldValue(model, StringTable.ChannelNameKey(), StringTable.DefaultChannelName())
                 : model.Network.ChannelName.Trim();
 
-            var moduleInstanceName = model.Network.NetworkName;
+            var networkName = model.Network.NetworkName;
 
-            var pkgCan = BuildCanClusterPackage(model, canFrames, busName, channelName, moduleInstanceName, schemaVersion);
+            var pkgCan = BuildCanClusterPackage(model, canFrames, busName, channelName, networkName, schemaVersion);
             var pkgFrames = BuildFramePackage(canFrames);
             var pkgPdus = BuildPduPackage(model, canFrames);
             var pkgSignals = BuildSignalPackage(model, canFrames);
@@ -134,7 +135,7 @@ namespace App.Dbc
             IReadOnlyList<MessageModel> frames,
             string busName,
             string channelName,
-            string moduleInstanceName,
+            string networkName,
             SchemaCatalog.VersionCheckResult schemaVersion)
         {
             var channel = new XElement(Ns + "CAN-PHYSICAL-CHANNEL",
@@ -178,7 +179,7 @@ namespace App.Dbc
             var canCluster = new XElement(Ns + "CAN-CLUSTER",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", busName),
-                BuildAdminData(model.MappingParameters, moduleInstanceName),
+                BuildAdminData(model.MappingParameters, networkName),
                 new XElement(Ns + "CAN-CLUSTER-VARIANTS", clusterConditional));
 
             return new XElement(Ns + "AR-PACKAGE",
@@ -221,7 +222,7 @@ namespace App.Dbc
 
         private static XElement BuildFramePackage(IReadOnlyList<MessageModel> frames)
         {
-            var framesEls = new List<XElement>();
+            var frameElements = new List<XElement>();
             foreach (var f in frames)
             {
                 var frameName = SanitizeShortName(f.MessageName);
@@ -248,32 +249,31 @@ namespace App.Dbc
                             BuildPath(StringTable.PduPackagePath(), pduName)),
                         new XElement(Ns + StringTable.StartPositionTag(), 0))));
 
-                framesEls.Add(frameEl);
+                frameElements.Add(frameEl);
             }
 
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.FramePackageName()),
-                new XElement(Ns + "ELEMENTS", framesEls));
+                new XElement(Ns + "ELEMENTS", frameElements));
         }
 
         private static XElement BuildPduPackage(NetworkDatabase model, IReadOnlyList<MessageModel> frames)
         {
-            var pduEls = new List<XElement>();
-            foreach (var f in frames)
+            var pduElements = new List<XElement>();
+            foreach (var message in frames)
             {
-                var currentMessage = f;
-                var pduName = SanitizeShortName(currentMessage.MessageName);
+                var pduName = SanitizeShortName(message.MessageName);
                 var pdu = new XElement(Ns + "I-SIGNAL-I-PDU",
                     new XAttribute("UUID", NewGuid()),
                     new XElement(Ns + "SHORT-NAME", pduName),
-                    new XElement(Ns + StringTable.LengthTag(), currentMessage.Dlc),
+                    new XElement(Ns + StringTable.LengthTag(), message.Dlc),
                     new XElement(Ns + StringTable.SignalMappingsTag()));
                 var mappings = pdu.Element(Ns + StringTable.SignalMappingsTag());
 
                 // Signals are matched to their message by name, case-insensitively. A signal whose
                 // MessageName matches no kept frame is silently left out of all packages.
-                foreach (var sig in model.Signals.Where(s => s.MessageName.Equals(currentMessage.MessageName, StringComparison.OrdinalIgnoreCase)))
+                foreach (var sig in model.Signals.Where(s => s.MessageName.Equals(message.MessageName, StringComparison.OrdinalIgnoreCase)))
                 {
                     var signalName = SanitizeShortName(sig.SignalName);
                     mappings.Add(new XElement(Ns + "I-SIGNAL-TO-I-PDU-MAPPING",
@@ -289,13 +289,13 @@ namespace App.Dbc
                 // The unused-bit pattern is added after the signal mappings, so it follows them in
                 // element order.
                 pdu.Add(new XElement(Ns + StringTable.UnusedBitPatternTag(), 0));
-                pduEls.Add(pdu);
+                pduElements.Add(pdu);
             }
 
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.PduPackageName()),
-                new XElement(Ns + "ELEMENTS", pduEls));
+                new XElement(Ns + "ELEMENTS", pduElements));
         }
 
         private static XElement BuildSignalPackage(NetworkDatabase model, IReadOnlyList<MessageModel> frames)
@@ -303,7 +303,7 @@ namespace App.Dbc
             // The signal, system-signal and compu-method packages each rebuild this same set of
             // names. They must filter identically, or references across packages will dangle.
             var messageNames = new HashSet<string>(frames.Select(f => f.MessageName), StringComparer.OrdinalIgnoreCase);
-            var signalEls = new List<XElement>();
+            var signalElements = new List<XElement>();
             foreach (var sig in model.Signals.Where(s => messageNames.Contains(s.MessageName)))
             {
                 var signalName = SanitizeShortName(sig.SignalName);
@@ -335,19 +335,19 @@ namespace App.Dbc
                 signalEl.Add(new XElement(Ns + StringTable.SystemSignalRefTag(),
                     new XAttribute("DEST", StringTable.SystemSignalTag()),
                     BuildPath(StringTable.SystemSignalPackagePath(), signalName)));
-                signalEls.Add(signalEl);
+                signalElements.Add(signalEl);
             }
 
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.SignalPackageName()),
-                new XElement(Ns + "ELEMENTS", signalEls));
+                new XElement(Ns + "ELEMENTS", signalElements));
         }
 
         private static XElement BuildSystemSignalPackage(NetworkDatabase model, IReadOnlyList<MessageModel> frames)
         {
             var messageNames = new HashSet<string>(frames.Select(f => f.MessageName), StringComparer.OrdinalIgnoreCase);
-            var systemSignalEls = model.Signals
+            var systemSignalElements = model.Signals
                 .Where(s => messageNames.Contains(s.MessageName))
                 .Select(s => new XElement(Ns + StringTable.SystemSignalTag(),
                     new XAttribute("UUID", NewGuid()),
@@ -357,12 +357,12 @@ namespace App.Dbc
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.SystemSignalPackageName()),
-                new XElement(Ns + "ELEMENTS", systemSignalEls));
+                new XElement(Ns + "ELEMENTS", systemSignalElements));
         }
 
         private static XElement BuildEcuPackage(IEnumerable<EcuModel> ecus)
         {
-            var ecuEls = ecus.Where(e => !string.IsNullOrWhiteSpace(e.EcuName)).Select(e =>
+            var ecuElements = ecus.Where(e => !string.IsNullOrWhiteSpace(e.EcuName)).Select(e =>
             {
                 var ecuEl = new XElement(Ns + StringTable.EcuInstanceTag(),
                     new XAttribute("UUID", NewGuid()),
@@ -382,14 +382,14 @@ namespace App.Dbc
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.EcuPackageName()),
-                new XElement(Ns + "ELEMENTS", ecuEls));
+                new XElement(Ns + "ELEMENTS", ecuElements));
         }
 
         private static XElement BuildCompuMethodPackage(NetworkDatabase model, IReadOnlyList<MessageModel> frames)
         {
             var messageNames = new HashSet<string>(frames.Select(f => f.MessageName), StringComparer.OrdinalIgnoreCase);
             var messageSignals = model.Signals.Where(s => messageNames.Contains(s.MessageName));
-            var compuMethodEls = messageSignals
+            var compuMethodElements = messageSignals
                 .Where(HasScaling)
                 .Select(BuildCompuMethod)
                 .ToList();
@@ -397,7 +397,7 @@ namespace App.Dbc
             return new XElement(Ns + "AR-PACKAGE",
                 new XAttribute("UUID", NewGuid()),
                 new XElement(Ns + "SHORT-NAME", StringTable.CompuMethodPackageName()),
-                new XElement(Ns + "ELEMENTS", compuMethodEls));
+                new XElement(Ns + "ELEMENTS", compuMethodElements));
         }
 
         /// <summary>

@@ -38,15 +38,15 @@ internal sealed class NetworkDatabaseSnapshot
             SourceFilePath = source.SourceFilePath,
             DbcPreservation = source.DbcPreservation?.Clone(),
             ArxmlPreservation = source.ArxmlPreservation?.Clone(),
-            Network = cloneNetwork(source.Network),
+            Network = CloneNetwork(source.Network),
             MappingParameters = new Dictionary<string, string>(
                 source.MappingParameters,
                 StringComparer.OrdinalIgnoreCase)
         };
 
-        target.Ecus = source.Ecus.Select(cloneEcu).ToList();
-        target.Messages = source.Messages.Select(cloneMessage).ToList();
-        target.Signals = source.Signals.Select(cloneSignal).ToList();
+        target.Ecus = source.Ecus.Select(CloneEcu).ToList();
+        target.Messages = source.Messages.Select(CloneMessage).ToList();
+        target.Signals = source.Signals.Select(CloneSignal).ToList();
 
         return target;
     }
@@ -62,7 +62,7 @@ internal sealed class NetworkDatabaseSnapshot
             SourceFilePath = SourceFilePath,
             DbcPreservation = DbcPreservation?.Clone(),
             ArxmlPreservation = ArxmlPreservation?.Clone(),
-            Network = cloneNetwork(Network)
+            Network = CloneNetwork(Network)
         };
 
         // Writes through the indexer into the target's own dictionary, which keeps that
@@ -73,14 +73,14 @@ internal sealed class NetworkDatabaseSnapshot
             target.MappingParameters[parameter.Key] = parameter.Value;
         }
 
-        target.Ecus.AddRange(Ecus.Select(cloneEcu));
-        target.Messages.AddRange(Messages.Select(cloneMessage));
-        target.Signals.AddRange(Signals.Select(cloneSignal));
+        target.Ecus.AddRange(Ecus.Select(CloneEcu));
+        target.Messages.AddRange(Messages.Select(CloneMessage));
+        target.Signals.AddRange(Signals.Select(CloneSignal));
 
         return target;
     }
 
-    private static NetworkModel cloneNetwork(NetworkModel source)
+    private static NetworkModel CloneNetwork(NetworkModel source)
     {
         NetworkModel target = new()
         {
@@ -104,7 +104,7 @@ internal sealed class NetworkDatabaseSnapshot
         return target;
     }
 
-    private static EcuModel cloneEcu(EcuModel source)
+    private static EcuModel CloneEcu(EcuModel source)
     {
         EcuModel target = new()
         {
@@ -121,7 +121,7 @@ internal sealed class NetworkDatabaseSnapshot
         return target;
     }
 
-    private static MessageModel cloneMessage(MessageModel source)
+    private static MessageModel CloneMessage(MessageModel source)
     {
         MessageModel target = new()
         {
@@ -151,7 +151,7 @@ internal sealed class NetworkDatabaseSnapshot
         return target;
     }
 
-    private static SignalModel cloneSignal(SignalModel source)
+    private static SignalModel CloneSignal(SignalModel source)
     {
         SignalModel target = new()
         {
