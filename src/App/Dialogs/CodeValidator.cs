@@ -163,8 +163,8 @@ internal static class CodeValidator
 
     private static void VerifyMappingMarkers(IReadOnlyList<GeneratedCodeFile> files, List<string> issues)
     {
-        var rxSource = files.FirstOrDefault(static f => f.FileName.EndsWith(StringTable.fpe(), StringComparison.OrdinalIgnoreCase));
-        if (rxSource != null && !rxSource.Content.Contains(StringTable.fpg(), StringComparison.Ordinal))
+        var mapSource = files.FirstOrDefault(static f => f.FileName.EndsWith(StringTable.fpe(), StringComparison.OrdinalIgnoreCase));
+        if (mapSource != null && !mapSource.Content.Contains(StringTable.fpg(), StringComparison.Ordinal))
         {
             issues.Add(StringTable.fph());
         }
@@ -192,13 +192,13 @@ internal static class CodeValidator
     }
 
     private static (int TraceableMessageCount, int TraceabilityGapCount) VerifyMessageTraceability(
-        NetworkDatabase source,
+        NetworkDatabase filteredDatabase,
         IReadOnlyList<GeneratedCodeFile> files,
         List<string> issues)
     {
         // Only messages flagged for generation are traced. An empty selection is itself an issue
         // and returns zero counts before any text is built.
-        var messages = source.Messages.Where(static m => m.IncludeInGeneration).ToList();
+        var messages = filteredDatabase.Messages.Where(static m => m.IncludeInGeneration).ToList();
         if (messages.Count == 0)
         {
             issues.Add(StringTable.fpo());
@@ -234,18 +234,18 @@ internal static class CodeValidator
     }
 
     private static (int TraceableSignalCount, int TraceabilityGapCount) VerifySignalTraceability(
-        NetworkDatabase selected,
+        NetworkDatabase filteredDatabase,
         IReadOnlyList<GeneratedCodeFile> files,
         List<string> issues)
     {
         // Message names are compared ignoring case here, but signal names are then searched
         // case-sensitively.
-        var selectedMessages = selected.Messages
+        var selectedMessageNames = filteredDatabase.Messages
             .Where(static m => m.IncludeInGeneration)
             .Select(static m => m.MessageName)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
-        var relevantSignals = selected.Signals
-            .Where(s => selectedMessages.Contains(s.MessageName))
+        var relevantSignals = filteredDatabase.Signals
+            .Where(s => selectedMessageNames.Contains(s.MessageName))
             .ToList();
         // If no signals are relevant, the result is zero counts with no issue added, unlike the
         // message check.

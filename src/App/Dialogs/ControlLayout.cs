@@ -26,7 +26,7 @@ internal static class ControlLayout
     /// preferred size, so toolbar buttons can be given one fixed size. The `using` disposes it
     /// after measuring.
     /// </summary>
-    public static Size MeasureTaggedButtonSize(ColorPalette palette)
+    public static Size MeasureBrowseButtonSize(ColorPalette palette)
     {
         using var button = new Button
         {
@@ -44,7 +44,7 @@ internal static class ControlLayout
     /// <summary>
     /// Same measurement as above, but with the action theme and action caption.
     /// </summary>
-    public static Size MeasureButtonSize(ColorPalette palette)
+    public static Size MeasureActionButtonSize(ColorPalette palette)
     {
         using var button = new Button
         {
@@ -60,9 +60,9 @@ internal static class ControlLayout
     /// StyleActionButton turns AutoSize on, so AutoSize is turned off again afterwards. Otherwise
     /// the fixed Size below would be overridden by the button's own preferred size.
     /// </summary>
-    public static void StyleToolbarButton(Button button, ColorPalette palette, bool wasBrowseButton, Size browseSize, Padding margin)
+    public static void StyleToolbarButton(Button button, ColorPalette palette, bool isBrowseButton, Size size, Padding margin)
     {
-        if (wasBrowseButton)
+        if (isBrowseButton)
             ThemeManager.Apply(button, palette);
         else
             ThemeManager.StylePrimaryButton(button, palette);
@@ -70,9 +70,9 @@ internal static class ControlLayout
 
         // Only the browse variant keeps the browse tag. Clearing it on the other button keeps a
         // reused button from still carrying a stale tag.
-        button.Tag = wasBrowseButton ? StringTable.BrowseButtonTag() : null;
+        button.Tag = isBrowseButton ? StringTable.BrowseButtonTag() : null;
         button.AutoSize = false;
-        button.Size = browseSize;
+        button.Size = size;
         button.Anchor = AnchorStyles.Top | AnchorStyles.Left;
         button.Margin = margin;
     }
@@ -82,35 +82,35 @@ internal static class ControlLayout
     /// The height is that of the taller measured button: if browse measures 23 and action 25, all
     /// of them get 25.
     /// </summary>
-    public static void LayoutCaptionRow(Label valueLabel, TextBox nestedEditor, Button nestedBrowseButton, Button nestedActionButton, ColorPalette palette)
+    public static void LayoutCaptionRow(Label captionLabel, TextBox textBox, Button browseButton, Button actionButton, ColorPalette palette)
     {
-        Size browseSize = MeasureTaggedButtonSize(palette);
-        Size actionSize = MeasureButtonSize(palette);
+        Size browseSize = MeasureBrowseButtonSize(palette);
+        Size actionSize = MeasureActionButtonSize(palette);
         int controlHeight = Math.Max(browseSize.Height, actionSize.Height);
 
-        valueLabel.AutoSize = true;
-        valueLabel.Dock = DockStyle.None;
-        valueLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-        valueLabel.Margin = CaptionLabelMargin;
-        valueLabel.TextAlign = ContentAlignment.TopLeft;
-        valueLabel.UseCompatibleTextRendering = true;
+        captionLabel.AutoSize = true;
+        captionLabel.Dock = DockStyle.None;
+        captionLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+        captionLabel.Margin = CaptionLabelMargin;
+        captionLabel.TextAlign = ContentAlignment.TopLeft;
+        captionLabel.UseCompatibleTextRendering = true;
 
-        nestedEditor.AutoSize = false;
-        nestedEditor.Dock = DockStyle.None;
-        nestedEditor.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+        textBox.AutoSize = false;
+        textBox.Dock = DockStyle.None;
+        textBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
         // AutoSize is off above so that this explicit height is not reset to the font-driven
         // height.
-        nestedEditor.Height = controlHeight;
-        nestedEditor.Margin = FieldMargin;
+        textBox.Height = controlHeight;
+        textBox.Margin = FieldMargin;
 
-        StyleToolbarButton(nestedBrowseButton, palette, true, new Size(browseSize.Width, controlHeight), UiSpacing.S(3, 2, 4, 2));
-        StyleToolbarButton(nestedActionButton, palette, false, new Size(actionSize.Width, controlHeight), UiSpacing.S(0, 2, 3, 2));
+        StyleToolbarButton(browseButton, palette, true, new Size(browseSize.Width, controlHeight), UiSpacing.S(3, 2, 4, 2));
+        StyleToolbarButton(actionButton, palette, false, new Size(actionSize.Width, controlHeight), UiSpacing.S(0, 2, 3, 2));
     }
 
-    public static void RefreshControlFont(Control topBar)
+    public static void RefreshControlFont(Control root)
     {
-        UiSpacing.UseScaleFont(topBar.Font);
-        RefreshButtonTheme(topBar);
+        UiSpacing.UseScaleFont(root.Font);
+        RefreshButtonTheme(root);
     }
 
     /// <summary>
@@ -185,7 +185,7 @@ internal static class ControlLayout
         actionButton.Dock = DockStyle.None;
         actionButton.Padding = ActionButtonPadding;
         actionButton.Margin = ActionButtonMargin;
-        actionButton.MinimumSize = System.Drawing.Size.Empty;
+        actionButton.MinimumSize = Size.Empty;
         actionButton.UseCompatibleTextRendering = true;
     }
 
@@ -197,7 +197,7 @@ internal static class ControlLayout
         button.Anchor = AnchorStyles.Top | AnchorStyles.Left;
         button.Padding = ActionButtonPadding;
         button.Margin = BrowseButtonMargin;
-        button.MinimumSize = System.Drawing.Size.Empty;
+        button.MinimumSize = Size.Empty;
         button.UseCompatibleTextRendering = true;
     }
 
@@ -225,7 +225,7 @@ internal static class ControlLayout
     /// stays on while measuring so the preferred size is read. It is then switched off so the fixed
     /// size sticks.
     /// </summary>
-    public static void StyleCompactButton(Button button, ColorPalette palette, bool wasBrowseButton, Padding margin)
+    public static void StyleCompactButton(Button button, ColorPalette palette, bool isBrowseButton, Padding margin)
     {
         button.AutoSize = true;
         button.AutoSizeMode = AutoSizeMode.GrowAndShrink;
@@ -241,10 +241,10 @@ internal static class ControlLayout
         button.Anchor = AnchorStyles.Top | AnchorStyles.Left;
         button.Padding = ActionButtonPadding;
         button.Margin = margin;
-        button.MinimumSize = System.Drawing.Size.Empty;
-        button.MaximumSize = System.Drawing.Size.Empty;
+        button.MinimumSize = Size.Empty;
+        button.MaximumSize = Size.Empty;
 
-        if (wasBrowseButton)
+        if (isBrowseButton)
         {
             button.BackColor = palette.Accent;
             button.ForeColor = palette.AccentText;
@@ -258,11 +258,10 @@ internal static class ControlLayout
         // Font, padding, border and flat style are already set at this point, so the measured
         // width includes them. Moving this call above them would size the button for the old
         // style.
-        Size naturalLabelSize = button.GetPreferredSize(Size.Empty);
-        int textDrivenWidth = naturalLabelSize.Width;
+        int width = button.GetPreferredSize(Size.Empty).Width;
 
         button.AutoSize = false;
-        button.Size = new Size(textDrivenWidth, CompactToolbarHeight);
+        button.Size = new Size(width, CompactToolbarHeight);
     }
 
     public static void StyleDataGrid(DataGridView grid, ColorPalette palette)

@@ -16,10 +16,10 @@ public static class EnumBinding
 	/// Pairs an enum value with its display label; the list controls show ToString, which returns
 	/// the label.
 	/// </summary>
-	public sealed class EnumItem<T0>(T0 value, string label)
-	where T0 : struct, Enum
+	public sealed class EnumItem<T>(T value, string label)
+	where T : struct, Enum
 	{
-		public T0 Value { get; } = value;
+		public T Value { get; } = value;
 
 		public string Label { get; } = label;
 
@@ -40,8 +40,7 @@ public static class EnumBinding
 		T[] values = Enum.GetValues<T>();
 		for (int i = 0; i < values.Length; i++)
 		{
-			T value = values[i];
-			comboBox.Items.Add(CreateItem(value, getLabel));
+			comboBox.Items.Add(CreateItem(values[i], getLabel));
 		}
 		if (comboBox.Items.Count > 0)
 		{
@@ -56,8 +55,7 @@ public static class EnumBinding
 		T[] values = Enum.GetValues<T>();
 		for (int i = 0; i < values.Length; i++)
 		{
-			T value = values[i];
-			listBox.Items.Add(CreateItem(value, getLabel));
+			listBox.Items.Add(CreateItem(values[i], getLabel));
 		}
 		if (listBox.Items.Count > 0)
 		{
@@ -69,19 +67,19 @@ public static class EnumBinding
 	/// Accepts wrapped items, raw enum values or enum names as strings, so it also works on lists
 	/// not filled by this class; anything else gives defaultValue.
 	/// </summary>
-	public static T0 GetComboBoxValue<T0>(ComboBox comboBox, T0 defaultValue) where T0 : struct, Enum
+	public static T GetComboBoxValue<T>(ComboBox comboBox, T defaultValue) where T : struct, Enum
 	{
-		if (comboBox.SelectedItem is EnumItem<T0> item)
+		if (comboBox.SelectedItem is EnumItem<T> item)
 		{
 			return item.Value;
 		}
-		if (comboBox.SelectedItem is T0 result)
+		if (comboBox.SelectedItem is T result)
 		{
 			return result;
 		}
-		if (comboBox.SelectedItem is string s && Enum.TryParse<T0>(s, out var result2))
+		if (comboBox.SelectedItem is string s && Enum.TryParse<T>(s, out var parsed))
 		{
-			return result2;
+			return parsed;
 		}
 		return defaultValue;
 	}
@@ -89,13 +87,13 @@ public static class EnumBinding
 	/// <summary>
 	/// Unlike the combo box version, a string item is not parsed and yields defaultValue.
 	/// </summary>
-	public static T0 GetListBoxValue<T0>(ListBox listBox, T0 defaultValue) where T0 : struct, Enum
+	public static T GetListBoxValue<T>(ListBox listBox, T defaultValue) where T : struct, Enum
 	{
-		if (listBox.SelectedItem is EnumItem<T0> item)
+		if (listBox.SelectedItem is EnumItem<T> item)
 		{
 			return item.Value;
 		}
-		if (listBox.SelectedItem is T0 result)
+		if (listBox.SelectedItem is T result)
 		{
 			return result;
 		}
@@ -105,17 +103,17 @@ public static class EnumBinding
 	/// <summary>
 	/// Falls back to the first item when no item matches, so a stale selection is never kept.
 	/// </summary>
-	public static void SelectEnumValue<T0>(ComboBox comboBox, T0 value) where T0 : struct, Enum
+	public static void SelectEnumValue<T>(ComboBox comboBox, T value) where T : struct, Enum
 	{
 		int i;
 		for (i = 0; i < comboBox.Items.Count; i++)
 		{
-			if (comboBox.Items[i] is EnumItem<T0> item && EqualityComparer<T0>.Default.Equals(item.Value, value))
+			if (comboBox.Items[i] is EnumItem<T> item && EqualityComparer<T>.Default.Equals(item.Value, value))
 			{
 				comboBox.SelectedIndex = i;
 				return;
 			}
-			if (comboBox.Items[i] is T0 x && EqualityComparer<T0>.Default.Equals(x, value))
+			if (comboBox.Items[i] is T rawValue && EqualityComparer<T>.Default.Equals(rawValue, value))
 			{
 				comboBox.SelectedIndex = i;
 				return;
@@ -131,12 +129,12 @@ public static class EnumBinding
 	{
 		// Each item exposes Label and Value, which the column's display and value members bind to;
 		// ValueType lets the grid store the raw enum in the bound property.
-		var value = Enum.GetValues<T>().Select((T item) => CreateItem(item, getLabel)).ToList();
+		var items = Enum.GetValues<T>().Select((T item) => CreateItem(item, getLabel)).ToList();
 		return new DataGridViewComboBoxColumn
 		{
 			DataPropertyName = propertyName,
 			HeaderText = headerText,
-			DataSource = value,
+			DataSource = items,
 			DisplayMember = StringTable.dus(),
 			ValueMember = StringTable.dut(),
 			ValueType = typeof(T),
@@ -145,9 +143,9 @@ public static class EnumBinding
 		};
 	}
 
-	private static EnumItem<T0> CreateItem<T0>(T0 value, Func<T0, string>? getLabel) where T0 : struct, Enum
+	private static EnumItem<T> CreateItem<T>(T value, Func<T, string>? getLabel) where T : struct, Enum
 	{
 		// A null getLabel, or one returning null, falls back to the enum name.
-		return new EnumItem<T0>(value: value, label: getLabel?.Invoke(value) ?? value.ToString());
+		return new EnumItem<T>(value: value, label: getLabel?.Invoke(value) ?? value.ToString());
 	}
 }

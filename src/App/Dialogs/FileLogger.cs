@@ -34,11 +34,9 @@ namespace App.Dialogs
 
         public void LogError(string message, Exception? exception = null)
         {
-            var text = exception == null
+            Write(LogLevel.Error, exception == null
                 ? message
-                : $"{message}{Environment.NewLine}{exception}";
-
-            Write(LogLevel.Error, text);
+                : $"{message}{Environment.NewLine}{exception}");
         }
 
         void IAuthLogger.Info(string message) => Log(message);
@@ -115,32 +113,32 @@ namespace App.Dialogs
     public sealed class LogoProvider : IDisposable
     {
         private const string LogoFileName = "prinetec-logo.png";
-        private Image? bm_logoImage;
-        private readonly FileLogger m_debug;
-        private readonly string? m_resourcesDirectory;
+        private Image? logoImage;
+        private readonly FileLogger logger;
+        private readonly string? resourcesDirectory;
 
-        public LogoProvider(FileLogger debug, string? resourcesDirectory = null)
+        public LogoProvider(FileLogger logger, string? resourcesDirectory = null)
         {
-            m_debug = debug;
-            m_resourcesDirectory = resourcesDirectory;
+            this.logger = logger;
+            this.resourcesDirectory = resourcesDirectory;
         }
 
         /// <summary>
         /// Without an explicit directory, the logo is searched for under Resources/Images through
         /// BundleLocator.FindUp.
         /// </summary>
-        private string LogoPath => m_resourcesDirectory == null
+        private string LogoPath => resourcesDirectory == null
             ? BundleLocator.FindUp("Resources", "Images", LogoFileName)
-            : Path.Combine(m_resourcesDirectory, LogoFileName);
+            : Path.Combine(resourcesDirectory, LogoFileName);
 
         /// <summary>Loads the logo PNG; falls back to the generated logo if missing.</summary>
         public Image Load()
         {
             // The image is cached after the first call, whether it came from the file or the
             // fallback, so the file is read at most once.
-            if (bm_logoImage != null)
+            if (logoImage != null)
             {
-                return bm_logoImage;
+                return logoImage;
             }
 
             var path = LogoPath;
@@ -153,20 +151,20 @@ namespace App.Dialogs
                     // The decoded image is copied into a new Bitmap so the stream can be closed.
                     // Image.FromStream requires its stream to stay open for the image's lifetime.
                     using var image = Image.FromStream(stream);
-                    bm_logoImage = new Bitmap(image);
-                    m_debug.Log($"Logo loaded: {path}");
-                    return bm_logoImage;
+                    logoImage = new Bitmap(image);
+                    logger.Log($"Logo loaded: {path}");
+                    return logoImage;
                 }
 
-                m_debug.LogWarning($"Logo file missing: {path}. Using generated fallback logo.");
+                logger.LogWarning($"Logo file missing: {path}. Using generated fallback logo.");
             }
             catch (Exception ex)
             {
-                m_debug.LogError("Logo load failed. Using generated fallback logo.", ex);
+                logger.LogError("Logo load failed. Using generated fallback logo.", ex);
             }
 
-            bm_logoImage = CreateFallbackLogo();
-            return bm_logoImage;
+            logoImage = CreateFallbackLogo();
+            return logoImage;
         }
 
         /// <summary>
@@ -181,21 +179,21 @@ namespace App.Dialogs
         private static Bitmap CreateFallbackLogo()
         {
             // Draws a 240x80 image with the title text on a dark background.
-            var bm_result = new Bitmap(240, 80);
+            var logo = new Bitmap(240, 80);
 
-            using var graphics = Graphics.FromImage(bm_result);
+            using var graphics = Graphics.FromImage(logo);
             graphics.Clear(Color.FromArgb(24, 28, 36));
 
             using var brush = new SolidBrush(Color.FromArgb(0, 180, 200));
             graphics.DrawString("PrineTec", ThemeManager.TitleFont, brush, new PointF(12, 24));
 
-            return bm_result;
+            return logo;
         }
 
         public void Dispose()
         {
-            bm_logoImage?.Dispose();
-            bm_logoImage = null;
+            logoImage?.Dispose();
+            logoImage = null;
         }
     }
 }

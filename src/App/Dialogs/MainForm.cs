@@ -133,17 +133,17 @@ public class MainForm : Form, IAuthApplicationHost
         this.application.Configuration.ConfigurationChanged -= this.OnConfigurationChanged;
         if (this.generationPanel is not null)
         {
-            this.generationPanel.RemoveStatusChanged(this.OnWorkflowStateChanged);
+            this.generationPanel.RemoveStatusChanged(this.OnPanelStatusChanged);
         }
 
         if (this.codeGenerationPanel is not null)
         {
-            this.codeGenerationPanel.RemoveStatusChanged(this.OnWorkflowStateChanged);
+            this.codeGenerationPanel.RemoveStatusChanged(this.OnPanelStatusChanged);
         }
 
         foreach (var workspace in this.ModuleWorkspaces)
         {
-            workspace.RemoveStatusChanged(this.OnWorkflowStateChanged);
+            workspace.RemoveStatusChanged(this.OnPanelStatusChanged);
         }
 
         // Closing the context happens here, whether or not the close is later cancelled.
@@ -160,9 +160,9 @@ public class MainForm : Form, IAuthApplicationHost
     {
         this.contentPanel.Controls.Clear();
         this.generationPanel = new GenerationPanel(this.application) { Dock = DockStyle.Fill };
-        this.generationPanel.AddStatusChanged(this.OnWorkflowStateChanged);
+        this.generationPanel.AddStatusChanged(this.OnPanelStatusChanged);
         this.codeGenerationPanel = new CodeGenerationPanel(this.application) { Dock = DockStyle.Fill };
-        this.codeGenerationPanel.AddStatusChanged(this.OnWorkflowStateChanged);
+        this.codeGenerationPanel.AddStatusChanged(this.OnPanelStatusChanged);
         this.linNetworkPage = new LinNetworkPage(this.application) { Dock = DockStyle.Fill };
         this.timingModule = new TimingModule(this.application) { Dock = DockStyle.Fill };
         this.interruptModule = new InterruptModule(this.application) { Dock = DockStyle.Fill };
@@ -175,7 +175,7 @@ public class MainForm : Form, IAuthApplicationHost
         // well as both index switches.
         foreach (var workspace in this.ModuleWorkspaces)
         {
-            workspace.AddStatusChanged(this.OnWorkflowStateChanged);
+            workspace.AddStatusChanged(this.OnPanelStatusChanged);
         }
 
         var codeGenerationTab = new TabPage(StringTable.CachedText1049()) { Padding = UiSpacing.Pad(4) };
@@ -198,7 +198,7 @@ public class MainForm : Form, IAuthApplicationHost
         nmTab.Controls.Add(this.nmConfigPage);
 
         // The order of these Add calls sets the tab indices that ActiveWorkspace,
-        // ActiveModuleWorkspace and OnWorkflowStateChanged compare against. Reordering them means
+        // ActiveModuleWorkspace and OnPanelStatusChanged compare against. Reordering them means
         // updating those switches and the literal 2.
         this.mainTabControl = new TabControl { Dock = DockStyle.Fill };
         this.mainTabControl.TabPages.Add(generationTab);
@@ -294,7 +294,7 @@ public class MainForm : Form, IAuthApplicationHost
     /// is left off when there is no message. On the code-generation tab (index 2) it shows the
     /// bootloader result; with no result yet, only the tab caption appears.
     /// </summary>
-    private void OnWorkflowStateChanged(object? sender, EventArgs e)
+    private void OnPanelStatusChanged(object? sender, EventArgs e)
     {
         if (this.mainTabControl?.SelectedIndex == 2)
         {
@@ -310,9 +310,9 @@ public class MainForm : Form, IAuthApplicationHost
         // plus a fixed suffix.
         if (this.ActiveModuleWorkspace is { } activeWorkspace)
         {
-            var activeCodeGeneration = activeWorkspace.LastResult;
-            var activeMessage = activeCodeGeneration?.Messages.FirstOrDefault();
-            var activeText = activeCodeGeneration is null ? activeWorkspace.ModuleName + StringTable.CachedText1060() : activeCodeGeneration.Status.ToStatusText();
+            var activeResult = activeWorkspace.LastResult;
+            var activeMessage = activeResult?.Messages.FirstOrDefault();
+            var activeText = activeResult is null ? activeWorkspace.ModuleName + StringTable.CachedText1060() : activeResult.Status.ToStatusText();
             this.SetStatusText(activeMessage is null ? activeText : activeText + StringTable.CachedText722() + activeMessage);
 
             return;
@@ -768,7 +768,7 @@ public class MainForm : Form, IAuthApplicationHost
     private void MainTabControlSelectedIndexChanged(object? sender, EventArgs e)
     {
         this.codeGenerationPanel.RefreshSelection();
-        this.OnWorkflowStateChanged(this, EventArgs.Empty);
+        this.OnPanelStatusChanged(this, EventArgs.Empty);
     }
 
     /// <summary>

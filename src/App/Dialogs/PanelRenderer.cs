@@ -14,23 +14,23 @@ internal static class PanelRenderer
 	/// </summary>
 	public static GraphicsPath CreateRoundedPath(Rectangle bounds, int radius)
 	{
-		GraphicsPath graphicsPath = new GraphicsPath();
+		GraphicsPath path = new GraphicsPath();
 		if (radius <= 0)
 		{
-			graphicsPath.AddRectangle(bounds);
-			return graphicsPath;
+			path.AddRectangle(bounds);
+			return path;
 		}
-		int num = radius * 2;
-		Rectangle rect = new Rectangle(bounds.Location, new Size(num, num));
-		graphicsPath.AddArc(rect, 180f, 90f);
-		rect.X = bounds.Right - num;
-		graphicsPath.AddArc(rect, 270f, 90f);
-		rect.Y = bounds.Bottom - num;
-		graphicsPath.AddArc(rect, 0f, 90f);
+		int diameter = radius * 2;
+		Rectangle rect = new Rectangle(bounds.Location, new Size(diameter, diameter));
+		path.AddArc(rect, 180f, 90f);
+		rect.X = bounds.Right - diameter;
+		path.AddArc(rect, 270f, 90f);
+		rect.Y = bounds.Bottom - diameter;
+		path.AddArc(rect, 0f, 90f);
 		rect.X = bounds.Left;
-		graphicsPath.AddArc(rect, 90f, 90f);
-		graphicsPath.CloseFigure();
-		return graphicsPath;
+		path.AddArc(rect, 90f, 90f);
+		path.CloseFigure();
+		return path;
 	}
 
 	public static void ApplyRoundedRegion(Form form, int radius)
@@ -41,11 +41,11 @@ internal static class PanelRenderer
 			return;
 		}
 		Rectangle bounds = new Rectangle(Point.Empty, form.ClientSize);
-		using GraphicsPath graphicsPath = CreateRoundedPath(bounds, radius);
+		using GraphicsPath path = CreateRoundedPath(bounds, radius);
 		// The old region is disposed before it is replaced, so regions do not pile up on repeated
 		// resizes.
 		form.Region?.Dispose();
-		form.Region = new Region(graphicsPath);
+		form.Region = new Region(path);
 	}
 
 	public static void DrawCard(Graphics graphics, Rectangle bounds, ColorPalette palette, int radius, int margin)
@@ -64,36 +64,35 @@ internal static class PanelRenderer
 		card.Height--;
 		// Shadow is drawn first so the card body paints over its inner part.
 		DrawShadow(graphics, card, radius, margin);
-		using GraphicsPath graphicsPath = CreateRoundedPath(card, radius);
-		Color color = Blend(palette.PanelBackground, Color.White, 0.24f);
-		Color panelBackground = palette.PanelBackground;
-		Color color2 = Blend(palette.PanelBackground, Color.Black, 0.32f);
-		using (LinearGradientBrush linearGradientBrush = new LinearGradientBrush(card, color, color2, LinearGradientMode.Vertical))
+		using GraphicsPath cardPath = CreateRoundedPath(card, radius);
+		Color topColor = Blend(palette.PanelBackground, Color.White, 0.24f);
+		Color bottomColor = Blend(palette.PanelBackground, Color.Black, 0.32f);
+		using (LinearGradientBrush bodyBrush = new LinearGradientBrush(card, topColor, bottomColor, LinearGradientMode.Vertical))
 		{
 			// Light top, plain panel colour at 45 percent, dark bottom gives the raised look.
-			linearGradientBrush.InterpolationColors = new ColorBlend(3)
+			bodyBrush.InterpolationColors = new ColorBlend(3)
 			{
 				Positions = new float[3] { 0f, 0.45f, 1f },
-				Colors = new Color[3] { color, panelBackground, color2 }
+				Colors = new Color[3] { topColor, palette.PanelBackground, bottomColor }
 			};
-			graphics.FillPath(linearGradientBrush, graphicsPath);
+			graphics.FillPath(bodyBrush, cardPath);
 		}
-		DrawGloss(graphics, card, radius, graphicsPath);
+		DrawGloss(graphics, card, radius, cardPath);
 		// Accent strip is at least 3 pixels even at low DPI scaling.
-		int num = Math.Max(3, UiSpacing.S(4));
+		int accentHeight = Math.Max(3, UiSpacing.S(4));
 		// The path is extended by the radius so only its top corners are rounded; clipping to the
 		// card then cuts the rest.
-		using (GraphicsPath graphicsPath2 = CreateRoundedPath(new Rectangle(card.X, card.Y, card.Width, num + radius), radius))
+		using (GraphicsPath accentPath = CreateRoundedPath(new Rectangle(card.X, card.Y, card.Width, accentHeight + radius), radius))
 		{
-			using LinearGradientBrush brush2 = new LinearGradientBrush(new Rectangle(card.X, card.Y, card.Width, num), Color.FromArgb(255, palette.Accent), Color.FromArgb(180, palette.Accent), LinearGradientMode.Horizontal);
+			using LinearGradientBrush accentBrush = new LinearGradientBrush(new Rectangle(card.X, card.Y, card.Width, accentHeight), Color.FromArgb(255, palette.Accent), Color.FromArgb(180, palette.Accent), LinearGradientMode.Horizontal);
 			GraphicsState state = graphics.Save();
-			graphics.SetClip(graphicsPath);
-			graphics.FillPath(brush2, graphicsPath2);
+			graphics.SetClip(cardPath);
+			graphics.FillPath(accentBrush, accentPath);
 			graphics.Restore(state);
 		}
-		DrawBevel(graphics, card, radius, graphicsPath, palette);
+		DrawBevel(graphics, card, radius, cardPath, palette);
 		using Pen pen = new Pen(Blend(palette.Border, Color.Black, 0.35f), 1.5f);
-		graphics.DrawPath(pen, graphicsPath);
+		graphics.DrawPath(pen, cardPath);
 	}
 
 	public static void MakeChildrenTransparent(Control parent)
@@ -118,20 +117,20 @@ internal static class PanelRenderer
 	private static void DrawShadow(Graphics graphics, Rectangle bounds, int radius, int depth)
 	{
 		// At least four layers, so a small margin still casts a visible shadow.
-		int num = Math.Max(4, depth);
-		for (int num2 = num; num2 >= 1; num2--)
+		int layerCount = Math.Max(4, depth);
+		for (int layer = layerCount; layer >= 1; layer--)
 		{
-			float num3 = (float)num2 / (float)num;
-			int alpha = (int)(12f + num3 * 95f);
-			int num4 = (int)Math.Round((float)num2 * 0.55f);
-			int num5 = (int)Math.Round((float)num2 * 0.85f);
-			int num6 = num2 / 2;
+			float strength = (float)layer / layerCount;
+			int alpha = (int)(12f + strength * 95f);
+			int offsetX = (int)Math.Round(layer * 0.55f);
+			int offsetY = (int)Math.Round(layer * 0.85f);
+			int spread = layer / 2;
 			Rectangle shadow = bounds;
-			shadow.Offset(num4, num5);
-			shadow.Inflate(num6, num6);
-			using GraphicsPath graphicsPath = CreateRoundedPath(shadow, radius + num6);
+			shadow.Offset(offsetX, offsetY);
+			shadow.Inflate(spread, spread);
+			using GraphicsPath path = CreateRoundedPath(shadow, radius + spread);
 			using SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, 0, 0, 0));
-			graphics.FillPath(brush, graphicsPath);
+			graphics.FillPath(brush, path);
 		}
 	}
 
@@ -153,34 +152,34 @@ internal static class PanelRenderer
 	{
 		Rectangle inner = bounds;
 		inner.Inflate(-1, -1);
-		using GraphicsPath graphicsPath = CreateRoundedPath(inner, Math.Max(1, radius - 1));
+		using GraphicsPath innerPath = CreateRoundedPath(inner, Math.Max(1, radius - 1));
 		GraphicsState state = graphics.Save();
 		graphics.SetClip(clipPath);
 		// The upper half gets a white highlight, the lower half a dark edge; the two clip bands
 		// overlap by a few pixels so no gap shows at the middle.
-		using (Region region = new Region(new Rectangle(bounds.Left, bounds.Top, bounds.Width, bounds.Height / 2 + 1)))
+		using (Region upperBand = new Region(new Rectangle(bounds.Left, bounds.Top, bounds.Width, bounds.Height / 2 + 1)))
 		{
-			graphics.SetClip(region, CombineMode.Intersect);
-			using Pen pen = new Pen(Color.FromArgb(200, 255, 255, 255), 2f);
-			pen.LineJoin = LineJoin.Round;
-			graphics.DrawPath(pen, graphicsPath);
+			graphics.SetClip(upperBand, CombineMode.Intersect);
+			using Pen highlightPen = new Pen(Color.FromArgb(200, 255, 255, 255), 2f);
+			highlightPen.LineJoin = LineJoin.Round;
+			graphics.DrawPath(highlightPen, innerPath);
 		}
 		graphics.SetClip(clipPath);
-		using (Region region2 = new Region(new Rectangle(bounds.Left, bounds.Top + bounds.Height / 2 - 1, bounds.Width, bounds.Height / 2 + 2)))
+		using (Region lowerBand = new Region(new Rectangle(bounds.Left, bounds.Top + bounds.Height / 2 - 1, bounds.Width, bounds.Height / 2 + 2)))
 		{
-			graphics.SetClip(region2, CombineMode.Intersect);
-			Color color = Blend(palette.Border, Color.Black, 0.65f);
-			using Pen pen2 = new Pen(Color.FromArgb(190, color), 2.5f);
-			pen2.LineJoin = LineJoin.Round;
-			graphics.DrawPath(pen2, graphicsPath);
+			graphics.SetClip(lowerBand, CombineMode.Intersect);
+			Color edgeColor = Blend(palette.Border, Color.Black, 0.65f);
+			using Pen edgePen = new Pen(Color.FromArgb(190, edgeColor), 2.5f);
+			edgePen.LineJoin = LineJoin.Round;
+			graphics.DrawPath(edgePen, innerPath);
 		}
 		graphics.Restore(state);
 		Rectangle lower = bounds;
 		lower.Y += Math.Max(2, UiSpacing.S(2));
 		lower.Height -= Math.Max(2, UiSpacing.S(2));
-		using GraphicsPath graphicsPath2 = CreateRoundedPath(lower, radius);
-		using Pen pen3 = new Pen(Color.FromArgb(70, 0, 0, 0));
-		graphics.DrawPath(pen3, graphicsPath2);
+		using GraphicsPath lowerPath = CreateRoundedPath(lower, radius);
+		using Pen outlinePen = new Pen(Color.FromArgb(70, 0, 0, 0));
+		graphics.DrawPath(outlinePen, lowerPath);
 	}
 
 	private static Color Blend(Color from, Color to, float amount)
@@ -188,7 +187,7 @@ internal static class PanelRenderer
 		// Amount is clamped to 0..1; alpha of the first colour is kept. Example: 200 blended with
 		// black at 0.18 gives 164.
 		amount = Math.Clamp(amount, 0f, 1f);
-		float num = 1f - amount;
-		return Color.FromArgb((int)from.A, (int)((float)(int)from.R * num + (float)(int)to.R * amount), (int)((float)(int)from.G * num + (float)(int)to.G * amount), (int)((float)(int)from.B * num + (float)(int)to.B * amount));
+		float inverse = 1f - amount;
+		return Color.FromArgb(from.A, (int)(from.R * inverse + to.R * amount), (int)(from.G * inverse + to.G * amount), (int)(from.B * inverse + to.B * amount));
 	}
 }

@@ -12,21 +12,21 @@ internal static class ReportBuilder
 {
     public static CodeGenerationResult BuildReport(
         CodeGenerationResult result,
-        NetworkContext state,
-        GenerationPlan request,
+        NetworkContext network,
+        GenerationPlan plan,
         TimeSpan elapsed)
     {
         ArgumentNullException.ThrowIfNull(result);
-        ArgumentNullException.ThrowIfNull(state);
-        ArgumentNullException.ThrowIfNull(request);
+        ArgumentNullException.ThrowIfNull(network);
+        ArgumentNullException.ThrowIfNull(plan);
 
         // Metrics are built before the summary because the insights read file counts, throughput
         // and traceability gaps from them.
-        GenerationStatistics metrics = BuildQualityMetrics(state, request, result, elapsed);
+        GenerationStatistics metrics = BuildQualityMetrics(network, plan, result, elapsed);
         // Validate runs here and again inside BuildQualityMetrics, so the two reports must agree
         // for the insights and traceability figures to match.
-        CodeValidator.ValidationReport qualityGate = CodeValidator.Validate(state, request, result);
-        List<string> insights = VerificationSummary.Summarize(state, request, result, metrics, qualityGate).ToList();
+        CodeValidator.ValidationReport validation = CodeValidator.Validate(network, plan, result);
+        List<string> insights = VerificationSummary.Summarize(network, plan, result, metrics, validation).ToList();
 
         return new CodeGenerationResult
         {
@@ -38,27 +38,27 @@ internal static class ReportBuilder
             WarningCount = result.WarningCount,
             ErrorCount = result.ErrorCount,
             Metrics = metrics,
-            OutputVerified = qualityGate.Verified,
+            OutputVerified = validation.Verified,
             EngineeringInsights = insights,
             CalculationMethodology = VerificationSummary.Description,
-            VerificationIssues = qualityGate.Issues
+            VerificationIssues = validation.Issues
         };
     }
 
     public static CodeGenerationResult BuildReport(
         CodeGenerationResult result,
-        NetworkContext state,
-        GenerationPlan request,
+        NetworkContext network,
+        GenerationPlan plan,
         Stopwatch stopwatch)
     {
         // Reads Elapsed at call time, so a running stopwatch yields a snapshot rather than a final
         // duration.
-        return BuildReport(result, state, request, stopwatch.Elapsed);
+        return BuildReport(result, network, plan, stopwatch.Elapsed);
     }
 
     private static GenerationStatistics BuildQualityMetrics(
-        NetworkContext state,
-        GenerationPlan request,
+        NetworkContext network,
+        GenerationPlan plan,
         CodeGenerationResult result,
         TimeSpan elapsed)
     {
@@ -70,21 +70,21 @@ internal static class ReportBuilder
         int totalBytes = result.Files.Sum(file => System.Text.Encoding.UTF8.GetByteCount(file.Content));
         // Selected messages come from the filtered database, while the source counts below come
         // from the full database.
-        int selectedMessages = state.FilteredDatabase.Messages.Count(message => message.IncludeInGeneration);
-        CodeValidator.ValidationReport outputGate = CodeValidator.Validate(state, request, result);
+        int selectedMessages = network.FilteredDatabase.Messages.Count(message => message.IncludeInGeneration);
+        CodeValidator.ValidationReport validation = CodeValidator.Validate(network, plan, result);
 
         return new GenerationStatistics
         {
             ElapsedMs = elapsedMs,
-            SourceMessageCount = state.Database.Messages.Count,
-            SourceSignalCount = state.Database.Signals.Count,
-            SourceEcuCount = state.Database.Ecus.Count,
+            SourceMessageCount = network.Database.Messages.Count,
+            SourceSignalCount = network.Database.Signals.Count,
+            SourceEcuCount = network.Database.Ecus.Count,
             SelectedMessageCount = selectedMessages,
             GeneratedFileCount = result.Files.Count,
             GeneratedBytes = totalBytes,
             ThroughputKiBps = totalBytes / elapsedMs * 1000.0 / 1024.0,
-            TraceableMessageCount = outputGate.TraceableMessageCount,
-            TraceabilityGapCount = outputGate.TraceabilityGapCount
+            TraceableMessageCount = validation.TraceableMessageCount,
+            TraceabilityGapCount = validation.TraceabilityGapCount
         };
     }
 }

@@ -14,9 +14,9 @@ namespace App.Dialogs
         /// Percent rows share the space left after absolute and auto-size rows by their relative
         /// weights.
         /// </summary>
-        public static System.Windows.Forms.RowStyle RowPercent(float r = 100)
+        public static System.Windows.Forms.RowStyle RowPercent(float percent = 100)
         {
-            return new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, r);
+            return new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, percent);
         }
 
         public static System.Windows.Forms.ColumnStyle ColumnAutoSize()
@@ -24,44 +24,44 @@ namespace App.Dialogs
             return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.AutoSize);
         }
 
-        public static System.Windows.Forms.ColumnStyle ColumnPercent(float r = 100)
+        public static System.Windows.Forms.ColumnStyle ColumnPercent(float percent = 100)
         {
-            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, r);
+            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, percent);
         }
         
         /// <summary>
         /// The pixel size is passed through UiSpacing.S so fixed rows follow the display
         /// scaling.
         /// </summary>
-        public static System.Windows.Forms.RowStyle RowAbsolute(int r)
+        public static System.Windows.Forms.RowStyle RowAbsolute(int height)
         {
-            return new System.Windows.Forms.RowStyle(SizeType.Absolute, UiSpacing.S(r));
+            return new System.Windows.Forms.RowStyle(SizeType.Absolute, UiSpacing.S(height));
         }
 
         /// <summary>
         /// Hides every control in the row and collapses the row to zero height. The row stays in
-        /// the table, so row indexes after it do not shift. arow must already have an entry in
+        /// the table, so row indexes after it do not shift. row must already have an entry in
         /// RowStyles, or the indexer throws.
         /// </summary>
-        public static void HideRow(System.Windows.Forms.TableLayoutPanel thetabel, int arow)
+        public static void HideRow(System.Windows.Forms.TableLayoutPanel table, int row)
         {
-            for (int p = 0; p < thetabel.ColumnCount; p++)
+            for (int column = 0; column < table.ColumnCount; column++)
             {
-                var ctrl = thetabel.GetControlFromPosition(p, arow);
-                if (ctrl != null)
+                var control = table.GetControlFromPosition(column, row);
+                if (control != null)
                 {
-                    ctrl.Visible = false;
+                    control.Visible = false;
                 }
             }
             // Setting only Visible would leave a Percent or AutoSize row still taking space.
             // Absolute with height 0 removes its space.
-            thetabel.RowStyles[arow].SizeType = System.Windows.Forms.SizeType.Absolute;
-            thetabel.RowStyles[arow].Height = 0;
+            table.RowStyles[row].SizeType = System.Windows.Forms.SizeType.Absolute;
+            table.RowStyles[row].Height = 0;
         }
 
-        public static System.Windows.Forms.ColumnStyle ColumnAbsolute(int r)
+        public static System.Windows.Forms.ColumnStyle ColumnAbsolute(int width)
         {
-            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, UiSpacing.S(r));
+            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, UiSpacing.S(width));
         }
     }
 }

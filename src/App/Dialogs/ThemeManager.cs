@@ -72,7 +72,7 @@ public sealed class ThemeManager : IAuthDialogTheme
     public static void Apply(Form form, AppTheme theme)
     {
         CurrentPalette = theme == AppTheme.Dark ? ColorPalette.Dark : ColorPalette.Light;
-        Apply((Control)form, CurrentPalette);
+        Apply(form, CurrentPalette);
     }
 
     /// <summary>
