@@ -152,10 +152,10 @@ namespace Generator.Ui
             }, 0, row);
             // NumericUpDowns are anchored to keep their natural width, while the other controls fill
             // the wide second column.
-            if (control is NumericUpDown d)
+            if (control is NumericUpDown numericUpDown)
             {
-                d.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-                d.Margin = UiSpacing.S(0, 3, 0, 3);
+                numericUpDown.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+                numericUpDown.Margin = UiSpacing.S(0, 3, 0, 3);
             }
             else
             {

@@ -35,9 +35,9 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	private NetworkController Network => projectContext.NetworkDatabase;
 	private CodeGenerationController CodeGeneration => projectContext.CodeGeneration;
 
-	public GenerationPanel(ProjectContext workspace)
+	public GenerationPanel(ProjectContext projectContext)
 	{
-		projectContext = workspace;
+		this.projectContext = projectContext;
 		InitializeComponent();
 		UiSpacing.UseScaleFont(Font);
 		FontChanged += OnPanelFontChanged;
@@ -197,7 +197,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		return true;
 	}
 
-	private void OnBrowseSourceClick(object? sender, EventArgs r)
+	private void OnBrowseSourceClick(object? sender, EventArgs e)
 	{
 		using OpenFileDialog openFileDialog = new()
 		{
@@ -255,7 +255,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		SaveConfiguration();
 	}
 
-	private void OnReloadClick(object? sender, EventArgs r)
+	private void OnReloadClick(object? sender, EventArgs e)
 	{
 		ApplyPathsToNetwork();
 		Network.Load();
@@ -272,7 +272,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		}
 	}
 
-	private void OnResetClick(object? sender, EventArgs r)
+	private void OnResetClick(object? sender, EventArgs e)
 	{
 		// Both controllers are reset before the boxes are cleared and the configuration is saved,
 		// so StorePaths writes the cleared paths.
@@ -323,16 +323,16 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		};
 	}
 
-	private static string FormatResult(CodeGenerationResult lastResult)
+	private static string FormatResult(CodeGenerationResult result)
 	{
 		// Counts the files for the success messages. For a failed result this count is not shown.
-		int count = lastResult.Files.Count;
-		return lastResult.Status switch
+		int count = result.Files.Count;
+		return result.Status switch
 		{
-			CodeGenerationStatus.Failed => $"{StringTable.GenerationFailedPrefix()}{lastResult.ErrorCount}{StringTable.GenerationFailedSuffix()}",
-			CodeGenerationStatus.GeneratedWithWarnings => $"{StringTable.GeneratedWithWarningsPrefix()}{lastResult.WarningCount}{StringTable.GeneratedWithWarningsMiddle()}{count}{StringTable.GeneratedFilesSuffix()}",
+			CodeGenerationStatus.Failed => $"{StringTable.GenerationFailedPrefix()}{result.ErrorCount}{StringTable.GenerationFailedSuffix()}",
+			CodeGenerationStatus.GeneratedWithWarnings => $"{StringTable.GeneratedWithWarningsPrefix()}{result.WarningCount}{StringTable.GeneratedWithWarningsMiddle()}{count}{StringTable.GeneratedFilesSuffix()}",
 			CodeGenerationStatus.Generated or CodeGenerationStatus.Exported => $"{StringTable.GeneratedPrefix()}{count}{StringTable.GeneratedFilesSuffix()}",
-			_ => lastResult.Status.ToStatusText(),
+			_ => result.Status.ToStatusText(),
 		};
 	}
 
@@ -360,8 +360,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 	{
 		// The panel's current edits are written into the network controller before the database is
 		// returned, so every caller of this method also updates the controller as a side effect.
-		NetworkDatabase database = databasePanel.ReadDatabase();
-		Network.UpdateDatabase(database);
+		Network.UpdateDatabase(databasePanel.ReadDatabase());
 		return databasePanel.GetDatabase();
 	}
 
@@ -407,7 +406,7 @@ public partial class GenerationPanel : UserControl, IGenerationCommands
 		base.Dispose(disposing);
 	}
 
-	private void OnPanelFontChanged(object? dialog, EventArgs value)
+	private void OnPanelFontChanged(object? sender, EventArgs e)
 	{
 		ApplyLayout();
 	}

@@ -8,22 +8,22 @@ using Generator.Ui;
 using PrineTec.Auth.Utilities;
 
 namespace App.Views.BswM;
-/// <summary>Редактор конфигурации BswM.</summary>
+/// <summary>BswM configuration editor.</summary>
 public sealed class BswMConfigPanel : ConfigPanelBase
 {
     private readonly BswMGenerationContext _gen;
     private DataGridView _dgvRules = null!;
     private DataGridView _dgvLists = null!;
     private DataGridView _dgvSources = null!;
-    private TextBox _boxInitial = null!;
+    private TextBox _initialActionListBox = null!;
 
     /// <summary>
     /// BuildUi runs after _gen is assigned, because the grid builders and callbacks read Config
     /// through it.
     /// </summary>
-    public BswMConfigPanel(ProjectContext mw) : base(mw, mw.BswMGeneration)
+    public BswMConfigPanel(ProjectContext context) : base(context, context.BswMGeneration)
     {
-        _gen = mw.BswMGeneration;
+        _gen = context.BswMGeneration;
         BuildUi();
     }
 
@@ -33,7 +33,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
     /// </summary>
     private BswMConfig Config => _gen.Config;
 
-    protected override void BuildLayout(Panel top)
+    protected override void BuildLayout(Panel content)
     {
         var tabs = new TabControl { Dock = DockStyle.Fill };
         tabs.TabPages.Add(CreateTab(
@@ -66,14 +66,14 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         // Label column sizes to its text; the text box takes the rest of the width.
         initPanel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         initPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
-        _boxInitial = new TextBox { Dock = DockStyle.Fill };
+        _initialActionListBox = new TextBox { Dock = DockStyle.Fill };
         initPanel.Controls.Add(new Label
         {
             Text = StringTable.BswMInitialActionListLabel(),
             AutoSize = true,
             Padding = UiSpacing.S(0, 6, 8, 0),
         }, 0, 0);
-        initPanel.Controls.Add(_boxInitial, 1, 0);
+        initPanel.Controls.Add(_initialActionListBox, 1, 0);
 
         // Two rows: the auto-sized initial-action-list line on top, and the tabs filling the
         // remaining height.
@@ -88,7 +88,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         split.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
         split.Controls.Add(initPanel, 0, 0);
         split.Controls.Add(tabs, 0, 1);
-        top.Controls.Add(split);
+        content.Controls.Add(split);
     }
 
     /// <summary>
@@ -229,7 +229,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         _dgvLists.DataSource = Config.ActionLists;
         _dgvSources.DataSource = null;
         _dgvSources.DataSource = Config.Sources;
-        _boxInitial.Text = Config.InitialActionList;
+        _initialActionListBox.Text = Config.InitialActionList;
     }
 
     protected override void SaveControlsToNetwork()
@@ -243,7 +243,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         // overwrite InitialActionList while LoadControlsFromNetwork is loading new values. The value is stored
         // trimmed.
         if (!Binding)
-            Config.InitialActionList = _boxInitial.Text.Trim();
+            Config.InitialActionList = _initialActionListBox.Text.Trim();
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace App.Views.BswM;
 /// </summary>
 public sealed class EcuMSettingsPage : ConfigPanelBase
 {
-    private readonly EcuMGenerationContext _owner;
+    private readonly EcuMGenerationContext _generation;
     private DataGridView _sourcesGrid = null!;
     private CheckBox _runState = null!;
     private CheckBox _sleepState = null!;
@@ -30,11 +30,11 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
     public EcuMSettingsPage(ProjectContext context)
         : base(context, context.EcuMGeneration)
     {
-        _owner = context.EcuMGeneration;
+        _generation = context.EcuMGeneration;
         BuildUi();
     }
 
-    private EcuMConfig Config => _owner.Config;
+    private EcuMConfig Config => _generation.Config;
 
     protected override void BuildLayout(Panel panel)
     {
@@ -137,7 +137,7 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
         Config.ShutdownCallback = _shutdownCallback.Text.Trim();
     }
 
-    protected override void ResetConfig() => _owner.Config = EcuMConfig.CreateDefault();
+    protected override void ResetConfig() => _generation.Config = EcuMConfig.CreateDefault();
 
     protected override IList FreeVersionLimitedList => Config.WakeupSources;
 

@@ -12,8 +12,8 @@ namespace App.Views.BswM;
 /// </summary>
 public sealed class LinNetworkPage : ConfigPanelBase
 {
-    private readonly ProjectContext m_AppState;
-    private readonly NetworkSession m_Workspace;
+    private readonly ProjectContext m_Context;
+    private readonly NetworkSession m_Session;
     private TextBox m_PathTextBox = null!;
     private Label m_PathLabel = null!;
     private Button m_BrowseButton = null!;
@@ -31,17 +31,17 @@ public sealed class LinNetworkPage : ConfigPanelBase
     private DataGridView m_EntriesGrid = null!;
 
     /// <summary>
-    /// m_Workspace is the same object as appState.LinNetworkDatabase, and every edit on this page
+    /// m_Session is the same object as context.LinNetworkDatabase, and every edit on this page
     /// mutates its Network directly.
     /// </summary>
-    public LinNetworkPage(ProjectContext appState) : base(appState, appState.LinGeneration)
+    public LinNetworkPage(ProjectContext context) : base(context, context.LinGeneration)
     {
-        m_AppState = appState;
-        m_Workspace = appState.LinNetworkDatabase;
+        m_Context = context;
+        m_Session = context.LinNetworkDatabase;
         BuildUi();
         // The handler is attached after the controls exist, so a change notification never reaches
         // fields that are still null.
-        m_Workspace.AddChangedHandler(OnNetworkChanged);
+        m_Session.AddChangedHandler(OnNetworkChanged);
         FontChanged += HandleFontChanged;
     }
 
@@ -57,10 +57,10 @@ public sealed class LinNetworkPage : ConfigPanelBase
     }
 
     /// <summary>
-    /// Always read through the workspace, so after a reset or an import the page sees the current
+    /// Always read through the session, so after a reset or an import the page sees the current
     /// network and not a stale one.
     /// </summary>
-    private LinNetwork Network => m_Workspace.Network;
+    private LinNetwork Network => m_Session.Network;
 
     protected override void BuildLayout(Panel host)
     {
@@ -207,7 +207,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
             }
         };
         Button addButton = new() { Text = StringTable.ila(), AutoSize = true };
-        addButton.Click += HandleFrameAddClick;
+        addButton.Click += OnAddFrameClick;
         Button removeButton = new() { Text = StringTable.ify(), AutoSize = true };
         removeButton.Click += OnRemoveFramesClick;
         page.Controls.Add(BuildGridToolbar(m_FramesGrid, addButton, removeButton));
@@ -290,7 +290,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     protected override void LoadControlsFromNetwork()
     {
-        m_PathTextBox.Text = m_Workspace.SourcePath;
+        m_PathTextBox.Text = m_Session.SourcePath;
         m_ProtocolTextBox.Text = Network.ProtocolVersion;
         // NumericUpDown.Value throws when it is set outside Minimum and Maximum, so model values
         // are clamped first. For example, a speed of 0 is shown as 1.
@@ -378,7 +378,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     protected override void ResetConfig()
     {
-        m_Workspace.Reset();
+        m_Session.Reset();
     }
 
     /// <summary>
@@ -446,7 +446,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
             Title = StringTable.ilq(),
             Filter = StringTable.ilr()
         };
-        string? last = m_AppState.Configuration.Current.LastLdfFile;
+        string? last = m_Context.Configuration.Current.LastLdfFile;
         // The previous path is used only if the file still exists, so the dialog never opens in a
         // directory that has gone.
         if (!string.IsNullOrWhiteSpace(last) && File.Exists(last))
@@ -460,14 +460,14 @@ public sealed class LinNetworkPage : ConfigPanelBase
         }
         // The last-used path is stored only after a successful load. A failed import leaves the
         // stored path unchanged.
-        if (m_Workspace.LoadFile(dialog.FileName))
+        if (m_Session.LoadFile(dialog.FileName))
         {
-            m_AppState.Configuration.Update(config => config.LastLdfFile = dialog.FileName);
+            m_Context.Configuration.Update(config => config.LastLdfFile = dialog.FileName);
             return;
         }
         // Only the first message is shown. If a load fails with no messages, the user sees
         // nothing.
-        string? message = m_Workspace.Messages.FirstOrDefault();
+        string? message = m_Session.Messages.FirstOrDefault();
         if (message is not null)
         {
             MessageBox.Show(FindForm(), message, StringTable.ils(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -477,7 +477,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
     private int NextFreeFrameId()
     {
         HashSet<int> used = Network.Frames.Select(static frame => frame.FrameId).ToHashSet();
-        for (int id = 0; id <= 59; id++)
+        for (int id = 0; id <= LinNetworkValidator.MaxUnconditionalFrameId; id++)
         {
             if (!used.Contains(id))
             {
@@ -524,7 +524,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
     private static Control BuildGridToolbar(DataGridView grid, params Button[] buttons)
     {
         FlowLayoutPanel toolbar = new() { Dock = DockStyle.Top, AutoSize = true, Margin = UiSpacing.Pad(0) };
-        toolbar.Controls.AddRange([.. buttons.Cast<Control>()]);
+        toolbar.Controls.AddRange(buttons);
         TableLayoutPanel layout = new()
         {
             Dock = DockStyle.Fill,
@@ -594,7 +594,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
         ForEachSelected(m_NodesGrid, item => Network.Nodes.Remove((LinNode)item));
     }
 
-    private void HandleFrameAddClick(object? sender, EventArgs e)
+    private void OnAddFrameClick(object? sender, EventArgs e)
     {
         // A new frame takes the lowest unused id, which is 0 again once 0 to 59 are all used.
         Network.Frames.Add(new LinFrame
@@ -654,9 +654,8 @@ public sealed class LinNetworkPage : ConfigPanelBase
 
     private void OnAddEntryClick(object? sender, EventArgs e)
     {
-        LinScheduleTable? table = SelectedTable;
         // Does nothing when no table is selected.
-        table?.Entries.Add(new LinScheduleEntry
+        SelectedTable?.Entries.Add(new LinScheduleEntry
         {
             FrameName = Network.Frames.FirstOrDefault()?.Name ?? string.Empty,
             DelayMs = 10.0

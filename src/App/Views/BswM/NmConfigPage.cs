@@ -16,7 +16,7 @@ namespace App.Views.BswM;
 /// </summary>
 public sealed class NmConfigPage : ConfigPanelBase
 {
-    private readonly NmGenerationContext _owner;
+    private readonly NmGenerationContext _generation;
     private DataGridView _channelsGrid = null!;
     private CheckBox _wakeupHandling = null!;
     private ComboBox _nodeReady = null!;
@@ -26,16 +26,16 @@ public sealed class NmConfigPage : ConfigPanelBase
     private NumericUpDown _waitBusSleep = null!;
 
     /// <summary>Initializes a new instance bound to the project context and its NM generation.</summary>
-    /// <param name="panel">Project context.</param>
-    public NmConfigPage(ProjectContext panel)
-        : base(panel, panel.NmGeneration)
+    /// <param name="context">Project context.</param>
+    public NmConfigPage(ProjectContext context)
+        : base(context, context.NmGeneration)
     {
-        _owner = panel.NmGeneration;
+        _generation = context.NmGeneration;
         BuildUi();
     }
 
-    /// <summary>The active configuration (read from the owning generation, not cached).</summary>
-    private NmConfig Config => _owner.Config;
+    /// <summary>The active configuration (read from the generation context, not cached).</summary>
+    private NmConfig Config => _generation.Config;
 
     /// <inheritdoc />
     protected override void BuildLayout(Panel panel)
@@ -180,7 +180,7 @@ public sealed class NmConfigPage : ConfigPanelBase
     {
         // A new object replaces the config, so anything holding the old NmConfig or its Channels
         // list keeps stale data until LoadControlsFromNetwork rebinds the grid.
-        _owner.Config = NmConfig.CreateDefault();
+        _generation.Config = NmConfig.CreateDefault();
     }
 
     /// <inheritdoc />

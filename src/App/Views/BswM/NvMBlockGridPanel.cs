@@ -9,7 +9,7 @@ namespace App.Views.BswM
     using PrineTec.Auth.Utilities;
 
     /// <summary>
-    /// config gösterici; ekle/sil/duzenle.
+    /// NvM block configuration viewer; add, delete and edit blocks.
     /// </summary>
     public sealed class NvMBlockGridPanel : ConfigPanelBase
     {
@@ -20,9 +20,9 @@ namespace App.Views.BswM
         /// BuildUi runs after _gen is set, so layout code that reads Config sees the generation
         /// object.
         /// </summary>
-        public NvMBlockGridPanel(ProjectContext parent) : base(parent, parent.NvMGeneration)
+        public NvMBlockGridPanel(ProjectContext context) : base(context, context.NvMGeneration)
         {
-            _gen = parent.NvMGeneration;
+            _gen = context.NvMGeneration;
             BuildUi();
         }
 
