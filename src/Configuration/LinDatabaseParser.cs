@@ -68,11 +68,11 @@ internal sealed partial class LinDatabaseParser
         }
 
         var speed = LinSpeedRegex().Match(text);
-        if (speed.Success && double.TryParse(speed.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var kbps))
+        if (speed.Success && double.TryParse(speed.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var speedValue))
         {
             // Values under 1000 are read as kbit/s and scaled to bit/s; larger values are taken as
             // already in bit/s. Example: 19.2 becomes 19200, while 19200 stays 19200.
-            network.Speed = kbps < 1000 ? (int)Math.Round(kbps * 1000) : (int)Math.Round(kbps);
+            network.Speed = speedValue < 1000 ? (int)Math.Round(speedValue * 1000) : (int)Math.Round(speedValue);
         }
         else
         {
@@ -94,9 +94,9 @@ internal sealed partial class LinDatabaseParser
             network.MasterNodeName = masterName;
             network.Nodes.Add(new LinNode { Name = masterName, Role = LinNodeRole.Master });
 
-            if (double.TryParse(master.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var prop))
+            if (double.TryParse(master.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var timeBase))
             {
-                network.TimeBaseMs = prop;
+                network.TimeBaseMs = timeBase;
             }
 
             if (master.Groups[3].Success && double.TryParse(master.Groups[3].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var jitter))
@@ -134,17 +134,17 @@ internal sealed partial class LinDatabaseParser
                 continue;
             }
 
-            var encodingName = entry[..colon].Trim();
+            var signalName = entry[..colon].Trim();
             var values = SplitList(entry[(colon + 1)..]);
             if (values.Count < 2)
             {
-                warnings.Add($"LIN Signals {encodingName} 內容不足。");
+                warnings.Add($"LIN Signals {signalName} 內容不足。");
                 continue;
             }
 
             if (!int.TryParse(values[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var size))
             {
-                warnings.Add($"LIN Signals {encodingName} 的 size 不是整數。");
+                warnings.Add($"LIN Signals {signalName} 的 size 不是整數。");
                 continue;
             }
 
@@ -154,7 +154,7 @@ internal sealed partial class LinDatabaseParser
 
             network.Signals.Add(new LinSignal
             {
-                Name = encodingName,
+                Name = signalName,
                 SizeBits = size,
                 InitValue = init,
                 Publisher = publisher,
@@ -215,9 +215,8 @@ internal sealed partial class LinDatabaseParser
                     continue;
                 }
 
-                // Each encoding entry is bound to at most one frame: only signals without a
-                // FrameName qualify, so a second frame naming the same entry gets a warning
-                // instead.
+                // Each signal is bound to at most one frame: only signals without a FrameName
+                // qualify, so a second frame naming the same signal gets a warning instead.
                 var signal = network.Signals.FirstOrDefault(s =>
                     string.Equals(s.Name, values[0], StringComparison.OrdinalIgnoreCase) &&
                     string.IsNullOrEmpty(s.FrameName));
@@ -285,7 +284,7 @@ internal sealed partial class LinDatabaseParser
                 }
 
                 // A delay that fails to parse, such as "1.2.3", falls back to 10 ms.
-                var delay = double.TryParse(entry.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 10.0;
+                var delay = double.TryParse(entry.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedDelay) ? parsedDelay : 10.0;
                 table.Entries.Add(new LinScheduleEntry { FrameName = frameName, DelayMs = delay });
             }
 

@@ -10,10 +10,9 @@ namespace Configuration
             // Equal indexes mean a single quote mark, so there is no closing quote and null is
             // returned.
             if (lastQuote <= firstQuote) { return null; }
-            string source = text;
             int start = firstQuote + 1;
             // Length excludes both quotes, e.g. "a\"bc\"" gives 1 and 4, returning "bc".
-            return source.Substring(start, lastQuote - start);
+            return text.Substring(start, lastQuote - start);
         }
     }
 }

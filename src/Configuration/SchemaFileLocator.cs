@@ -24,12 +24,12 @@ internal static class SchemaFileLocator
             return false;
         }
 
-        string expectedBasename = SchemaCatalog.NormalizeFileName(normalizedRequirement);
+        string displayName = SchemaCatalog.NormalizeFileName(normalizedRequirement);
 
         string prompt =
             $"Required AUTOSAR schema is unavailable.{Environment.NewLine}{Environment.NewLine}" +
             $"Required file basename: {normalizedRequirement}{Environment.NewLine}" +
-            $"Canonical size hint: {expectedBasename}{StringTable.MissingSchemaHintSuffix()}{Environment.NewLine}{Environment.NewLine}" +
+            $"Canonical size hint: {displayName}{StringTable.MissingSchemaHintSuffix()}{Environment.NewLine}{Environment.NewLine}" +
             "Open Vector Schema Management to install the managed bundle, or choose the file manually. " +
             "Cancel does not save a replacement import path." +
             $"{Environment.NewLine}{Environment.NewLine}Continue?";

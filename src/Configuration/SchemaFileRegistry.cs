@@ -51,15 +51,15 @@ internal static class SchemaFileRegistry
             return;
 
         PreferredDirectory = full;
-        foreach (string p in Directory.EnumerateFiles(full, "*.xsd", SearchOption.TopDirectoryOnly))
+        foreach (string path in Directory.EnumerateFiles(full, "*.xsd", SearchOption.TopDirectoryOnly))
         {
-            string fileName = Path.GetFileName(p);
+            string fileName = Path.GetFileName(path);
             if (string.IsNullOrWhiteSpace(fileName) || fileName.Equals(StringTable.DirectoryIndexSchemaFileName(), StringComparison.OrdinalIgnoreCase))
                 continue;
 
             // Existing entries with the same file name are overwritten by this directory's copy.
             lock (sync)
-                remapped[fileName] = p;
+                remapped[fileName] = path;
         }
     }
 
@@ -71,9 +71,9 @@ internal static class SchemaFileRegistry
         {
             // A registered entry whose file has since disappeared is skipped, not removed, so
             // lookup falls through to the preferred directory.
-            if (remapped.TryGetValue(normalizedRequirement, out string? remap) && File.Exists(remap))
+            if (remapped.TryGetValue(normalizedRequirement, out string? registeredPath) && File.Exists(registeredPath))
             {
-                resolvedPath = remap;
+                resolvedPath = registeredPath;
                 return true;
             }
         }

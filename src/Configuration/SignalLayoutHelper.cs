@@ -149,7 +149,7 @@ internal static partial class SignalLayoutHelper
         IReadOnlyList<SignalModel> signals,
         string[] messageBits,
         string? parentMux,
-        int? muxvalue)
+        int? muxValue)
     {
         // Each segment works on its own copy, so a child segment's claims never leak into a
         // sibling selector value's check.
@@ -180,8 +180,8 @@ internal static partial class SignalLayoutHelper
             }
 
             var values = GetMultiplexerIds(s);
-            var muxMatch = muxvalue.HasValue
-                ? values.Count > 0 && values.Contains(muxvalue.Value)
+            var muxMatch = muxValue.HasValue
+                ? values.Count > 0 && values.Contains(muxValue.Value)
                 : values.Count == 0 || !string.IsNullOrWhiteSpace(s.MultiplexerSignal);
             if (!muxMatch)
             {
@@ -233,18 +233,18 @@ internal static partial class SignalLayoutHelper
             }
 
             var parentBits = (string[])segmentBits.Clone();
-            foreach (var mpxvalue in muxValues.OrderBy(static value => value))
+            foreach (var selectorValue in muxValues.OrderBy(static value => value))
             {
                 // Each selector value starts again from the bits as they stood after the
                 // multiplexer itself, so children of different values may reuse the same bits
                 // without being flagged.
-                var singlevalsignals = (string[])parentBits.Clone();
+                var valueBits = (string[])parentBits.Clone();
                 foreach (var line in ValidateSignalSegment(
                     message,
                     signals,
-                    singlevalsignals,
+                    valueBits,
                     signal.SignalName,
-                    mpxvalue))
+                    selectorValue))
                 {
                     yield return line;
                 }

@@ -5,23 +5,23 @@ using System.Text.RegularExpressions;
 namespace Configuration;
 
 /// <summary>
-/// {{variable}} ve {{#if cond}}...{{/if}} şablonlarını işleyerek
-/// metni dinamik olarak üretir.
+/// Renders text from templates that use {{variable}} placeholders and
+/// {{#if cond}}...{{/if}} blocks.
 /// </summary>
 internal sealed partial class TemplateRenderer
 {
     public string Render(
-        string script,
+        string template,
         IReadOnlyDictionary<string, string> variables,
         IReadOnlyDictionary<string, bool> conditions)
     {
-        ArgumentNullException.ThrowIfNull(script);
+        ArgumentNullException.ThrowIfNull(template);
         ArgumentNullException.ThrowIfNull(variables);
         ArgumentNullException.ThrowIfNull(conditions);
 
         // Blocks are resolved before substitution, so a value containing "{{#if" stays literal
         // text. Collapsing runs last to tidy the blank lines that dropped blocks leave.
-        var result = ProcessIfBlocks(script, conditions);
+        var result = ProcessIfBlocks(template, conditions);
         result      = SubstituteVariables(result, variables);
         result      = CollapseBlankLines(result);
         return result;
@@ -46,8 +46,8 @@ internal sealed partial class TemplateRenderer
 
             // A key missing from conditions reads as false, so "{{#if !x}}" is kept when x is
             // absent.
-            conditions.TryGetValue(key, out bool rawVal);
-            bool include  = negated ? !rawVal : rawVal;
+            conditions.TryGetValue(key, out bool conditionValue);
+            bool include  = negated ? !conditionValue : conditionValue;
 
             string replacement = include ? body : string.Empty;
             text = string.Concat(
@@ -60,12 +60,12 @@ internal sealed partial class TemplateRenderer
 
     private static string SubstituteVariables(string text, IReadOnlyDictionary<string, string> variables)
         => VarRx().Replace(text, m =>
-               variables.TryGetValue(m.Groups[1].Value, out var val) ? val : m.Value);
+               variables.TryGetValue(m.Groups[1].Value, out var value) ? value : m.Value);
 
     private static string CollapseBlankLines(string text)
         => BlankLinesRx().Replace(text, "\n\n");
 
-    // ── Source-generated Regex (.NET 8+) ──────────────────────────────────────
+    // ── Cached Regex instances ───────────────────────────────────────────────
 
     private static readonly Regex IfBlockRxInstance = new(@"\{\{#if\s+(!?)\s*(\w+)\s*\}\}((?:(?!\{\{#if).)*?)\{\{/if\}\}", RegexOptions.Singleline);
 

@@ -31,46 +31,46 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
 
         return Generate(
             validation,
-            BuildClassicPlaceholders(config),
+            BuildPlaceholders(config),
             BuildPresenceFlags(config),
             templateRootOverride);
     }
 
-    private static Dictionary<string, string> BuildClassicPlaceholders(BswMConfig config)
+    private static Dictionary<string, string> BuildPlaceholders(BswMConfig config)
     {
         var requestStateSb = new StringBuilder();
         // Indices are ushort and count up from zero in source order; more than 65535 sources would
         // wrap back to 0.
-        ushort requestValidityIdx = 0;
+        ushort sourceIndex = 0;
 
         foreach (var src in config.Sources)
         {
             requestStateSb.AppendLine(
-                $"    [{StringTable.CachedText784() + ConfigNaming.ToIdentifierName(src.Name),-28}] = {requestValidityIdx},");
-            requestValidityIdx++;
+                $"    [{StringTable.CachedText784() + ConfigNaming.ToIdentifierName(src.Name),-28}] = {sourceIndex},");
+            sourceIndex++;
         }
 
         var alStateSb = new StringBuilder();
         var alRuntimeSb = new StringBuilder();
-        ushort alValIdx = 0;
+        ushort actionListIndex = 0;
 
         foreach (var al in config.ActionLists)
         {
-            var inx = ConfigNaming.ToIdentifierName(al.Name);
+            var actionListId = ConfigNaming.ToIdentifierName(al.Name);
 
             alStateSb.AppendLine(
-                $"    [{StringTable.CachedText786() + inx,-28}] = {alValIdx},");
+                $"    [{StringTable.CachedText786() + actionListId,-28}] = {actionListIndex},");
 
             // A negative ComMUser or ComMChannel means no such entry is written for this action
             // list.
             if (al.ComMUser >= 0)
                 alStateSb.AppendLine(
-                    $"    [{StringTable.CachedText786() + inx + StringTable.CachedText2874(),-28}] = {al.ComMUser},");
+                    $"    [{StringTable.CachedText786() + actionListId + StringTable.CachedText2874(),-28}] = {al.ComMUser},");
             if (al.ComMChannel >= 0)
                 alStateSb.AppendLine(
-                    $"    [{StringTable.CachedText786() + inx + StringTable.CachedText2875(),-28}] = {al.ComMChannel},");
+                    $"    [{StringTable.CachedText786() + actionListId + StringTable.CachedText2875(),-28}] = {al.ComMChannel},");
 
-            alRuntimeSb.AppendLine($"{StringTable.CachedText2876()}{inx}{StringTable.CachedText2877()}");
+            alRuntimeSb.AppendLine($"{StringTable.CachedText2876()}{actionListId}{StringTable.CachedText2877()}");
             var actionLines = ParseActionLines(al.Actions);
             // An action list with no usable actions still gets a body, filled with a fixed
             // placeholder line.
@@ -83,7 +83,7 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
             alRuntimeSb.AppendLine(StringTable.CachedText2880());
             alRuntimeSb.AppendLine();
 
-            alValIdx++;
+            actionListIndex++;
         }
 
         // Stable sort by priority: rules with equal priority keep their configured order, so the
@@ -103,13 +103,13 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
 
         var ruleStateSb = new StringBuilder();
         var ruleConfigSb = new StringBuilder();
-        ushort ruleValIdx = 0;
+        ushort ruleIndex = 0;
 
         foreach (var rule in ruleOrdered)
         {
-            var inx = StringTable.CachedText788() + ConfigNaming.ToIdentifierName(rule.Name);
+            var ruleId = StringTable.CachedText788() + ConfigNaming.ToIdentifierName(rule.Name);
             ruleStateSb.AppendLine(
-                $"    [{inx,-28}] = {ruleValIdx},");
+                $"    [{ruleId,-28}] = {ruleIndex},");
 
             var alRef = ConfigNaming.ToIdentifierName(rule.TrueActionList);
             // Falls back to a default reference when the rule names no source or names one not in
@@ -128,14 +128,14 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
             var prio = Math.Clamp(rule.Priority, 0, 255);
 
             ruleConfigSb.AppendLine(
-                $"{StringTable.CachedText1800()}{inx}{StringTable.CachedText1414()}{FormatMode(rule.Mode)}{StringTable.CachedText2882()}{alRef}{StringTable.CachedText1414()}{srcRef}{StringTable.CachedText1414()}{condVal}{StringTable.CachedText1801()}{prio}{StringTable.CachedText1802()}");
+                $"{StringTable.CachedText1800()}{ruleId}{StringTable.CachedText1414()}{FormatMode(rule.Mode)}{StringTable.CachedText2882()}{alRef}{StringTable.CachedText1414()}{srcRef}{StringTable.CachedText1414()}{condVal}{StringTable.CachedText1801()}{prio}{StringTable.CachedText1802()}");
 
-            ruleValIdx++;
+            ruleIndex++;
         }
 
         // With no initial action list configured, a fixed default text is used and the matching
         // presence flag below is false.
-        var initActionListConfigIdx = !string.IsNullOrWhiteSpace(config.InitialActionList)
+        var initialActionListText = !string.IsNullOrWhiteSpace(config.InitialActionList)
             ? StringTable.CachedText2884() +
               ConfigNaming.ToIdentifierName(config.InitialActionList) + StringTable.CachedText2885()
             : StringTable.CachedText2883();
@@ -157,7 +157,7 @@ internal sealed class BswMTemplateGenerator : TemplateGeneratorBase
                 .TrimEnd('\r', '\n'),
             [StringTable.CachedText2892()] = ruleConfigSb.ToString()
                 .TrimEnd('\r', '\n'),
-            [StringTable.CachedText2893()] = initActionListConfigIdx
+            [StringTable.CachedText2893()] = initialActionListText
         };
     }
 

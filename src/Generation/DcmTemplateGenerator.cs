@@ -34,7 +34,7 @@ internal sealed class DcmTemplateGenerator : TemplateGeneratorBase
     {
         var serviceTable = new StringBuilder();
         var serviceConfigTable = new StringBuilder();
-        var subFunctionNameTable = new StringBuilder();
+        var subFunctionIdTable = new StringBuilder();
         var subfunctionTable = new StringBuilder();
         // Counted across all services, because the sub-function table is flat and has no
         // per-service count.
@@ -55,7 +55,7 @@ internal sealed class DcmTemplateGenerator : TemplateGeneratorBase
             foreach (DcmSubFunction subFunction in service.SubFunctions)
             {
                 string subFnName = ConfigNaming.ToIdentifierName(subFunction.Name);
-                subFunctionNameTable.AppendLine($"{DiagnosticConstants.DcmSubFunctionRowPrefix}{serviceName}{StringTable.CachedText721()}{subFnName,-26}{DiagnosticConstants.HexValueOpen}{subFunction.Id:X2}{DiagnosticConstants.ConfigRowSuffix}");
+                subFunctionIdTable.AppendLine($"{DiagnosticConstants.DcmSubFunctionRowPrefix}{serviceName}{StringTable.CachedText721()}{subFnName,-26}{DiagnosticConstants.HexValueOpen}{subFunction.Id:X2}{DiagnosticConstants.ConfigRowSuffix}");
                 // The service and sub-function names go in raw here, while the identifier tables
                 // above use the converted names.
                 subfunctionTable.AppendLine($"{DiagnosticConstants.DcmSidHexPrefix}{service.Sid:X2}{DiagnosticConstants.DtcMacroSeparator}{subFunction.Id:X2}{DiagnosticConstants.ValueSeparator}{Bool(subFunction.Enabled)}{DiagnosticConstants.DcmSessionMaskSuffix}{service.Name}{DiagnosticConstants.DcmSubCommentSep}{subFunction.Name}{DiagnosticConstants.DcmSubCommentEnd}");
@@ -63,7 +63,7 @@ internal sealed class DcmTemplateGenerator : TemplateGeneratorBase
             }
         }
 
-        var idMacroTable = new StringBuilder();
+        var didIdTable = new StringBuilder();
         var didTable = new StringBuilder();
         foreach (DcmDid did in config.Dids)
         {
@@ -79,7 +79,7 @@ internal sealed class DcmTemplateGenerator : TemplateGeneratorBase
                 _ => DiagnosticConstants.DcmDidSrcRom
             };
 
-            idMacroTable.AppendLine($"{DiagnosticConstants.DcmDidIdPrefix}{didName,-26}{DiagnosticConstants.HexValueOpen}{didId:X4}{DiagnosticConstants.ConfigRowSuffix}");
+            didIdTable.AppendLine($"{DiagnosticConstants.DcmDidIdPrefix}{didName,-26}{DiagnosticConstants.HexValueOpen}{didId:X4}{DiagnosticConstants.ConfigRowSuffix}");
             didTable.AppendLine($"{DiagnosticConstants.DcmDidRowPrefix}{didName}{DiagnosticConstants.ListSeparator}{Bool(did.ReadEnabled)}{DiagnosticConstants.ListSeparator}{Bool(did.WriteEnabled)}{DiagnosticConstants.ListSeparator}{length}{DiagnosticConstants.ValueSeparator}{source}{DiagnosticConstants.RowClose}");
         }
 
@@ -128,9 +128,9 @@ internal sealed class DcmTemplateGenerator : TemplateGeneratorBase
             [DiagnosticConstants.DcmSecurityLevelCountVariable] = config.SecurityLevels.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
             [DiagnosticConstants.DcmServiceTableVariable] = serviceTable.ToString().TrimEnd('\r', '\n'),
             [DiagnosticConstants.DcmServiceConfigTableVariable] = serviceConfigTable.ToString().TrimEnd('\r', '\n'),
-            [DiagnosticConstants.DcmSubFunctionIdTableVariable] = subFunctionNameTable.Length > 0 ? subFunctionNameTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmSubFunctionIdTableNone,
+            [DiagnosticConstants.DcmSubFunctionIdTableVariable] = subFunctionIdTable.Length > 0 ? subFunctionIdTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmSubFunctionIdTableNone,
             [DiagnosticConstants.DcmSubFunctionTableVariable] = subfunctionTable.Length > 0 ? subfunctionTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmSubFunctionTableNone,
-            [DiagnosticConstants.DcmDidIdNamesVariable] = idMacroTable.Length > 0 ? idMacroTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmDidIdNamesNone,
+            [DiagnosticConstants.DcmDidIdNamesVariable] = didIdTable.Length > 0 ? didIdTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmDidIdNamesNone,
             [DiagnosticConstants.DcmDidTableVariable] = didTable.Length > 0 ? didTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmDidTableNone,
             [DiagnosticConstants.DcmRidIdTableVariable] = ridIdTable.Length > 0 ? ridIdTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmRidIdTableNone,
             [DiagnosticConstants.DcmRidTableVariable] = ridTable.Length > 0 ? ridTable.ToString().TrimEnd('\r', '\n') : DiagnosticConstants.DcmRidTableNone,

@@ -48,7 +48,7 @@ internal sealed class DemTemplateGenerator : TemplateGeneratorBase
         var statusMacroTable = new StringBuilder();
         // Row position of each fault code. The config table refers to a fault code by this index,
         // so the rows stay in list order. As a ushort it wraps to 0 past 65535 entries.
-        ushort nextFreeIndex = 0;
+        ushort dtcIndex = 0;
 
         foreach (DemDtc dtc in config.Dtcs)
         {
@@ -75,13 +75,13 @@ internal sealed class DemTemplateGenerator : TemplateGeneratorBase
                 ? DiagnosticConstants.KindEmissionRelated
                 : DiagnosticConstants.KindSoftware;
 
-            configTable.AppendLine($"{DiagnosticConstants.ConfigRowIndent}{memberName,-26}{DiagnosticConstants.ConfigRowOpen}{nextFreeIndex}{DiagnosticConstants.ConfigRowSuffix}");
+            configTable.AppendLine($"{DiagnosticConstants.ConfigRowIndent}{memberName,-26}{DiagnosticConstants.ConfigRowOpen}{dtcIndex}{DiagnosticConstants.ConfigRowSuffix}");
             dtcEntryTable.AppendLine($"{DiagnosticConstants.ConfigRowIndent}{macro,-26}{DiagnosticConstants.HexValueOpen}{code:X6}{DiagnosticConstants.ConfigRowSuffix}");
             idMacroTable.AppendLine($"{DiagnosticConstants.RowOpen}{memberName}{DiagnosticConstants.ListSeparator}{macro}{DiagnosticConstants.RowClose}");
             // Freeze frame and snapshot are on only when both the fault code and the whole config
             // enable them. Severity is cast to a byte and written as two hex digits.
             statusMacroTable.AppendLine($"{DiagnosticConstants.RowOpen}{memberName}{DiagnosticConstants.ListSeparator}{macro}{DiagnosticConstants.ListSeparator}{ageThreshold}{DiagnosticConstants.ValueSeparator}{Bool(dtc.FreezeFrameEnabled && config.FreezeFrameEnabled)}{DiagnosticConstants.ListSeparator}{Bool(dtc.SnapshotEnabled && config.SnapshotEnabled)}{DiagnosticConstants.ListSeparator}{debounce}{DiagnosticConstants.ValueSeparator}{confirmation}{DiagnosticConstants.ValueSeparator}{operationCycle}{DiagnosticConstants.ListSeparator}{dtc.NvMBlockId}{DiagnosticConstants.DtcMacroSeparator}{(byte)dtc.Severity:X2}{DiagnosticConstants.ValueSeparator}{category}{DiagnosticConstants.RowClose}");
-            nextFreeIndex++;
+            dtcIndex++;
         }
 
         // The test-failed bit is always set. For example, with pending and confirmed reported the
@@ -95,7 +95,7 @@ internal sealed class DemTemplateGenerator : TemplateGeneratorBase
         IReadOnlyList<uint> ffDids = HexParse.ParseHexList(config.FreezeFrameDids, out string _);
         IReadOnlyList<uint> snapDids = HexParse.ParseHexList(config.SnapshotDids, out string _);
 
-        var vars = new Dictionary<string, string>(System.StringComparer.Ordinal)
+        return new Dictionary<string, string>(System.StringComparer.Ordinal)
         {
             [DiagnosticConstants.DemDtcCountVariable] = config.Dtcs.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
             [DiagnosticConstants.DemConfigTableVariable] = configTable.ToString().TrimEnd('\r', '\n'),
@@ -116,7 +116,6 @@ internal sealed class DemTemplateGenerator : TemplateGeneratorBase
             [DiagnosticConstants.DemSnapCountVariable] = (config.SnapshotEnabled ? snapDids.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture),
             [DiagnosticConstants.DemSnapDidListVariable] = BuildDidList(config.SnapshotEnabled ? snapDids : System.Array.Empty<uint>())
         };
-        return vars;
     }
 
     /// <summary>

@@ -5,10 +5,10 @@ using PrivoTro.Models;
 namespace Generation
 {
     /// <summary>
-    /// Ensures generated source files carry the SemSAR Studio SAR attribution
-    /// header. A file without the header gets it prepended, and the file on disk
-    /// is rewritten when it exists. Files that already start with the header are
-    /// returned untouched.
+    /// Ensures generated source files carry the file header built by
+    /// <see cref="FileHeaderBuilder"/>. A file without the header gets it
+    /// prepended, and the file on disk is rewritten when it exists. Files that
+    /// already start with the header are returned untouched.
     /// </summary>
     internal sealed class FileHeaderInjector : IFileHeaderInjector
     {

@@ -36,14 +36,14 @@ internal sealed class LinConfigGenerator : TemplateGeneratorBase
     public static byte ProtectedId(int rawId)
     {
         int bits = rawId & 0x3F;
-        int[] x = new int[6];
+        int[] idBits = new int[6];
         for (int i = 0; i < 6; i++)
         {
-            x[i] = (bits >> i) & 1;
+            idBits[i] = (bits >> i) & 1;
         }
 
-        int p0 = x[0] ^ x[1] ^ x[2] ^ x[4];
-        int p1 = 1 - (x[1] ^ x[3] ^ x[4] ^ x[5]);
+        int p0 = idBits[0] ^ idBits[1] ^ idBits[2] ^ idBits[4];
+        int p1 = 1 - (idBits[1] ^ idBits[3] ^ idBits[4] ^ idBits[5]);
         return (byte)(bits | (p0 << 6) | (p1 << 7));
     }
 
@@ -69,11 +69,11 @@ internal sealed class LinConfigGenerator : TemplateGeneratorBase
             // A frame counts as published by the master only when its publisher matches the master
             // name, ignoring case. A null publisher never matches, even if the master name is
             // empty.
-            bool isPublisher = string.Equals(
+            bool isMasterPublisher = string.Equals(
                 frame.Publisher?.Trim(),
                 masterNodeName,
                 StringComparison.OrdinalIgnoreCase);
-            string publisher = isPublisher
+            string publisher = isMasterPublisher
                 ? StringTable.linPublisherMaster()
                 : StringTable.linPublisherExternal();
 

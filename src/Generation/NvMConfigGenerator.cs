@@ -81,7 +81,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
             string accessMode = block.BlockType == NvMBlockType.Native
                 ? StringTable.nvNativeMode()
                 : StringTable.nvMirrorMode();
-            string primaryMode = block.BlockManagement == NvMBlockManagement.Redundant
+            string managementMode = block.BlockManagement == NvMBlockManagement.Redundant
                 ? StringTable.nvRedundantMode()
                 : StringTable.nvDatasetMode();
             // Priority, retries and device index are clamped to 0..255 so each fits in one byte.
@@ -95,7 +95,7 @@ internal sealed class NvMConfigGenerator : TemplateGeneratorBase
                 $"{StringTable.structOpen()}{blockEnum}{StringTable.hexOffsetSeparator()}" +
                 $"{ramOffset.ToString(StringTable.hexFormat())}{StringTable.unsignedSeparator()}" +
                 $"{length}{StringTable.unsignedSeparator()}{accessMode}{StringTable.listSeparator()}" +
-                $"{primaryMode}{StringTable.listSeparator()}{ToCBool(block.CrcEnabled)}{StringTable.listSeparator()}" +
+                $"{managementMode}{StringTable.listSeparator()}{ToCBool(block.CrcEnabled)}{StringTable.listSeparator()}" +
                 $"{ToCBool(block.ReadAllEnabled)}{StringTable.listSeparator()}" +
                 $"{ToCBool(block.WriteAllEnabled)}{StringTable.listSeparator()}{defaultConst}{StringTable.listSeparator()}" +
                 $"{priority}{StringTable.unsignedSeparator()}{writeRetries}{StringTable.unsignedSeparator()}" +
