@@ -2,89 +2,89 @@ using System.ComponentModel;
 
 namespace PrivoTro.Models.Bootloader;
 
-/// <summary>Bootloader/ECU 刷写配置模型。</summary>
+/// <summary>Bootloader/ECU flashing configuration model.</summary>
 public sealed class BootloaderConfig
 {
-    /// <summary>目标 ECU/芯片。</summary>
+    /// <summary>Target ECU/chip.</summary>
     public BootloaderTarget Target { get; set; }
-    /// <summary>Bootloader 版本。</summary>
+    /// <summary>Bootloader version.</summary>
     public string BootloaderVersion { get; set; } = "V1.0.0";
-    /// <summary>App 起始地址，默认对应各芯片 Bootloader 之后的应用区。</summary>
+    /// <summary>App start address; by default the application area right after each chip's Bootloader.</summary>
     public uint ApplicationStartAddress { get; set; }
-    /// <summary>App 可写大小（字节）。</summary>
+    /// <summary>Writable App size (bytes).</summary>
     public uint ApplicationSize { get; set; }
-    /// <summary>Bootloader 保留大小（字节）。</summary>
+    /// <summary>Size reserved for the Bootloader (bytes).</summary>
     public uint BootloaderSize { get; set; }
-    /// <summary>启动流程总超时（毫秒）。</summary>
+    /// <summary>Total timeout of the boot sequence (milliseconds).</summary>
     public uint BootTimeoutMs { get; set; } = 2000;
-    /// <summary>CAN 通道号。</summary>
+    /// <summary>CAN channel number.</summary>
     public int CanChannel { get; set; }
-    /// <summary>CAN 波特率。</summary>
+    /// <summary>CAN baud rate.</summary>
     public uint CanBaudrate { get; set; } = 500000;
-    /// <summary>物理寻址接收 ID。默认 0x7E0 = 2016。</summary>
+    /// <summary>Physical addressing receive ID. Default 0x7E0 = 2016.</summary>
     public uint CanUdsRxId { get; set; } = 0x7E0;
-    /// <summary>物理寻址响应 ID。默认 0x7E8 = 2024。</summary>
+    /// <summary>Physical addressing response ID. Default 0x7E8 = 2024.</summary>
     public uint CanUdsTxId { get; set; } = 0x7E8;
-    /// <summary>功能寻址接收 ID。默认 0x7DF = 2015。</summary>
+    /// <summary>Functional addressing receive ID. Default 0x7DF = 2015.</summary>
     public uint CanUdsFunctionalId { get; set; } = 0x7DF;
-    /// <summary>CAN ID 是否 29 位扩展帧 ID。</summary>
+    /// <summary>Whether the CAN ID is a 29-bit extended frame ID.</summary>
     public bool CanIdExtended { get; set; }
-    /// <summary>是否启用 CAN FD。</summary>
+    /// <summary>Whether CAN FD is enabled.</summary>
     public bool CanFdEnabled { get; set; }
-    /// <summary>CAN FD 数据域波特率。</summary>
+    /// <summary>CAN FD data-phase baud rate.</summary>
     public uint CanFdDataBaudrate { get; set; } = 2000000;
-    /// <summary>安全访问等级。</summary>
+    /// <summary>Security access level.</summary>
     public byte SecurityLevel { get; set; } = 1;
-    /// <summary>安全访问最大尝试次数。</summary>
+    /// <summary>Maximum number of security access attempts.</summary>
     public byte SecurityMaxAttempts { get; set; } = 3;
-    /// <summary>安全访问锁定时间（毫秒）。</summary>
+    /// <summary>Security access lockout time (milliseconds).</summary>
     public uint SecurityLockoutMs { get; set; } = 10000;
-    /// <summary>Flash 擦除块大小（字节）。</summary>
+    /// <summary>Flash erase block size (bytes).</summary>
     public uint FlashEraseBlockSize { get; set; }
-    /// <summary>Flash 写入块大小（字节）。</summary>
+    /// <summary>Flash write block size (bytes).</summary>
     public uint FlashWriteBlockSize { get; set; }
-    /// <summary>单次传输最大长度（字节）。</summary>
+    /// <summary>Maximum length of a single transfer (bytes).</summary>
     public uint MaxTransferBlockLength { get; set; } = 1024;
-    /// <summary>App 校验类型。</summary>
+    /// <summary>App checksum type.</summary>
     public BootloaderChecksumType ChecksumType { get; set; } = BootloaderChecksumType.Crc32;
-    /// <summary>App 校验值。</summary>
+    /// <summary>App checksum value.</summary>
     public uint ApplicationChecksum { get; set; }
-    /// <summary>启动 App 前是否执行校验。</summary>
+    /// <summary>Whether the App is verified before it is started.</summary>
     public bool ApplicationValidationEnabled { get; set; } = true;
-    /// <summary>ISO-TP 流控 BlockSize。</summary>
+    /// <summary>ISO-TP flow control BlockSize.</summary>
     public byte IsoTpBlockSize { get; set; }
-    /// <summary>ISO-TP 流控 STmin。</summary>
+    /// <summary>ISO-TP flow control STmin.</summary>
     public byte IsoTpStMin { get; set; }
-    /// <summary>默认 S3 会话超时（毫秒）。</summary>
+    /// <summary>Default S3 session timeout (milliseconds).</summary>
     public uint S3TimeoutMs { get; set; } = 5000;
-    /// <summary>是否启用看门狗。</summary>
+    /// <summary>Whether the watchdog is enabled.</summary>
     public bool WatchdogEnabled { get; set; }
-    /// <summary>是否启用回滚。</summary>
+    /// <summary>Whether rollback is enabled.</summary>
     public bool RollbackEnabled { get; set; }
 
-    /// <summary>默认会话 P2Server 最大时间（毫秒）。</summary>
+    /// <summary>Default session P2Server maximum time (milliseconds).</summary>
     public ushort P2ServerMaxMs { get; set; } = 50;
-    /// <summary>扩展会话 P2* 最大时间（毫秒）。</summary>
+    /// <summary>Extended session P2* maximum time (milliseconds).</summary>
     public ushort P2StarServerMaxMs { get; set; } = 5000;
-    /// <summary>安全访问密钥异或掩码（1 字节）。</summary>
+    /// <summary>Security access key XOR mask (1 byte).</summary>
     public byte SecurityKeyXorMask { get; set; } = 0x5A;
-    /// <summary>安全访问密钥加法常量（1 字节）。</summary>
+    /// <summary>Security access key additive constant (1 byte).</summary>
     public byte SecurityKeyAddConstant { get; set; } = 0x3C;
 
-    /// <summary>擦除例程 ID。</summary>
+    /// <summary>Erase routine ID.</summary>
     public ushort EraseRoutineId { get; set; } = 0xFF00;
-    /// <summary>校验例程 ID。</summary>
+    /// <summary>Verify routine ID.</summary>
     public ushort VerifyRoutineId { get; set; } = 0x0202;
-    /// <summary>依赖检查例程 ID。</summary>
+    /// <summary>Check-dependency routine ID.</summary>
     public ushort CheckDependencyRoutineId { get; set; } = 0xFF01;
-    /// <summary>指纹 DID。</summary>
+    /// <summary>Fingerprint DID.</summary>
     public ushort FingerprintDid { get; set; } = 0xF15A;
-    /// <summary>指纹长度（字节）。</summary>
+    /// <summary>Fingerprint length (bytes).</summary>
     public byte FingerprintLength { get; set; } = 16;
 
-    /// <summary>可读取的 DID 列表。</summary>
+    /// <summary>List of readable DIDs.</summary>
     public BindingList<BootloaderDataIdentifier> ReadDataIdentifiers { get; } = new BindingList<BootloaderDataIdentifier>();
-    /// <summary>自定义例程列表。</summary>
+    /// <summary>List of custom routines.</summary>
     public BindingList<BootloaderRoutine> CustomRoutines { get; } = new BindingList<BootloaderRoutine>();
 
     /// <summary>
@@ -100,17 +100,17 @@ public sealed class BootloaderConfig
     /// </summary>
     public static BootloaderConfig CreateForTarget(BootloaderTarget target)
     {
-        var p = BootloaderTargetProfile.Get(target);
-        var bootloaderSize = p.DefaultBootloaderSize;
+        var profile = BootloaderTargetProfile.Get(target);
+        var bootloaderSize = profile.DefaultBootloaderSize;
         return new BootloaderConfig
         {
             Target = target,
             BootloaderSize = bootloaderSize,
-            ApplicationStartAddress = p.FlashBaseAddress + bootloaderSize,
-            ApplicationSize = p.FlashTotalSize > bootloaderSize ? p.FlashTotalSize - bootloaderSize : 0,
-            FlashEraseBlockSize = p.EraseBlockSize,
-            FlashWriteBlockSize = p.WriteBlockSize,
-            CanFdEnabled = p.SupportsCanFd,
+            ApplicationStartAddress = profile.FlashBaseAddress + bootloaderSize,
+            ApplicationSize = profile.FlashTotalSize > bootloaderSize ? profile.FlashTotalSize - bootloaderSize : 0,
+            FlashEraseBlockSize = profile.EraseBlockSize,
+            FlashWriteBlockSize = profile.WriteBlockSize,
+            CanFdEnabled = profile.SupportsCanFd,
         };
     }
 

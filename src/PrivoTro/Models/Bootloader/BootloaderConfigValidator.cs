@@ -36,9 +36,7 @@ namespace PrivoTro.Models.Bootloader
             var findings = new List<BootloaderValidationFinding>();
             BootloaderTargetProfile profile = config.Profile;
 
-            // This is the version-string overload; it differs from the public method only by its
-            // parameters.
-            Validate(config, findings);
+            ValidateVersion(config, findings);
             ValidateFlash(config, profile, findings);
             ValidateFlashConsistency(config, profile, findings);
             ValidateUds(config, profile, findings);
@@ -58,7 +56,7 @@ namespace PrivoTro.Models.Bootloader
 
         // --- Metadata ---------------------------------------------------------------------------
 
-        private static void Validate(BootloaderConfig config, List<BootloaderValidationFinding> findings)
+        private static void ValidateVersion(BootloaderConfig config, List<BootloaderValidationFinding> findings)
         {
             // Returns early so the version is never split when it is null or blank, and a missing
             // version gives one error, not an extra format warning.
@@ -72,10 +70,10 @@ namespace PrivoTro.Models.Bootloader
             string[] sections = config.BootloaderVersion.Split('.').Select(item => item.Trim()).ToArray();
             // A doubled dot such as "1..2" makes an empty section, and that fails to parse. Each
             // section must fit a uint, so "-1" is rejected.
-            bool threeIntegers = sections.All(static s => uint.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out _));
+            bool allIntegers = sections.All(static s => uint.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out _));
             // Both conditions lead to the same warning. For example, "1.2" has two sections and
             // "1.2.x" has a section that is not a number.
-            if (sections.Length != 3 || !threeIntegers)
+            if (sections.Length != 3 || !allIntegers)
             {
                 AddWarning(
                     findings,

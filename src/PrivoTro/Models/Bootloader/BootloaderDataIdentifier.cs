@@ -1,17 +1,17 @@
 namespace PrivoTro.Models.Bootloader;
 
-/// <summary>Bootloader UDS DID 读取定义。</summary>
+/// <summary>Bootloader UDS DID read definition.</summary>
 public sealed class BootloaderDataIdentifier
 {
-    /// <summary>2 字节标识符。</summary>
+    /// <summary>2-byte identifier.</summary>
     public ushort Did { get; set; } = 0xF190;
-    /// <summary>DID 名称。</summary>
+    /// <summary>DID name.</summary>
     public string Name { get; set; } = string.Empty;
-    /// <summary>响应数据长度（字节）。</summary>
+    /// <summary>Response data length (bytes).</summary>
     public byte Length { get; set; } = 1;
-    /// <summary>数据源类型。</summary>
+    /// <summary>Data source type.</summary>
     public BootloaderDidSource Source { get; set; }
-    /// <summary>常量值。</summary>
+    /// <summary>Constant value.</summary>
     public uint ConstantValue { get; set; }
 
     /// <summary>

@@ -1,15 +1,15 @@
 namespace PrivoTro.Models.Bootloader;
 
-/// <summary>Bootloader 自定义 RoutineControl 例程定义。</summary>
+/// <summary>Bootloader custom RoutineControl routine definition.</summary>
 public sealed class BootloaderRoutine
 {
-    /// <summary>2 字节 Routine ID（UDS Service 0x31 RoutineControl）。</summary>
+    /// <summary>2-byte Routine ID (UDS Service 0x31 RoutineControl).</summary>
     public ushort RoutineId { get; set; } = 0x0300;
-    /// <summary>例程名称。</summary>
+    /// <summary>Routine name.</summary>
     public string Name { get; set; } = string.Empty;
-    /// <summary>请求数据长度（字节）。</summary>
+    /// <summary>Request data length (bytes).</summary>
     public byte RequestDataLength { get; set; }
-    /// <summary>响应数据长度（字节）。</summary>
+    /// <summary>Response data length (bytes).</summary>
     public byte ResponseDataLength { get; set; }
 
     /// <summary>

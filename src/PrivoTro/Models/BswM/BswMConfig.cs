@@ -108,18 +108,18 @@ public sealed class BswMConfig
     public BswMConfig CloneConfig()
     {
         BswMConfig result = new() { InitialActionList = InitialActionList };
-        foreach (var p in Sources)
+        foreach (var source in Sources)
         {
-            result.Sources.Add(p.Clone());
+            result.Sources.Add(source.Clone());
         }
-        foreach (var p in ActionLists)
+        foreach (var actionList in ActionLists)
         {
-            result.ActionLists.Add(p.Clone());
+            result.ActionLists.Add(actionList.Clone());
         }
 
-        foreach (var p in Rules)
+        foreach (var rule in Rules)
         {
-            result.Rules.Add(p.Clone());
+            result.Rules.Add(rule.Clone());
         }
 
         return result;

@@ -5,7 +5,7 @@ using PrivoTro.Models.Common;
 
 namespace PrivoTro.Models.BswM;
 
-/// <summary>BswM 配置校验器。</summary>
+/// <summary>BswM configuration validator.</summary>
 public sealed class BswMConfigValidator
 {
     public ConfigValidation Validate(BswMConfig model)
@@ -71,7 +71,7 @@ public sealed class BswMConfigValidator
     {
         // Duplicates are caught ignoring case, so "Run" and "run" are flagged even though they
         // differ.
-        var sets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var seenNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         // Generated identifiers compare ordinally, because two different raw names can still
         // collapse to the same identifier, e.g. when invalid characters are replaced.
         var generatedNameSet = new HashSet<string>(StringComparer.Ordinal);
@@ -86,7 +86,7 @@ public sealed class BswMConfigValidator
             if (!ConfigNaming.IsValidIdentifier(item.Trim()))
                 builder.AddWarning(prefix + "_NameInvalid", prefix + " 名称 \"" + canonical + "\" 包含不推荐字符，生成标识符可能不一致。");
             // The key is the trimmed name, so " A" and "A" count as the same entry.
-            if (!sets.Add(canonical))
+            if (!seenNames.Add(canonical))
                 builder.AddError(prefix + "_NameInvalid", "名称重复: " + prefix.ToLowerInvariant() + " \"" + canonical + "\"。");
             // The display text is prefixed so identifiers from different collections would not
             // meet in one set; each call has its own set anyway.

@@ -54,8 +54,7 @@ public static class StackIntegrationValidator
         ValidateExecutionWakeupSources(ecuM, bswM, nm, builder, notes);
         ValidateNvmDemInteractions(dem, nvm, builder);
 
-        var built = builder.Build();
-        return new StackValidationReport(built.Findings, notes);
+        return new StackValidationReport(builder.Build().Findings, notes);
     }
 
     /// <summary>Convenience overload pulling each config from <see cref="BaselineConfigurations"/>.</summary>
@@ -78,16 +77,14 @@ public static class StackIntegrationValidator
         ConfigValidationBuilder builder,
         List<string> notes)
     {
-        // The variable name suggests a control service, but SID 0x19 is ReadDTCInformation; 0x14
-        // is ClearDiagnosticInformation.
-        var diagControl = dcm.Services.FirstOrDefault(s => s.Sid == 0x19);
+        var readDtcInfoService = dcm.Services.FirstOrDefault(s => s.Sid == 0x19);
         var clearDtc = dcm.Services.FirstOrDefault(s => s.Sid == 0x14);
 
         // The service checks apply only when DEM declares at least one DTC; an empty DTC list
         // skips them without a note.
         if (dem.Dtcs.Count > 0)
         {
-            if (diagControl is null || !diagControl.Enabled)
+            if (readDtcInfoService is null || !readDtcInfoService.Enabled)
             {
                 builder.AddError("DCM_DEM_DIAGCC",
                     "DEM has DTC variant(s) but DCM SID 0x19 ReadDTCInformation is missing or disabled. "
@@ -109,20 +106,20 @@ public static class StackIntegrationValidator
         {
             // The block is matched by a case-insensitive substring, so the first block whose name
             // contains "dem" anywhere is taken, even when several match.
-            var memDtcBlock = nvm.Blocks.FirstOrDefault(b => b.Name.Contains("DEM", StringComparison.OrdinalIgnoreCase));
-            if (memDtcBlock is null)
+            var demBlock = nvm.Blocks.FirstOrDefault(b => b.Name.Contains("DEM", StringComparison.OrdinalIgnoreCase));
+            if (demBlock is null)
             {
                 builder.AddError("DEM_NVM_BLK",
                     "DEM clear-persistence is on but no NvM block containing 'DEM' exists. Add the canonical DEM memory block first.");
             }
-            else if (memDtcBlock.BlockManagement != NvMBlockManagement.Redundant)
+            else if (demBlock.BlockManagement != NvMBlockManagement.Redundant)
             {
                 builder.AddWarning("DEM_NVM_BLK",
-                    $"DEM clear-persistence is on but its NvM block '{memDtcBlock.Name}' is not Redundant. Re-write of long-lived flags lacks redundant safety.");
+                    $"DEM clear-persistence is on but its NvM block '{demBlock.Name}' is not Redundant. Re-write of long-lived flags lacks redundant safety.");
             }
             else
             {
-                notes.Add($"DEM memory persists via redundant NvM block '{memDtcBlock.Name}'.");
+                notes.Add($"DEM memory persists via redundant NvM block '{demBlock.Name}'.");
             }
         }
 
@@ -145,19 +142,19 @@ public static class StackIntegrationValidator
         // This set ignores ReadEnabled, unlike the set in ValidateDcmDidFreezeFrameSnapshot. A DID
         // that exists but cannot be read passes here and is flagged there instead. Ids that fail
         // to parse are dropped rather than mapped to 0.
-        var readableDiDs = dcm.Dids
+        var definedDids = dcm.Dids
             .Where(d => HexParse.TryParseHex(d.Id, out _))
             .Select(d => HexParse.TryParseHex(d.Id, out var v) ? v : 0u)
             .ToHashSet();
 
         // This repeats the FreezeFrame list check against the wider set. A DID that is wholly
         // absent therefore produces two DEM_DID_XREF warnings, one from each check.
-        foreach (var we in dem.FreezeFrameEnabled ? ParseHexCsv(dem.FreezeFrameDids) : [])
+        foreach (var did in dem.FreezeFrameEnabled ? ParseHexCsv(dem.FreezeFrameDids) : [])
         {
-            if (!readableDiDs.Contains(we))
+            if (!definedDids.Contains(did))
             {
                 builder.AddWarning("DEM_DID_XREF",
-                    $"DEM.FreezeFrameEnabled references DID 0x{we:X4} but no DCM DID with that ID is defined. "
+                    $"DEM.FreezeFrameEnabled references DID 0x{did:X4} but no DCM DID with that ID is defined. "
                     + "Add a DCM DID with that Id (with ReadEnabled = true) or remove it from the FreezeFrame list.");
             }
         }

@@ -194,25 +194,25 @@ public sealed class DcmConfig
     /// </summary>
     public static DcmConfig CreateDefault()
     {
-        DcmConfig c = new();
+        DcmConfig config = new();
 
         foreach (DcmService s in Defaults())
         {
-            c.Services.Add(s);
+            config.Services.Add(s);
         }
 
-        c.Dids.Add(new DcmDid { Name = StringTable.edh(), Id = StringTable.emr(), ReadEnabled = true, WriteEnabled = true });
-        c.Dids.Add(new DcmDid { Name = StringTable.ems(), Id = StringTable.ekx(), ReadEnabled = true });
-        c.Dids.Add(new DcmDid { Name = StringTable.emt(), Id = StringTable.emu(), ReadEnabled = true });
-        c.Dids.Add(new DcmDid { Name = StringTable.emv(), Id = StringTable.emw(), WriteEnabled = true });
+        config.Dids.Add(new DcmDid { Name = StringTable.edh(), Id = StringTable.emr(), ReadEnabled = true, WriteEnabled = true });
+        config.Dids.Add(new DcmDid { Name = StringTable.ems(), Id = StringTable.ekx(), ReadEnabled = true });
+        config.Dids.Add(new DcmDid { Name = StringTable.emt(), Id = StringTable.emu(), ReadEnabled = true });
+        config.Dids.Add(new DcmDid { Name = StringTable.emv(), Id = StringTable.emw(), WriteEnabled = true });
 
-        c.Rids.Add(new DcmRid { Name = StringTable.emx(), Id = StringTable.emy(), StartEnabled = true, RequestResultsEnabled = true });
-        c.Rids.Add(new DcmRid { Name = StringTable.emz(), Id = StringTable.ena(), StartEnabled = true, RequestResultsEnabled = true });
-        c.Rids.Add(new DcmRid { Name = StringTable.enb(), Id = StringTable.enc(), StartEnabled = true, RequestResultsEnabled = true });
+        config.Rids.Add(new DcmRid { Name = StringTable.emx(), Id = StringTable.emy(), StartEnabled = true, RequestResultsEnabled = true });
+        config.Rids.Add(new DcmRid { Name = StringTable.emz(), Id = StringTable.ena(), StartEnabled = true, RequestResultsEnabled = true });
+        config.Rids.Add(new DcmRid { Name = StringTable.enb(), Id = StringTable.enc(), StartEnabled = true, RequestResultsEnabled = true });
 
-        c.SecurityLevels.Add(new DcmSecurityLevel { Name = StringTable.end(), Level = 1, SeedSize = 4, KeySize = 4, MaxAttempts = 3, DelayMs = 2000 });
+        config.SecurityLevels.Add(new DcmSecurityLevel { Name = StringTable.end(), Level = 1, SeedSize = 4, KeySize = 4, MaxAttempts = 3, DelayMs = 2000 });
 
-        return c;
+        return config;
     }
 
     /// <summary>
@@ -221,7 +221,7 @@ public sealed class DcmConfig
     /// </summary>
     public DcmConfig CloneConfig()
     {
-        DcmConfig r = new()
+        DcmConfig copy = new()
         {
             ProgrammingSessionEnabled = ProgrammingSessionEnabled,
             ExtendedSessionEnabled = ExtendedSessionEnabled,
@@ -234,25 +234,25 @@ public sealed class DcmConfig
 
         foreach (DcmService s in Services)
         {
-            r.Services.Add(s.CloneService());
+            copy.Services.Add(s.CloneService());
         }
 
         foreach (DcmDid d in Dids)
         {
-            r.Dids.Add(d.CloneDid());
+            copy.Dids.Add(d.CloneDid());
         }
 
-        foreach (DcmRid x in Rids)
+        foreach (DcmRid rid in Rids)
         {
-            r.Rids.Add(x.CloneRid());
+            copy.Rids.Add(rid.CloneRid());
         }
 
         foreach (DcmSecurityLevel l in SecurityLevels)
         {
-            r.SecurityLevels.Add(l.CloneSecurityLevel());
+            copy.SecurityLevels.Add(l.CloneSecurityLevel());
         }
 
-        return r;
+        return copy;
     }
 
     public ConfigValidation ValidateConfig() => new DcmConfigValidator().Validate(this);

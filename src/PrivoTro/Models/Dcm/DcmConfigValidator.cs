@@ -50,22 +50,22 @@ namespace PrivoTro.Models.Dcm
                 {
                     // The label falls back to the raw Id when the name is blank, so the message
                     // always names the entry somehow.
-                    var lbl = string.IsNullOrWhiteSpace(did.Name) ? did.Id : did.Name.Trim();
-                    builder.AddError("DID Length Invalid", "DID " + lbl + ": length must be 1..255.");
+                    var label = string.IsNullOrWhiteSpace(did.Name) ? did.Id : did.Name.Trim();
+                    builder.AddError("DID Length Invalid", "DID " + label + ": length must be 1..255.");
                 }
             }
 
             foreach (DcmRid rid in config.Rids)
             {
-                var lbl = string.IsNullOrWhiteSpace(rid.Name) ? rid.Id : rid.Name.Trim();
+                var label = string.IsNullOrWhiteSpace(rid.Name) ? rid.Id : rid.Name.Trim();
                 var reqLen = rid.RequestDataLength;
                 // RID data lengths may be zero, unlike DID lengths, and must fit in 16 bits, so
                 // 65536 is rejected.
                 if (reqLen < 0 || reqLen > 65535)
-                    builder.AddError("RID Request Length Invalid", "RID " + lbl + ": request length must be 0..65535.");
+                    builder.AddError("RID Request Length Invalid", "RID " + label + ": request length must be 0..65535.");
                 var resLen = rid.ResponseDataLength;
                 if (resLen < 0 || resLen > 65535)
-                    builder.AddError("RID Response Length Invalid", "RID " + lbl + ": response length must be 0..65535.");
+                    builder.AddError("RID Response Length Invalid", "RID " + label + ": response length must be 0..65535.");
             }
 
             ValidateServices(config, builder);

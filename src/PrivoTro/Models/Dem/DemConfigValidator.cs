@@ -13,19 +13,19 @@ public sealed class DemConfigValidator
 
     public const uint MaxDtcCode = 0xFFFFFF;
 
-    public ConfigValidation Validate(DemConfig r)
+    public ConfigValidation Validate(DemConfig config)
     {
-        ArgumentNullException.ThrowIfNull(r, StringTable.dzf());
+        ArgumentNullException.ThrowIfNull(config, StringTable.dzf());
 
-        ConfigValidationBuilder b = new();
+        ConfigValidationBuilder builder = new();
 
-        if (r.Dtcs.Count == 0)
+        if (config.Dtcs.Count == 0)
         {
-            b.AddError(StringTable.eky(), StringTable.ekz());
+            builder.AddError(StringTable.eky(), StringTable.ekz());
         }
-        else if (r.Dtcs.Count > MaxEvents)
+        else if (config.Dtcs.Count > MaxEvents)
         {
-            b.AddError(StringTable.eky(), $"{r.Dtcs.Count}{StringTable.ela()}{MaxEvents}{StringTable.elb()}");
+            builder.AddError(StringTable.eky(), $"{config.Dtcs.Count}{StringTable.ela()}{MaxEvents}{StringTable.elb()}");
         }
 
         // Names clash case-insensitively, so "Overheat" and "overheat" count as duplicates; blank
@@ -35,38 +35,38 @@ public sealed class DemConfigValidator
         HashSet<uint> seenDtcs = [];
         HashSet<string> seenEnumerators = new(StringComparer.Ordinal);
 
-        foreach (DemDtc d in r.Dtcs)
+        foreach (DemDtc dtc in config.Dtcs)
         {
-            string label = string.IsNullOrWhiteSpace(d.EventName) ? StringTable.edm() : d.EventName.Trim();
+            string label = string.IsNullOrWhiteSpace(dtc.EventName) ? StringTable.edm() : dtc.EventName.Trim();
 
-            if (string.IsNullOrWhiteSpace(d.EventName))
+            if (string.IsNullOrWhiteSpace(dtc.EventName))
             {
-                b.AddError(StringTable.elc(), StringTable.eld());
+                builder.AddError(StringTable.elc(), StringTable.eld());
             }
-            else if (!ConfigNaming.IsValidIdentifier(d.EventName.Trim()))
+            else if (!ConfigNaming.IsValidIdentifier(dtc.EventName.Trim()))
             {
-                b.AddWarning(StringTable.elc(), StringTable.edp() + label + StringTable.edq());
+                builder.AddWarning(StringTable.elc(), StringTable.edp() + label + StringTable.edq());
             }
 
             if (!seenNames.Add(label))
             {
-                b.AddError(StringTable.elc(), StringTable.ele() + label + StringTable.dsh());
+                builder.AddError(StringTable.elc(), StringTable.ele() + label + StringTable.dsh());
             }
 
             // Two distinct names can map to the same identifier, so generated enumerators are
             // checked separately and ordinally.
-            string enumerator = ConfigNaming.ToIdentifierName(d.EventName);
+            string enumerator = ConfigNaming.ToIdentifierName(dtc.EventName);
 
             if (!seenEnumerators.Add(enumerator))
             {
-                b.AddError(StringTable.elc(), $"{StringTable.elf()}{label}{StringTable.elg()}{enumerator}{StringTable.dsh()}");
+                builder.AddError(StringTable.elc(), $"{StringTable.elf()}{label}{StringTable.elg()}{enumerator}{StringTable.dsh()}");
             }
 
             // Range, zero and duplicate checks run only on a code that parsed; an unparsable code
             // adds just the parse error.
-            if (!HexParse.TryParseHex(d.Dtc, out uint dtcValue))
+            if (!HexParse.TryParseHex(dtc.Dtc, out uint dtcValue))
             {
-                b.AddError(StringTable.elh(), StringTable.elf() + label + StringTable.eli() + d.Dtc + StringTable.dsh());
+                builder.AddError(StringTable.elh(), StringTable.elf() + label + StringTable.eli() + dtc.Dtc + StringTable.dsh());
             }
             else
             {
@@ -74,81 +74,81 @@ public sealed class DemConfigValidator
                 // while 0xFFFFFF passes.
                 if (dtcValue > MaxDtcCode)
                 {
-                    b.AddError(StringTable.elh(), StringTable.elf() + label + StringTable.elj() + dtcValue.ToString(StringTable.elk()) + StringTable.ell());
+                    builder.AddError(StringTable.elh(), StringTable.elf() + label + StringTable.elj() + dtcValue.ToString(StringTable.elk()) + StringTable.ell());
                 }
 
                 if (dtcValue == 0)
                 {
-                    b.AddWarning(StringTable.elh(), StringTable.elf() + label + StringTable.elm());
+                    builder.AddWarning(StringTable.elh(), StringTable.elf() + label + StringTable.elm());
                 }
 
                 // Duplicates compare parsed values, so differently written forms of the same
                 // number still collide.
                 if (!seenDtcs.Add(dtcValue))
                 {
-                    b.AddError(StringTable.elh(), $"{StringTable.eln()}{dtcValue.ToString(StringTable.elo())}{StringTable.elp()}{label}{StringTable.dsh()}");
+                    builder.AddError(StringTable.elh(), $"{StringTable.eln()}{dtcValue.ToString(StringTable.elo())}{StringTable.elp()}{label}{StringTable.dsh()}");
                 }
             }
 
-            if (d.AgingThreshold < 0)
+            if (dtc.AgingThreshold < 0)
             {
-                b.AddError(StringTable.elq(), StringTable.elf() + label + StringTable.elr());
+                builder.AddError(StringTable.elq(), StringTable.elf() + label + StringTable.elr());
             }
 
-            if (d.DebounceThreshold <= 0)
+            if (dtc.DebounceThreshold <= 0)
             {
-                b.AddError(StringTable.els(), StringTable.elf() + label + StringTable.elt());
+                builder.AddError(StringTable.els(), StringTable.elf() + label + StringTable.elt());
             }
 
-            if (d.ConfirmationThreshold <= 0)
+            if (dtc.ConfirmationThreshold <= 0)
             {
-                b.AddError(StringTable.elu(), StringTable.elf() + label + StringTable.elv());
+                builder.AddError(StringTable.elu(), StringTable.elf() + label + StringTable.elv());
             }
 
             // Block ids must fit in 16 bits: 0 through 65535.
-            if (d.NvMBlockId is < 0 or > 0xFFFF)
+            if (dtc.NvMBlockId is < 0 or > 0xFFFF)
             {
-                b.AddError(StringTable.elw(), StringTable.elf() + label + StringTable.elx());
+                builder.AddError(StringTable.elw(), StringTable.elf() + label + StringTable.elx());
             }
         }
 
-        if (r.PrimaryMemorySize <= 0)
+        if (config.PrimaryMemorySize <= 0)
         {
-            b.AddError(StringTable.ely(), StringTable.elz());
+            builder.AddError(StringTable.ely(), StringTable.elz());
         }
-        else if (r.Dtcs.Count > r.PrimaryMemorySize)
+        else if (config.Dtcs.Count > config.PrimaryMemorySize)
         {
-            b.AddWarning(StringTable.ely(), $"{r.Dtcs.Count}{StringTable.ema()}{r.PrimaryMemorySize}{StringTable.emb()}");
-        }
-
-        if (r is { AgingEnabled: true, DefaultAgingCycles: <= 0 })
-        {
-            b.AddError(StringTable.emc(), StringTable.emd());
+            builder.AddWarning(StringTable.ely(), $"{config.Dtcs.Count}{StringTable.ema()}{config.PrimaryMemorySize}{StringTable.emb()}");
         }
 
-        Validate(StringTable.eme(), r.FreezeFrameEnabled, r.FreezeFrameDids, b);
-        Validate(StringTable.emf(), r.SnapshotEnabled, r.SnapshotDids, b);
+        if (config is { AgingEnabled: true, DefaultAgingCycles: <= 0 })
+        {
+            builder.AddError(StringTable.emc(), StringTable.emd());
+        }
+
+        ValidateDidList(StringTable.eme(), config.FreezeFrameEnabled, config.FreezeFrameDids, builder);
+        ValidateDidList(StringTable.emf(), config.SnapshotEnabled, config.SnapshotDids, builder);
 
         // A per-event freeze-frame request is ignored while the global switch is off, so this is
         // flagged rather than failed.
-        if (r.Dtcs.Any(d => d.FreezeFrameEnabled) && !r.FreezeFrameEnabled)
+        if (config.Dtcs.Any(d => d.FreezeFrameEnabled) && !config.FreezeFrameEnabled)
         {
-            b.AddWarning(StringTable.emg(), StringTable.emh());
+            builder.AddWarning(StringTable.emg(), StringTable.emh());
         }
 
-        if (r.Dtcs.Any(d => d.SnapshotEnabled) && !r.SnapshotEnabled)
+        if (config.Dtcs.Any(d => d.SnapshotEnabled) && !config.SnapshotEnabled)
         {
-            b.AddWarning(StringTable.emi(), StringTable.emj());
+            builder.AddWarning(StringTable.emi(), StringTable.emj());
         }
 
-        return b.Build();
+        return builder.Build();
     }
 
     /// <summary>
     /// Checks one identifier list only when its feature is enabled; a parse error ends the check so
     /// range checks never see a partial list.
     /// </summary>
-    private static void Validate(string category, bool enabled, string rawList, ConfigValidationBuilder b)
+    private static void ValidateDidList(string category, bool enabled, string rawList, ConfigValidationBuilder builder)
     {
         if (!enabled)
         {
@@ -158,20 +158,20 @@ public sealed class DemConfigValidator
         IReadOnlyList<uint> dids = HexParse.ParseHexList(rawList, out string? error);
         if (error is not null)
         {
-            b.AddError(category, error);
+            builder.AddError(category, error);
             return;
         }
 
         if (dids.Count == 0)
         {
-            b.AddWarning(category, category + StringTable.emk());
+            builder.AddWarning(category, category + StringTable.emk());
         }
 
         // Each identifier above 0xFFFF is reported on its own, so a list with two oversized
         // entries gives two errors.
         foreach (uint id in dids.Where(v => v > 0xFFFF))
         {
-            b.AddError(category, $"{StringTable.eml()}{id.ToString(StringTable.elk())}{StringTable.emm()}");
+            builder.AddError(category, $"{StringTable.eml()}{id.ToString(StringTable.elk())}{StringTable.emm()}");
         }
     }
 }

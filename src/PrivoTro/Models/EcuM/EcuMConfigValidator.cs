@@ -85,10 +85,9 @@ public sealed class EcuMConfigValidator
                 builder.AddHint(C.ValidateEcuMWakeupValidation, '\'' + display + "' requests validation, but run-state validation is disabled.");
             }
 
-            int timeout = source.ValidationTimeoutMs;
             // The timeout must fit 0..65_535, the range of an unsigned 16-bit value; e.g. 70_000
             // is an error.
-            if (timeout is < 0 or > 65_535)
+            if (source.ValidationTimeoutMs is < 0 or > 65_535)
             {
                 builder.AddError(C.ValidateEcuMWakeupTimeout, '\'' + display + C.ValidateEcuMWakeupTimeoutMsg);
             }

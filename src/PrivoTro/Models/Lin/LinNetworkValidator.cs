@@ -162,8 +162,7 @@ public sealed class LinNetworkValidator
             {
                 builder.AddError(C.ValidateLinFrameId, $"Frame '{display}' frame id 0x{frame.FrameId:X2} is already used by another frame.");
             }
-            int length = frame.LengthBytes;
-            if (length is < 1 or > 8)
+            if (frame.LengthBytes is < 1 or > 8)
             {
                 builder.AddError(C.ValidateLinFrameLength, $"Frame '{display}' length {frame.LengthBytes} is outside 1..8 bytes.");
             }
@@ -200,8 +199,7 @@ public sealed class LinNetworkValidator
                 builder.AddError(C.ValidateLinSignal, '\'' + display + C.ValidateLinFrameDuplicateSuffix);
             }
 
-            int size = signal.SizeBits;
-            if (size is < 1 or > 64)
+            if (signal.SizeBits is < 1 or > 64)
             {
                 builder.AddError(C.ValidateLinSignalSize, $"Signal '{display}' size {signal.SizeBits} is outside 1..64 bits.");
             }
