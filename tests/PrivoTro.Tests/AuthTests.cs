@@ -68,14 +68,14 @@ public sealed class AuthTests(AuthServerFixture server) : IClassFixture<AuthServ
         Assert.NotEmpty(refused.Message);
         Assert.Empty(configuration.Current.Auth.CachedUsers);
         Assert.Empty(configuration.Current.Auth.UserSessionToken);
-        Assert.Equal(0, session.GetRegistrationLockSecondsPending());
+        Assert.Equal(0, session.GetVerifyLockSecondsRemaining());
 
         for (var attempt = 2; attempt <= 5; attempt++)
         {
             await session.VerifyAndCheckAccessAsync("Ann Example", email, "Example Co", wrongCode);
         }
 
-        Assert.InRange(session.GetRegistrationLockSecondsPending(), 1, 60);
+        Assert.InRange(session.GetVerifyLockSecondsRemaining(), 1, 60);
         Assert.False((await session.VerifyAndCheckAccessAsync("Ann Example", email, "Example Co", code)).Success);
     }
 

@@ -91,7 +91,7 @@ return true;
         }
 
         /// <summary>
-        /// Determines whether this instance equals the specified valor.
+        /// Determines whether this instance equals the specified value.
         /// @param {AuthPanelColors} other `AuthPanelColors` The other.
         /// @return `true` if the operation succeeds; otherwise `false`.
         /// </summary>

@@ -7,8 +7,8 @@ public static class CustomSoftwareAttachmentValidator
     /// <summary>
     /// 10 * 1024 * 1024 = 10,485,760 bytes. A file of exactly this size is allowed.
     /// </summary>
-    private const long MaxBytesPerAttachment = 10 * 1024 * 1024;
-    private const int MaxFiles = 5;
+    private const long MaxBytesPerAttachment = CustomSoftwareRequestLimits.MaxAttachmentSizeBytes;
+    private const int MaxFiles = CustomSoftwareRequestLimits.MaxAttachmentCount;
 
     /// <summary>
     /// Checks the raw size, for example a file's length before it is encoded.

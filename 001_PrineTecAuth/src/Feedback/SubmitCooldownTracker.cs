@@ -9,7 +9,7 @@ public static class SubmitCooldownTracker
     /// Each scope has its own timestamp, so sending feedback does not block a custom software
     /// request.
     /// </summary>
-    private const int CooldownSeconds = 60;
+    private const int CooldownSeconds = FeedbackDefaults.SubmitCooldownSeconds;
 
     private static DateTime? _feedbackSubmitUtc;
     private static DateTime? _customSoftwareSubmitUtc;
@@ -22,7 +22,7 @@ public static class SubmitCooldownTracker
         {
             SubmitCooldownScope.Feedback => _feedbackSubmitUtc,
             SubmitCooldownScope.CustomSoftwareRequest => _customSoftwareSubmitUtc,
-            _ => (DateTime?)null
+            _ => null
         };
 
         if (last is null)

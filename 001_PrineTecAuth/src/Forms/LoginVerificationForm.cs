@@ -6,7 +6,7 @@ using PrineTec.Auth.Utilities;
 namespace PrineTec.Auth.Forms;
 
 /// <summary>
-/// Wspólne okno rejestracji/logowania używane przez WinForms i WPF.
+/// Shared registration/sign-in window used by WinForms and WPF.
 /// </summary>
 public class LoginVerificationForm : Form
 {
@@ -17,13 +17,13 @@ public class LoginVerificationForm : Form
     private int _cooldownRemaining;
     private bool _statusLocked;
     private string _statusMessage = PrineTecAuthStrings.AuthFormHintInitial;
-    // Pamiętamy czy ostatnia próba wysłania kodu zwróciła AlreadyRegistered jako reason.
-    // Nie polegamy na tekście komunikatu – ten jest lokalizowany i może się zmieniać.
+    // Whether the last attempt to send a code returned AlreadyRegistered as its reason.
+    // The message text is not relied on, because it is localized and may change.
     private bool _lastSendAlreadyRegistered;
 
-    // Czy formularz wypełniono danymi profilu znalezionego w cache (prefill)?
-    // Gdy tak, przy weryfikacji pomijamy lokalne sprawdzenie emaila względem cache –
-    // decyzję zostawiamy serwerowi.
+    // Whether the form was filled with the data of a profile found in the cache (prefill).
+    // If so, verification skips the local check of the e-mail against the cache and leaves the
+    // decision to the server.
     private bool _profilePrefilledFromCache;
 
     private TableLayoutPanel layoutRoot = null!;
@@ -50,8 +50,8 @@ public class LoginVerificationForm : Form
     private System.Windows.Forms.Timer cooldownTimer = null!;
     private IContainer components = null!;
 
-    /// <param name="auth">Usługa sesji używana do wysyłania i weryfikowania kodów.</param>
-    /// <param name="theme">Implementacja kolorów i stylów przycisków (WinForms lub WPF).</param>
+    /// <param name="auth">Session service used to send and verify codes.</param>
+    /// <param name="theme">Implementation of the colours and button styles (WinForms or WPF).</param>
     public LoginVerificationForm(AuthSessionService auth, IAuthDialogTheme theme)
     {
         _auth = auth;
@@ -60,28 +60,28 @@ public class LoginVerificationForm : Form
         InitializeEvents();
     }
 
-    /// <summary>Zweryfikowany profil użytkownika. Null jeśli weryfikacja nie powiodła się lub formularz zamknięto.</summary>
+    /// <summary>The verified user profile. Null if verification failed or the form was closed.</summary>
     public AuthUser? VerifiedUser { get; private set; }
 
-    /// <summary>True gdy użytkownik kliknął przycisk wyboru profilu z lokalnego cache.</summary>
+    /// <summary>True when the user clicked the button to pick a profile from the local cache.</summary>
     public bool UserSelectionRequested { get; private set; }
 
-    /// <summary>True gdy użytkownik zamknął okno logowania bez pełnego dostępu.</summary>
+    /// <summary>True when the user closed the sign-in window without full access.</summary>
     public bool ExitApplicationRequested { get; private set; }
 
     /// <summary>
-    /// Po pokazaniu okna synchronizuje skalę z czcionką, stosuje motyw
-    /// i odświeża przyciski oraz komunikat statusu.
+    /// Once the window is shown, syncs the scale with the font, applies the theme
+    /// and refreshes the buttons and the status message.
     /// </summary>
     protected override void OnShown(EventArgs e)
     {
-        // Runs first so the Px values below use the scale of the form's current font.
+        // Runs first so the UiSpacing.Scale values below use the scale of the form's current font.
         UiSpacing.UseScaleFont(this.Font);
         base.OnShown(e);
         _theme.Apply(this);
         // Gives the status area a minimum height at the current scale even when the percentage row
         // is squeezed.
-        pnlStatus.MinimumSize = new Size(0, UiSpacing.S(120));
+        pnlStatus.MinimumSize = new Size(0, UiSpacing.Scale(120));
         ApplyTheme();
         StyleActionButton(btnVerify, accent: true);
         StyleActionButton(btnSendCode, accent: false);
@@ -95,8 +95,8 @@ public class LoginVerificationForm : Form
         // Counters live in the service, so a cooldown started in an earlier instance of this
         // dialog continues here.
         _cooldownRemaining = _auth.GetCooldownSecondsRemaining();
-        var lockSecondsPending = _auth.GetRegistrationLockSecondsPending();
-        if (_cooldownRemaining > 0 || lockSecondsPending > 0)
+        var verifyLockSeconds = _auth.GetVerifyLockSecondsRemaining();
+        if (_cooldownRemaining > 0 || verifyLockSeconds > 0)
         {
             if (_cooldownRemaining > 0)
             {
@@ -183,8 +183,7 @@ public class LoginVerificationForm : Form
         // Buttons alternate with stretching spacer columns. Four buttons give 4 * 2 - 1 = 7
         // columns: buttons sit at 0, 2, 4 and 6, and the three 100% spacers share the leftover
         // width evenly. With one button there would be a single column and no spacer.
-        var columnCount = visibleButtons.Count * 2 - 1;
-        buttonLayout.ColumnCount = columnCount;
+        buttonLayout.ColumnCount = visibleButtons.Count * 2 - 1;
 
         var columnIndex = 0;
         for (var i = 0; i < visibleButtons.Count; i++)
@@ -350,7 +349,7 @@ public class LoginVerificationForm : Form
         RefreshDynamicText();
         // While either counter runs, the send button stays disabled here; CooldownTimer_Tick
         // enables it again once both reach zero.
-        if (_auth.GetCooldownSecondsRemaining() > 0 || _auth.GetRegistrationLockSecondsPending() > 0)
+        if (_auth.GetCooldownSecondsRemaining() > 0 || _auth.GetVerifyLockSecondsRemaining() > 0)
         {
             cooldownTimer.Start();
             return;
@@ -366,24 +365,19 @@ public class LoginVerificationForm : Form
         if (!ValidateRegistrationProfile(showErrors: true) | !ValidateCode(showErrors: true))
             return;
 
-        // Nowy użytkownik = serwer zwrócił AlreadyRegistered w ostatnim SendCode.
-        // Ten flaga jest autorytatywnym sygnałem z serwera, nie tekstem komunikatu.
-        var serverSaysNewUser = _lastSendAlreadyRegistered;
-
-        // Pre-check: tryb LOGINU z email niepasującym do cache = ewidentne nadużycie.
-        // Sprawdzamy TYLKO gdy spełnione wszystkie 3 warunki:
-        //  - user nie był nowo zarejestrowany (serwerowy SendCode nie powiedział AlreadyRegistered),
-        //  - pola NIE były prefillowane z cache (user nie dostał danych w polach),
-        //  - cache ma userów, ale żaden nie ma tego emaila.
-        // W pozostałych przypadkach decyzję zostawiamy serwerowi.
+        // Pre-check: sign-in with an e-mail that matches no cached user is treated as misuse.
+        // The local check runs ONLY when all three conditions hold:
+        //  - the last SendCode did not report AlreadyRegistered (the server's flag, not the message text),
+        //  - the fields were NOT prefilled from the cache,
+        //  - the cache has users, but none of them has this e-mail.
+        // In every other case the server decides.
         var emailTrimmed = txtEmail.Text.Trim();
-        var cache = _auth.CachedUsers;
+        var cachedUsers = _auth.CachedUsers;
         var cachedUserForEmail = _auth.TryFindCachedUser(emailTrimmed);
-        // The local email check runs only when all of these hold; otherwise the server decides.
-        if (!serverSaysNewUser &&
+        if (!_lastSendAlreadyRegistered &&
             !_profilePrefilledFromCache &&
             cachedUserForEmail is null &&
-            !AuthUserValidator.TryValidatePresence(cache, emailTrimmed, out var emailMismatchMessage))
+            !AuthUserValidator.TryValidatePresence(cachedUsers, emailTrimmed, out var emailMismatchMessage))
         {
             FailField(txtEmail, emailMismatchMessage, showErrors: true, e: null);
             return;
@@ -416,12 +410,12 @@ public class LoginVerificationForm : Form
     private void CooldownTimer_Tick(object? sender, EventArgs e)
     {
         _cooldownRemaining = _auth.GetCooldownSecondsRemaining();
-        var pendingSeconds = _auth.GetRegistrationLockSecondsPending();
+        var verifyLockSeconds = _auth.GetVerifyLockSecondsRemaining();
         RefreshDynamicText();
 
-        if (_cooldownRemaining > 0 || pendingSeconds > 0)
+        if (_cooldownRemaining > 0 || verifyLockSeconds > 0)
         {
-            // Aktualizacja liczników nie powinna nadpisywać komunikatu o blokadzie.
+            // Updating the counters should not overwrite the lock message.
             if (_cooldownRemaining > 0)
             {
                 // A status that is not locked is simply replaced by the countdown text on every
@@ -480,14 +474,14 @@ public class LoginVerificationForm : Form
         }
 
         _cooldownRemaining = _auth.GetCooldownSecondsRemaining();
-        var pendingSeconds = _auth.GetRegistrationLockSecondsPending();
+        var verifyLockSeconds = _auth.GetVerifyLockSecondsRemaining();
 
         var sendText = _cooldownRemaining <= 0
             ? PrineTecAuthStrings.AuthFormSendCode
             : $"{PrineTecAuthStrings.AuthFormSendCodeRetryIn}{_cooldownRemaining}{PrineTecAuthStrings.AuthFormSecondsSuffix}";
-        var verifyText = pendingSeconds <= 0
+        var verifyText = verifyLockSeconds <= 0
             ? PrineTecAuthStrings.AuthFormVerifyCode
-            : $"{PrineTecAuthStrings.AuthFormVerifyCodeRetryIn}{pendingSeconds}{PrineTecAuthStrings.AuthFormSecondsSuffix}";
+            : $"{PrineTecAuthStrings.AuthFormVerifyCodeRetryIn}{verifyLockSeconds}{PrineTecAuthStrings.AuthFormSecondsSuffix}";
         btnSendCode.Enabled = _cooldownRemaining <= 0;
         // Text is assigned only when it changes, avoiding a relayout of the button row on every
         // one-second tick.
@@ -504,8 +498,8 @@ public class LoginVerificationForm : Form
     }
 
     /// <summary>
-    /// Wypełnia pola formularza danymi z [AuthRegistrationPrefill] (np. z lokalnego cache).
-    /// Nadpisuje imię, email i firmę, czyści kod i komunikaty błędów.
+    /// Fills the form fields with the data from [AuthRegistrationPrefill] (e.g. from the local cache).
+    /// Overwrites the name, e-mail and company, and clears the code and the error messages.
     /// </summary>
     public void ApplyRegistrationPrefill(AuthRegistrationPrefill prefill)
     {
@@ -539,7 +533,7 @@ public class LoginVerificationForm : Form
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 0, 0, 10),
+            Margin = UiSpacing.Scale(0, 0, 0, 10),
             RowCount = 1,
         };
         row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -550,8 +544,8 @@ public class LoginVerificationForm : Form
         {
             AutoSize = true,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 6, 10, 6),
-            MinimumSize = new Size(UiSpacing.S(96), 0),
+            Margin = UiSpacing.Scale(0, 6, 10, 6),
+            MinimumSize = new Size(UiSpacing.Scale(96), 0),
             Text = labelText,
             TextAlign = ContentAlignment.MiddleLeft,
             UseCompatibleTextRendering = true,
@@ -560,7 +554,7 @@ public class LoginVerificationForm : Form
         textBox = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 3, 0, 3),
+            Margin = UiSpacing.Scale(0, 3, 0, 3),
         };
 
         row.Controls.Add(label, 0, 0);
@@ -634,7 +628,7 @@ public class LoginVerificationForm : Form
 
         lblTitle.AutoSize = true;
         lblTitle.Dock = DockStyle.Fill;
-        lblTitle.Margin = UiSpacing.S(0, 0, 0, 12);
+        lblTitle.Margin = UiSpacing.Scale(0, 0, 0, 12);
         lblTitle.Tag = "PrineTec.Auth.h1";
         lblTitle.Text = PrineTecAuthStrings.AuthFormVerifyAccessTitle;
         lblTitle.TextAlign = ContentAlignment.MiddleLeft;
@@ -643,7 +637,7 @@ public class LoginVerificationForm : Form
         pnlStatus.BorderStyle = BorderStyle.FixedSingle;
         pnlStatus.Controls.Add(txtStatus);
         pnlStatus.Dock = DockStyle.Fill;
-        pnlStatus.Margin = UiSpacing.S(0, 6, 0, 20);
+        pnlStatus.Margin = UiSpacing.Scale(0, 6, 0, 20);
         pnlStatus.Padding = UiSpacing.Pad(12);
 
         txtStatus.BorderStyle = BorderStyle.None;

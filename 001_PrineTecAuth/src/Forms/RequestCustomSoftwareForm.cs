@@ -105,7 +105,7 @@ namespace PrineTec.Auth.Forms
         private void SyncHeaderWidth()
         {
             // The 200 floor keeps the header readable when the client area is very narrow.
-            lblHeader.MaximumSize = new Size(System.Math.Max(UiSpacing.S(200), ClientSize.Width - UiSpacing.S(40)), 0);
+            lblHeader.MaximumSize = new Size(System.Math.Max(UiSpacing.Scale(200), ClientSize.Width - UiSpacing.Scale(40)), 0);
         }
 
         private void ConfigureForm()
@@ -162,11 +162,11 @@ namespace PrineTec.Auth.Forms
 
             foreach (var file in openFileDialog.FileNames)
             {
-                // The limit of five is checked before each file, counting files already attached.
+                // The attachment limit is checked before each file, counting files already attached.
                 // Once it is reached, the rest of the selection is dropped with a single notice.
-                if (_attachments.Count >= 5)
+                if (_attachments.Count >= CustomSoftwareRequestLimits.MaxAttachmentCount)
                 {
-                    MessageBox.Show(this, $"You can attach up to {5} files.", "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show(this, $"You can attach up to {CustomSoftwareRequestLimits.MaxAttachmentCount} files.", "Request Custom Software", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
                 }
 
@@ -269,7 +269,7 @@ namespace PrineTec.Auth.Forms
                 UpdateAttachmentsSummary();
                 // The cooldown is recorded before the finally block runs, so SetBusyState(false)
                 // sees the remaining seconds and keeps Submit disabled.
-                ResetSubmitAfterCooldown();
+                StartCooldown();
             }
             catch (System.Exception ex)
             {
@@ -303,7 +303,7 @@ namespace PrineTec.Auth.Forms
             }
         }
 
-        private void ResetSubmitAfterCooldown()
+        private void StartCooldown()
         {
             SubmitCooldownTracker.MarkSubmitted(SubmitCooldownScope.CustomSoftwareRequest);
             // Clearing AcceptButton stops Enter from targeting Submit during the cooldown.
@@ -492,12 +492,12 @@ namespace PrineTec.Auth.Forms
             rowToolName.Controls.Add(lblToolNameCaption, 0, 0);
             rowToolName.Controls.Add(lblToolNameValue, 1, 0);
             rowToolName.Dock = DockStyle.Fill;
-            rowToolName.Margin = UiSpacing.S(0, 0, 0, 6);
+            rowToolName.Margin = UiSpacing.Scale(0, 0, 0, 6);
             rowToolName.RowCount = 1;
             rowToolName.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             lblToolNameCaption.AutoSize = true;
-            lblToolNameCaption.Margin = UiSpacing.S(0, 0, 6, 0);
+            lblToolNameCaption.Margin = UiSpacing.Scale(0, 0, 6, 0);
             lblToolNameCaption.Text = "Tool:";
             lblToolNameCaption.TextAlign = ContentAlignment.MiddleLeft;
             lblToolNameCaption.UseCompatibleTextRendering = true;
@@ -508,7 +508,7 @@ namespace PrineTec.Auth.Forms
 
             lblHeader.AutoSize = true;
             lblHeader.Dock = DockStyle.Fill;
-            lblHeader.Margin = UiSpacing.S(0, 0, 0, 12);
+            lblHeader.Margin = UiSpacing.Scale(0, 0, 0, 12);
             lblHeader.Tag = "muted";
             lblHeader.Text = "Describe the custom software you need and we will get back to you.";
             lblHeader.UseCompatibleTextRendering = true;
@@ -529,13 +529,13 @@ namespace PrineTec.Auth.Forms
             rowAttachments.Controls.Add(lblAttachments, 0, 0);
             rowAttachments.Controls.Add(rowAttachmentActions, 1, 0);
             rowAttachments.Dock = DockStyle.Fill;
-            rowAttachments.Margin = UiSpacing.S(0, 0, 0, 10);
+            rowAttachments.Margin = UiSpacing.Scale(0, 0, 0, 10);
             rowAttachments.RowCount = 1;
             rowAttachments.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             lblAttachments.AutoSize = true;
-            lblAttachments.Margin = UiSpacing.S(0, 6, 10, 6);
-            lblAttachments.MinimumSize = new Size(UiSpacing.S(130), 0);
+            lblAttachments.Margin = UiSpacing.Scale(0, 6, 10, 6);
+            lblAttachments.MinimumSize = new Size(UiSpacing.Scale(130), 0);
             lblAttachments.Text = "Attachments";
             lblAttachments.TextAlign = ContentAlignment.MiddleLeft;
             lblAttachments.UseCompatibleTextRendering = true;
@@ -558,7 +558,7 @@ namespace PrineTec.Auth.Forms
             lblAttachmentsSummary.AutoEllipsis = false;
             lblAttachmentsSummary.AutoSize = true;
             lblAttachmentsSummary.Dock = DockStyle.Fill;
-            lblAttachmentsSummary.Margin = UiSpacing.S(10, 6, 0, 6);
+            lblAttachmentsSummary.Margin = UiSpacing.Scale(10, 6, 0, 6);
             lblAttachmentsSummary.Tag = "muted";
             lblAttachmentsSummary.Text = "No attachment selected.";
             lblAttachmentsSummary.TextAlign = ContentAlignment.MiddleLeft;
@@ -572,7 +572,7 @@ namespace PrineTec.Auth.Forms
             rowButtons.Controls.Add(btnSubmit, 0, 0);
             rowButtons.Controls.Add(btnCancel, 1, 0);
             rowButtons.Dock = DockStyle.Top;
-            rowButtons.Margin = UiSpacing.S(0, 12, 0, 0);
+            rowButtons.Margin = UiSpacing.Scale(0, 12, 0, 0);
             rowButtons.RowCount = 1;
             rowButtons.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
@@ -581,7 +581,7 @@ namespace PrineTec.Auth.Forms
             btnSubmit.Click += OnSubmitClick;
 
             btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Margin = UiSpacing.S(10, 0, 0, 0);
+            btnCancel.Margin = UiSpacing.Scale(10, 0, 0, 0);
             btnCancel.Text = "Cancel";
             btnCancel.UseVisualStyleBackColor = true;
             btnCancel.Click += OnCancelClick;
@@ -625,7 +625,7 @@ namespace PrineTec.Auth.Forms
             textBox = new TextBox
             {
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.S(0, 3, 0, 3)
+                Margin = UiSpacing.Scale(0, 3, 0, 3)
             };
 
             row.Controls.Add(textBox, 1, 0);
@@ -639,7 +639,7 @@ namespace PrineTec.Auth.Forms
             {
                 Dock = DockStyle.Fill,
                 DropDownStyle = ComboBoxStyle.DropDownList,
-                Margin = UiSpacing.S(0, 3, 0, 3)
+                Margin = UiSpacing.Scale(0, 3, 0, 3)
             };
 
             row.Controls.Add(comboBox, 1, 0);
@@ -650,17 +650,17 @@ namespace PrineTec.Auth.Forms
         {
             // The multiline row aligns its label to the top and fills its cell. That cell is the
             // one 100% row of contentLayout, so the description box takes the spare height.
-            var row = CreateRow(out label, text, top: true);
+            var row = CreateRow(out label, text, topAligned: true);
             row.Dock = DockStyle.Fill;
-            row.Margin = UiSpacing.S(0, 0, 0, 8);
+            row.Margin = UiSpacing.Scale(0, 0, 0, 8);
 
             textBox = new TextBox
             {
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.S(0, 3, 0, 3),
+                Margin = UiSpacing.Scale(0, 3, 0, 3),
                 Multiline = true,
                 ScrollBars = ScrollBars.Vertical,
-                MinimumSize = new Size(0, UiSpacing.S(88))
+                MinimumSize = new Size(0, UiSpacing.Scale(88))
             };
 
             row.Controls.Add(textBox, 1, 0);
@@ -671,7 +671,7 @@ namespace PrineTec.Auth.Forms
         /// Builds a two-column row: an auto-sized label column and a 100% input column. The 130
         /// minimum label width lines up the inputs of all rows.
         /// </summary>
-        private static TableLayoutPanel CreateRow(out Label label, string text, bool top = false)
+        private static TableLayoutPanel CreateRow(out Label label, string text, bool topAligned = false)
         {
             var row = new TableLayoutPanel
             {
@@ -679,7 +679,7 @@ namespace PrineTec.Auth.Forms
                 AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 ColumnCount = 2,
                 Dock = DockStyle.Fill,
-                Margin = UiSpacing.S(0, 0, 0, 8),
+                Margin = UiSpacing.Scale(0, 0, 0, 8),
                 RowCount = 1
             };
             row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -689,10 +689,10 @@ namespace PrineTec.Auth.Forms
             label = new Label
             {
                 AutoSize = true,
-                Margin = top ? UiSpacing.S(0, 8, 10, 6) : UiSpacing.S(0, 6, 10, 6),
-                MinimumSize = new Size(UiSpacing.S(130), 0),
+                Margin = topAligned ? UiSpacing.Scale(0, 8, 10, 6) : UiSpacing.Scale(0, 6, 10, 6),
+                MinimumSize = new Size(UiSpacing.Scale(130), 0),
                 Text = text,
-                TextAlign = top ? ContentAlignment.TopLeft : ContentAlignment.MiddleLeft,
+                TextAlign = topAligned ? ContentAlignment.TopLeft : ContentAlignment.MiddleLeft,
                 UseCompatibleTextRendering = true
             };
 

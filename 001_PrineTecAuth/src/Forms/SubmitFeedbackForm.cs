@@ -51,7 +51,7 @@ public class SubmitFeedbackForm : Form
         _theme = theme;
         _logger = logger;
         InitializeComponent();
-        WireEvents();
+        PopulateFields();
         RestoreCooldownState();
     }
 
@@ -62,29 +62,29 @@ public class SubmitFeedbackForm : Form
         UiSpacing.UseScaleFont(Font);
         base.OnShown(e);
         _theme.Apply(this);
-        StyleInputs(cboIssue);
-        UpdateMessageLabelWidth();
+        StyleCombo(cboIssue);
+        UpdateAppreciationLabelWidth();
         _theme.Apply(btnSubmit, primary: true);
         _theme.Apply(btnCancel, primary: false);
     }
 
-    private static void StyleInputs(ComboBox combo)
+    private static void StyleCombo(ComboBox combo)
     {
         combo.BackColor = Color.White;
         combo.ForeColor = Color.FromArgb(24, 28, 36);
     }
 
-    private void UpdateMessageLabelWidth()
+    private void UpdateAppreciationLabelWidth()
     {
         // Wraps the appreciation text at the client width minus margins, but never narrower than
         // 200 scaled units.
         var wrappingWidth = Math.Max(
-            UiSpacing.S(200),
-            ClientSize.Width - UiSpacing.S(40));
+            UiSpacing.Scale(200),
+            ClientSize.Width - UiSpacing.Scale(40));
         lblAppreciation.MaximumSize = new Size(wrappingWidth, 0);
     }
 
-    private void WireEvents()
+    private void PopulateFields()
     {
         var toolIdentity = _configuration.GetIdentity();
         lblToolNameValue.Text = toolIdentity.ToolName;
@@ -347,12 +347,12 @@ public class SubmitFeedbackForm : Form
         rowToolName.Controls.Add(lblToolNameCaption, 0, 0);
         rowToolName.Controls.Add(lblToolNameValue, 1, 0);
         rowToolName.Dock = DockStyle.Fill;
-        rowToolName.Margin = UiSpacing.S(0, 0, 0, 6);
+        rowToolName.Margin = UiSpacing.Scale(0, 0, 0, 6);
         rowToolName.RowCount = 1;
         rowToolName.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
         lblToolNameCaption.AutoSize = true;
-        lblToolNameCaption.Margin = UiSpacing.S(0, 0, 6, 0);
+        lblToolNameCaption.Margin = UiSpacing.Scale(0, 0, 6, 0);
         lblToolNameCaption.Text = Strings.ToolNameLabel;
         lblToolNameCaption.TextAlign = ContentAlignment.MiddleLeft;
         lblToolNameCaption.UseCompatibleTextRendering = true;
@@ -363,7 +363,7 @@ public class SubmitFeedbackForm : Form
 
         lblAppreciation.AutoSize = true;
         lblAppreciation.Dock = DockStyle.Fill;
-        lblAppreciation.Margin = UiSpacing.S(0, 0, 0, 12);
+        lblAppreciation.Margin = UiSpacing.Scale(0, 0, 0, 12);
         lblAppreciation.Tag = Strings.AppreciationTag;
         lblAppreciation.Text = Strings.AppreciationText;
         lblAppreciation.UseCompatibleTextRendering = true;
@@ -380,7 +380,7 @@ public class SubmitFeedbackForm : Form
         rowButtons.Controls.Add(btnSubmit, 0, 0);
         rowButtons.Controls.Add(btnCancel, 1, 0);
         rowButtons.Dock = DockStyle.Fill;
-        rowButtons.Margin = UiSpacing.S(0, 4, 0, 0);
+        rowButtons.Margin = UiSpacing.Scale(0, 4, 0, 0);
         rowButtons.RowCount = 1;
         rowButtons.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
@@ -389,7 +389,7 @@ public class SubmitFeedbackForm : Form
         btnSubmit.Click += OnSubmitClick;
 
         btnCancel.DialogResult = DialogResult.Cancel;
-        btnCancel.Margin = UiSpacing.S(10, 0, 0, 0);
+        btnCancel.Margin = UiSpacing.Scale(10, 0, 0, 0);
         btnCancel.Text = Strings.CancelButtonText;
         btnCancel.UseVisualStyleBackColor = true;
         btnCancel.Click += OnCancelClick;
@@ -425,7 +425,7 @@ public class SubmitFeedbackForm : Form
         textBox = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 3, 0, 3)
+            Margin = UiSpacing.Scale(0, 3, 0, 3)
         };
         row.Controls.Add(textBox, 1, 0);
         return row;
@@ -438,7 +438,7 @@ public class SubmitFeedbackForm : Form
         {
             Dock = DockStyle.Fill,
             DropDownStyle = ComboBoxStyle.DropDownList,
-            Margin = UiSpacing.S(0, 3, 0, 3)
+            Margin = UiSpacing.Scale(0, 3, 0, 3)
         };
         row.Controls.Add(comboBox, 1, 0);
         return row;
@@ -448,16 +448,15 @@ public class SubmitFeedbackForm : Form
     {
         var row = CreateLabelRow(out label, caption, true);
         row.Dock = DockStyle.Fill;
-        row.Margin = UiSpacing.S(0, 0, 0, 8);
-        var multiline = new TextBox
+        row.Margin = UiSpacing.Scale(0, 0, 0, 8);
+        textBox = new TextBox
         {
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 3, 0, 3),
-            MinimumSize = new Size(0, UiSpacing.S(88))
+            Margin = UiSpacing.Scale(0, 3, 0, 3),
+            MinimumSize = new Size(0, UiSpacing.Scale(88)),
+            Multiline = true,
+            ScrollBars = ScrollBars.Vertical
         };
-        multiline.Multiline = true;
-        multiline.ScrollBars = ScrollBars.Vertical;
-        textBox = multiline;
         row.Controls.Add(textBox, 1, 0);
         return row;
     }
@@ -474,7 +473,7 @@ public class SubmitFeedbackForm : Form
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Dock = DockStyle.Fill,
-            Margin = UiSpacing.S(0, 0, 0, 8),
+            Margin = UiSpacing.Scale(0, 0, 0, 8),
             RowCount = 1
         };
         row.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -483,8 +482,8 @@ public class SubmitFeedbackForm : Form
         label = new Label
         {
             AutoSize = true,
-            Margin = topAligned ? UiSpacing.S(0, 8, 10, 6) : UiSpacing.S(0, 6, 10, 6),
-            MinimumSize = new Size(UiSpacing.S(130), 0),
+            Margin = topAligned ? UiSpacing.Scale(0, 8, 10, 6) : UiSpacing.Scale(0, 6, 10, 6),
+            MinimumSize = new Size(UiSpacing.Scale(130), 0),
             Text = caption,
             TextAlign = topAligned ? ContentAlignment.TopLeft : ContentAlignment.MiddleLeft,
             UseCompatibleTextRendering = true

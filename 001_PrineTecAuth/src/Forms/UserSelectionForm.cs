@@ -16,7 +16,7 @@ public class UserSelectionForm : Form
     private TableLayoutPanel layoutRoot;
     private Label lblTitle;
     private ListBox lstUsers;
-    private Panel pnlStatus;
+    private Panel pnlHint;
     private Label lblHint;
     private TableLayoutPanel layoutButtons;
     private Button btnLogin;
@@ -41,12 +41,12 @@ public class UserSelectionForm : Form
 
     protected override void OnShown(EventArgs e)
     {
-        // The font scale is updated before any UiSpacing.S call, so the list's minimum height is
+        // The font scale is updated before any UiSpacing.Scale call, so the list's minimum height is
         // scaled with the current font.
         UiSpacing.UseScaleFont(Font);
         base.OnShown(e);
         _theme.Apply(this);
-        lstUsers.MinimumSize = new Size(0, UiSpacing.S(160));
+        lstUsers.MinimumSize = new Size(0, UiSpacing.Scale(160));
         ApplySolidListBoxStyle();
         ApplyThemeColors();
         ApplyThemedButton(btnLogin, true);
@@ -92,7 +92,7 @@ public class UserSelectionForm : Form
     private void ApplyThemeColors()
     {
         AuthPanelColors colors = _theme.GetPanelColors();
-        pnlStatus.BackColor = colors.Background;
+        pnlHint.BackColor = colors.Background;
         lblHint.BackColor = colors.Background;
         lblHint.ForeColor = colors.Foreground;
     }
@@ -145,8 +145,7 @@ public class UserSelectionForm : Form
     {
         // The highlighted user, if any, is passed on as the prefill Id for the registration
         // dialog; it is null when the list is empty.
-        AuthUser? selected = lstUsers.SelectedItem as AuthUser;
-        VerificationPrefillUserId = selected?.Id;
+        VerificationPrefillUserId = (lstUsers.SelectedItem as AuthUser)?.Id;
         CreateNewUserRequested = true;
         VerificationFormRequested = true;
         // Retry together with VerificationFormRequested keeps OnFormClosing from marking this as
@@ -277,7 +276,7 @@ public class UserSelectionForm : Form
         layoutRoot = new TableLayoutPanel();
         lblTitle = new Label();
         lstUsers = new ListBox();
-        pnlStatus = new Panel();
+        pnlHint = new Panel();
         lblHint = new Label();
         layoutButtons = new TableLayoutPanel();
         btnLogin = new Button();
@@ -285,7 +284,7 @@ public class UserSelectionForm : Form
         btnDeleteUser = new Button();
         btnClose = new Button();
         layoutRoot.SuspendLayout();
-        pnlStatus.SuspendLayout();
+        pnlHint.SuspendLayout();
         layoutButtons.SuspendLayout();
         SuspendLayout();
         // 
@@ -309,7 +308,7 @@ public class UserSelectionForm : Form
         layoutRoot.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
         layoutRoot.Controls.Add(lblTitle, 0, 0);
         layoutRoot.Controls.Add(lstUsers, 0, 1);
-        layoutRoot.Controls.Add(pnlStatus, 0, 2);
+        layoutRoot.Controls.Add(pnlHint, 0, 2);
         layoutRoot.Controls.Add(layoutButtons, 0, 3);
         layoutRoot.Dock = DockStyle.Fill;
         layoutRoot.Padding = UiSpacing.Pad(20);
@@ -323,7 +322,7 @@ public class UserSelectionForm : Form
         // 
         lblTitle.AutoSize = true;
         lblTitle.Dock = DockStyle.Fill;
-        lblTitle.Margin = UiSpacing.S(0, 0, 0, 12);
+        lblTitle.Margin = UiSpacing.Scale(0, 0, 0, 12);
         lblTitle.Tag = AuthStrings.Tags.Title;
         lblTitle.Text = AuthStrings.Labels.SelectUserTitle;
         lblTitle.TextAlign = ContentAlignment.MiddleLeft;
@@ -334,17 +333,17 @@ public class UserSelectionForm : Form
         lstUsers.Dock = DockStyle.Fill;
         lstUsers.FormattingEnabled = true;
         lstUsers.IntegralHeight = false;
-        lstUsers.Margin = UiSpacing.S(0, 0, 0, 10);
+        lstUsers.Margin = UiSpacing.Scale(0, 0, 0, 10);
         // 
-        // pnlStatus
+        // pnlHint
         // 
-        pnlStatus.AutoSize = true;
-        pnlStatus.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-        pnlStatus.BorderStyle = BorderStyle.FixedSingle;
-        pnlStatus.Controls.Add(lblHint);
-        pnlStatus.Dock = DockStyle.Fill;
-        pnlStatus.Margin = UiSpacing.S(0, 0, 0, 18);
-        pnlStatus.Padding = UiSpacing.S(12, 10, 12, 10);
+        pnlHint.AutoSize = true;
+        pnlHint.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        pnlHint.BorderStyle = BorderStyle.FixedSingle;
+        pnlHint.Controls.Add(lblHint);
+        pnlHint.Dock = DockStyle.Fill;
+        pnlHint.Margin = UiSpacing.Scale(0, 0, 0, 18);
+        pnlHint.Padding = UiSpacing.Scale(12, 10, 12, 10);
         // 
         // lblHint
         // 
@@ -382,7 +381,7 @@ public class UserSelectionForm : Form
         // 
         // btnLogin
         // 
-        btnLogin.Margin = UiSpacing.S(10, 0, 0, 0);
+        btnLogin.Margin = UiSpacing.Scale(10, 0, 0, 0);
         btnLogin.Text = AuthStrings.Buttons.Login;
         btnLogin.UseVisualStyleBackColor = true;
         btnLogin.Click += btnLogin_Click;
@@ -395,7 +394,7 @@ public class UserSelectionForm : Form
         // 
         // btnClose
         // 
-        btnClose.Margin = UiSpacing.S(10, 0, 0, 0);
+        btnClose.Margin = UiSpacing.Scale(10, 0, 0, 0);
         btnClose.Text = AuthStrings.Buttons.Close;
         btnClose.UseVisualStyleBackColor = true;
         btnClose.Click += btnClose_Click;
@@ -407,8 +406,8 @@ public class UserSelectionForm : Form
         CancelButton = btnClose;
         layoutRoot.ResumeLayout(false);
         layoutRoot.PerformLayout();
-        pnlStatus.ResumeLayout(false);
-        pnlStatus.PerformLayout();
+        pnlHint.ResumeLayout(false);
+        pnlHint.PerformLayout();
         layoutButtons.ResumeLayout(false);
         layoutButtons.PerformLayout();
         ResumeLayout(false);

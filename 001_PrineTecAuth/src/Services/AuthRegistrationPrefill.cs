@@ -23,13 +23,12 @@ public readonly struct AuthRegistrationPrefill
     public static AuthRegistrationPrefill FromUser(AuthUser user)
     {
         // Trim throws if any of the user's values is null.
-        AuthRegistrationPrefill authRegistrationPrefill = new AuthRegistrationPrefill
+        return new AuthRegistrationPrefill
         {
             Name = user.Name.Trim(),
             Email = user.Email.Trim(),
             Company = user.Company.Trim()
         };
-        return authRegistrationPrefill;
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ public sealed class AuthSessionService
     public int GetCooldownSecondsRemaining() =>
         SecondsUntil(_configuration.GetSettings().LastSendCodeUtc?.AddSeconds(_cooldownSeconds));
 
-    public int GetRegistrationLockSecondsPending() => SecondsUntil(_verifyLockedUntilUtc);
+    public int GetVerifyLockSecondsRemaining() => SecondsUntil(_verifyLockedUntilUtc);
 
     public async Task<SendCodeResult> SendVerificationCodeAsync(string name, string email, string company)
     {

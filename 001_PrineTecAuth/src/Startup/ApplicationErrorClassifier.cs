@@ -60,7 +60,7 @@ internal static class ApplicationErrorClassifier
             DirectoryNotFoundException directory => MissingDirectory(root, directory, phase),
             UnauthorizedAccessException unauthorized => AccessDenied(root, unauthorized, phase),
             IOException io => FileSystemError(root, io, phase),
-            HttpRequestException webFailure => NetworkFailure(root, webFailure, phase),
+            HttpRequestException httpFailure => NetworkFailure(root, httpFailure, phase),
             WebException webException => NetworkFailure(root, webException, phase),
             JsonException json => InvalidJson(root, json, phase),
             InvalidDataException invalidData => InvalidData(root, invalidData, phase),

@@ -8,13 +8,13 @@ public static class UiScale
     /// <summary>
     /// Forms scale by font height relative to DesignDimensions, so both must be set together.
     /// </summary>
-    public const AutoScaleMode DesignMode = AutoScaleMode.Font;
+    public const AutoScaleMode DesignAutoScaleMode = AutoScaleMode.Font;
 
     public static readonly SizeF DesignDimensions = new(7F, 15F);
 
     public static void Apply(ContainerControl form)
     {
         form.AutoScaleDimensions = DesignDimensions;
-        form.AutoScaleMode = DesignMode;
+        form.AutoScaleMode = DesignAutoScaleMode;
     }
 }

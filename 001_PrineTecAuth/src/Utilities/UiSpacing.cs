@@ -26,12 +26,12 @@ public static class UiSpacing
         {
             var font = _scaleFont ?? BaselineFont;
             // Scale is the active font height over the baseline height, never below 0.75. A font
-            // twice the baseline height gives 2, so S(6) returns 12.
+            // twice the baseline height gives 2, so Scale(6) returns 12.
             return Math.Max(0.75F, font.Height / (float)BaselineFontHeight);
         }
     }
 
-    public static int S(int value)
+    public static int Scale(int value)
     {
         // Zero and negative lengths collapse to 0 instead of scaling.
         if (value <= 0)
@@ -43,17 +43,17 @@ public static class UiSpacing
         return Math.Max(1, (int)Math.Round(value * ScaleFactor));
     }
 
-    public static Point S(int width, int height) => new(S(width), S(height));
+    public static Point Scale(int width, int height) => new(Scale(width), Scale(height));
 
-    public static Point Square(int size) => S(size, size);
+    public static Point Square(int size) => Scale(size, size);
 
-    public static Padding S(int left, int top, int right, int bottom) =>
-        new(S(left), S(top), S(right), S(bottom));
+    public static Padding Scale(int left, int top, int right, int bottom) =>
+        new(Scale(left), Scale(top), Scale(right), Scale(bottom));
 
-    public static Padding Pad(int horizontal, int vertical) => S(horizontal, vertical, horizontal, vertical);
+    public static Padding Pad(int horizontal, int vertical) => Scale(horizontal, vertical, horizontal, vertical);
 
     /// <summary>
     /// A non-positive padding gives Padding.Empty rather than a zero-filled padding.
     /// </summary>
-    public static Padding Pad(int padding) => padding > 0 ? new Padding(S(padding)) : Padding.Empty;
+    public static Padding Pad(int padding) => padding > 0 ? new Padding(Scale(padding)) : Padding.Empty;
 }

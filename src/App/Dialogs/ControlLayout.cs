@@ -12,14 +12,14 @@ internal static class ControlLayout
     public const string InlineActionBarKey = "InlineActionBar";
     private const int BrowseButtonInteriorHorizontalOverheadDips = 4;
 
-    public static Padding TopBarPadding => UiSpacing.S(8, 2, 8, 4);
-    public static Padding CaptionLabelMargin => UiSpacing.S(3, 2, 8, 2);
-    public static Padding FieldMargin => UiSpacing.S(0, 2, 3, 2);
-    public static Padding BrowseButtonMargin => UiSpacing.S(3, 2, 3, 2);
-    public static Padding ActionButtonPadding => UiSpacing.S(6, 2, 6, 2);
-    public static Padding ActionButtonMargin => UiSpacing.S(0, 0, 4, 0);
+    public static Padding TopBarPadding => UiSpacing.Scale(8, 2, 8, 4);
+    public static Padding CaptionLabelMargin => UiSpacing.Scale(3, 2, 8, 2);
+    public static Padding FieldMargin => UiSpacing.Scale(0, 2, 3, 2);
+    public static Padding BrowseButtonMargin => UiSpacing.Scale(3, 2, 3, 2);
+    public static Padding ActionButtonPadding => UiSpacing.Scale(6, 2, 6, 2);
+    public static Padding ActionButtonMargin => UiSpacing.Scale(0, 0, 4, 0);
 
-    public static int CompactToolbarHeight => UiSpacing.S(24);
+    public static int CompactToolbarHeight => UiSpacing.Scale(24);
 
     /// <summary>
     /// Builds a throwaway button styled like a real tagged browse button and returns its auto-sized
@@ -103,8 +103,8 @@ internal static class ControlLayout
         textBox.Height = controlHeight;
         textBox.Margin = FieldMargin;
 
-        StyleToolbarButton(browseButton, palette, true, new Size(browseSize.Width, controlHeight), UiSpacing.S(3, 2, 4, 2));
-        StyleToolbarButton(actionButton, palette, false, new Size(actionSize.Width, controlHeight), UiSpacing.S(0, 2, 3, 2));
+        StyleToolbarButton(browseButton, palette, true, new Size(browseSize.Width, controlHeight), UiSpacing.Scale(3, 2, 4, 2));
+        StyleToolbarButton(actionButton, palette, false, new Size(actionSize.Width, controlHeight), UiSpacing.Scale(0, 2, 3, 2));
     }
 
     public static void RefreshControlFont(Control root)
@@ -175,7 +175,7 @@ internal static class ControlLayout
         inlineActionBar.FlowDirection = FlowDirection.LeftToRight;
         inlineActionBar.WrapContents = false;
         inlineActionBar.Padding = UiSpacing.Pad(0);
-        inlineActionBar.Margin = UiSpacing.S(0, 2, 0, 0);
+        inlineActionBar.Margin = UiSpacing.Scale(0, 2, 0, 0);
     }
 
     public static void StyleActionButton(Button actionButton)
@@ -212,7 +212,7 @@ internal static class ControlLayout
         topBarCell.ColumnCount = 2;
         topBarCell.RowCount = 1;
         topBarCell.Padding = UiSpacing.Pad(0);
-        topBarCell.Margin = UiSpacing.S(3, 2, 3, 2);
+        topBarCell.Margin = UiSpacing.Scale(3, 2, 3, 2);
         topBarCell.ColumnStyles.Clear();
         topBarCell.RowStyles.Clear();
         topBarCell.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));

@@ -585,7 +585,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.productNameLabel.AutoSize = false;
         this.productNameLabel.Dock = DockStyle.Fill;
-        this.productNameLabel.Margin = UiSpacing.S(8, 0, 0, 0);
+        this.productNameLabel.Margin = UiSpacing.Scale(8, 0, 0, 0);
         this.productNameLabel.Name = StringTable.CachedText1101();
         this.productNameLabel.Tag = StringTable.CachedText127();
         this.productNameLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -594,7 +594,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.productVersionLabel.AutoSize = false;
         this.productVersionLabel.Dock = DockStyle.Fill;
-        this.productVersionLabel.Margin = UiSpacing.S(8, 0, 0, 0);
+        this.productVersionLabel.Margin = UiSpacing.Scale(8, 0, 0, 0);
         this.productVersionLabel.Name = StringTable.CachedText1102();
         this.productVersionLabel.Tag = StringTable.CachedText128();
         this.productVersionLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -603,7 +603,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.configurationNameLabel.AutoSize = false;
         this.configurationNameLabel.Dock = DockStyle.Fill;
-        this.configurationNameLabel.Margin = UiSpacing.S(8, 0, 0, 0);
+        this.configurationNameLabel.Margin = UiSpacing.Scale(8, 0, 0, 0);
         this.configurationNameLabel.Name = StringTable.CachedText1103();
         this.configurationNameLabel.Tag = StringTable.CachedText128();
         this.configurationNameLabel.TextAlign = ContentAlignment.MiddleLeft;
@@ -612,7 +612,7 @@ public class MainForm : Form, IAuthApplicationHost
         // 
         this.websiteLinkLabel.AutoSize = false;
         this.websiteLinkLabel.Dock = DockStyle.Fill;
-        this.websiteLinkLabel.Margin = UiSpacing.S(8, 0, 0, 0);
+        this.websiteLinkLabel.Margin = UiSpacing.Scale(8, 0, 0, 0);
         this.websiteLinkLabel.Name = StringTable.CachedText1104();
         this.websiteLinkLabel.TabStop = true;
         this.websiteLinkLabel.Tag = StringTable.CachedText126();

@@ -79,7 +79,7 @@ internal static class PanelRenderer
 		}
 		DrawGloss(graphics, card, radius, cardPath);
 		// Accent strip is at least 3 pixels even at low DPI scaling.
-		int accentHeight = Math.Max(3, UiSpacing.S(4));
+		int accentHeight = Math.Max(3, UiSpacing.Scale(4));
 		// The path is extended by the radius so only its top corners are rounded; clipping to the
 		// card then cuts the rest.
 		using (GraphicsPath accentPath = CreateRoundedPath(new Rectangle(card.X, card.Y, card.Width, accentHeight + radius), radius))
@@ -175,8 +175,8 @@ internal static class PanelRenderer
 		}
 		graphics.Restore(state);
 		Rectangle lower = bounds;
-		lower.Y += Math.Max(2, UiSpacing.S(2));
-		lower.Height -= Math.Max(2, UiSpacing.S(2));
+		lower.Y += Math.Max(2, UiSpacing.Scale(2));
+		lower.Height -= Math.Max(2, UiSpacing.Scale(2));
 		using GraphicsPath lowerPath = CreateRoundedPath(lower, radius);
 		using Pen outlinePen = new Pen(Color.FromArgb(70, 0, 0, 0));
 		graphics.DrawPath(outlinePen, lowerPath);

@@ -30,12 +30,12 @@ namespace App.Dialogs
         }
         
         /// <summary>
-        /// The pixel size is passed through UiSpacing.S so fixed rows follow the display
+        /// The pixel size is passed through UiSpacing.Scale so fixed rows follow the display
         /// scaling.
         /// </summary>
         public static System.Windows.Forms.RowStyle RowAbsolute(int height)
         {
-            return new System.Windows.Forms.RowStyle(SizeType.Absolute, UiSpacing.S(height));
+            return new System.Windows.Forms.RowStyle(SizeType.Absolute, UiSpacing.Scale(height));
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace App.Dialogs
 
         public static System.Windows.Forms.ColumnStyle ColumnAbsolute(int width)
         {
-            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, UiSpacing.S(width));
+            return new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, UiSpacing.Scale(width));
         }
     }
 }

@@ -84,7 +84,7 @@ namespace App.Dialogs
             mainLayout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             contentTextBox.BorderStyle = BorderStyle.FixedSingle;
             contentTextBox.Dock = DockStyle.Fill;
-            contentTextBox.Margin = UiSpacing.S(0, 0, 0, 10);
+            contentTextBox.Margin = UiSpacing.Scale(0, 0, 0, 10);
             contentTextBox.Multiline = true;
             contentTextBox.Name = StringTable.TextViewerTextBoxName();
             contentTextBox.ReadOnly = true;

@@ -148,19 +148,19 @@ namespace Generator.Ui
             settings.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             settings.Controls.Add(new Label
             {
-                Text = label, AutoSize = true, AutoEllipsis = false, Padding = UiSpacing.S(0, 6, 12, 0)
+                Text = label, AutoSize = true, AutoEllipsis = false, Padding = UiSpacing.Scale(0, 6, 12, 0)
             }, 0, row);
             // NumericUpDowns are anchored to keep their natural width, while the other controls fill
             // the wide second column.
             if (control is NumericUpDown numericUpDown)
             {
                 numericUpDown.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-                numericUpDown.Margin = UiSpacing.S(0, 3, 0, 3);
+                numericUpDown.Margin = UiSpacing.Scale(0, 3, 0, 3);
             }
             else
             {
                 control.Dock = DockStyle.Fill;
-                control.Margin = UiSpacing.S(0, 3, 0, 3);
+                control.Margin = UiSpacing.Scale(0, 3, 0, 3);
             }
 
             settings.Controls.Add(control, 1, row);

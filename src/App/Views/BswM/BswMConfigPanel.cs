@@ -61,7 +61,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
             AutoSize = true,
             ColumnCount = 2,
             Margin = UiSpacing.Pad(0),
-            Padding = UiSpacing.S(0, 0, 0, 6),
+            Padding = UiSpacing.Scale(0, 0, 0, 6),
         };
         // Label column sizes to its text; the text box takes the rest of the width.
         initPanel.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -71,7 +71,7 @@ public sealed class BswMConfigPanel : ConfigPanelBase
         {
             Text = StringTable.BswMInitialActionListLabel(),
             AutoSize = true,
-            Padding = UiSpacing.S(0, 6, 8, 0),
+            Padding = UiSpacing.Scale(0, 6, 8, 0),
         }, 0, 0);
         initPanel.Controls.Add(_initialActionListBox, 1, 0);
 

@@ -71,7 +71,7 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Margin = UiSpacing.Pad(0),
-            Padding = UiSpacing.S(0, 8, 0, 0)
+            Padding = UiSpacing.Scale(0, 8, 0, 0)
         };
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
@@ -100,7 +100,7 @@ public sealed class EcuMSettingsPage : ConfigPanelBase
         layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
         layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        layout.Controls.Add(new Label { Text = "Wakeup sources:", AutoSize = true, Tag = "Bold", Margin = UiSpacing.S(0, 0, 0, 2) }, 0, 0);
+        layout.Controls.Add(new Label { Text = "Wakeup sources:", AutoSize = true, Tag = "Bold", Margin = UiSpacing.Scale(0, 0, 0, 2) }, 0, 0);
         layout.Controls.Add(buttons, 0, 1);
         layout.Controls.Add(_sourcesGrid, 0, 2);
         layout.Controls.Add(settings, 0, 3);

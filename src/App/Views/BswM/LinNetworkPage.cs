@@ -93,7 +93,7 @@ public sealed class LinNetworkPage : ConfigPanelBase
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 4,
             RowCount = 1,
-            Margin = UiSpacing.S(0, 0, 0, 4),
+            Margin = UiSpacing.Scale(0, 0, 0, 4),
             Tag = StringTable.dsq()
         };
         header.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));

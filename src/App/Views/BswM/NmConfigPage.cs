@@ -77,7 +77,7 @@ public sealed class NmConfigPage : ConfigPanelBase
         var channelsHeader = new Label
         {
             Text = "Bus channels (one NM instance per channel):", AutoSize = true, Tag = "Bold",
-            Margin = UiSpacing.S(0, 0, 0, 2)
+            Margin = UiSpacing.Scale(0, 0, 0, 2)
         };
 
         var settings = BuildSettings();
@@ -113,7 +113,7 @@ public sealed class NmConfigPage : ConfigPanelBase
             AutoSizeMode = AutoSizeMode.GrowAndShrink,
             ColumnCount = 2,
             Margin = UiSpacing.Pad(0),
-            Padding = UiSpacing.S(0, 8, 0, 0)
+            Padding = UiSpacing.Scale(0, 8, 0, 0)
         };
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         settings.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));

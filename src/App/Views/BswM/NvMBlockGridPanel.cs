@@ -127,7 +127,7 @@ namespace App.Views.BswM
                 Text = StringTable.NvMBlocksColumnTip(),
                 AutoSize = true,
                 Tag = StringTable.StrongTag(),
-                Margin = UiSpacing.S(0, 0, 0, 2)
+                Margin = UiSpacing.Scale(0, 0, 0, 2)
             };
             var btnAdd = new Button { Text = StringTable.BtnAdd(), AutoSize = true };
             btnAdd.Click += (_, _) =>
