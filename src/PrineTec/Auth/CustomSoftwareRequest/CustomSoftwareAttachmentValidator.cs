@@ -5,17 +5,11 @@ public static class CustomSoftwareAttachmentValidator
     public const string SizeLimitErrorMessage = "Each attachment must be 10 MB or smaller.";
 
     /// <summary>
-    /// 10 * 1024 * 1024 = 10,485,760 bytes. A file of exactly this size is allowed.
-    /// </summary>
-    private const long MaxBytesPerAttachment = CustomSoftwareRequestLimits.MaxAttachmentSizeBytes;
-    private const int MaxFiles = CustomSoftwareRequestLimits.MaxAttachmentCount;
-
-    /// <summary>
     /// Checks the raw size, for example a file's length before it is encoded.
     /// </summary>
     public static bool TryValidateAttachmentSizeBytes(long sizeBytes, out string error)
     {
-        if (sizeBytes > MaxBytesPerAttachment)
+        if (sizeBytes > CustomSoftwareRequestLimits.MaxAttachmentSizeBytes)
         {
             error = CustomSoftwareAttachmentValidator.SizeLimitErrorMessage;
             return false;
@@ -39,7 +33,7 @@ public static class CustomSoftwareAttachmentValidator
             // The limit applies to the decoded bytes. Base64 text is about 4/3 of that length, so
             // the encoded string may be longer than 10 MB.
             var decoded = Convert.FromBase64String(attachment.ContentBase64);
-            if (decoded.Length > MaxBytesPerAttachment)
+            if (decoded.Length > CustomSoftwareRequestLimits.MaxAttachmentSizeBytes)
             {
                 error = CustomSoftwareAttachmentValidator.SizeLimitErrorMessage;
                 return false;
@@ -62,9 +56,9 @@ public static class CustomSoftwareAttachmentValidator
         IReadOnlyList<CustomSoftwareAttachmentPayload> attachments,
         out string error)
     {
-        if (attachments.Count > MaxFiles)
+        if (attachments.Count > CustomSoftwareRequestLimits.MaxAttachmentCount)
         {
-            error = $"You can attach at most {MaxFiles} files.";
+            error = $"You can attach at most {CustomSoftwareRequestLimits.MaxAttachmentCount} files.";
             return false;
         }
 

@@ -9,8 +9,6 @@ public static class SubmitCooldownTracker
     /// Each scope has its own timestamp, so sending feedback does not block a custom software
     /// request.
     /// </summary>
-    private const int CooldownSeconds = FeedbackDefaults.SubmitCooldownSeconds;
-
     private static DateTime? _feedbackSubmitUtc;
     private static DateTime? _customSoftwareSubmitUtc;
 
@@ -31,7 +29,7 @@ public static class SubmitCooldownTracker
         var elapsed = (DateTime.UtcNow - last.Value).TotalSeconds;
         // The cast truncates. For example, 59.9 seconds elapsed gives 60 - 59 = 1, and 61 seconds
         // gives max(0, -1) = 0.
-        return Math.Max(0, CooldownSeconds - (int)elapsed);
+        return Math.Max(0, FeedbackDefaults.SubmitCooldownSeconds - (int)elapsed);
     }
 
     /// <summary>Call after a successful submit so the next submit within the window is rate-limited.</summary>
